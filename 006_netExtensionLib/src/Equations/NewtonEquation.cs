@@ -1,0 +1,7 @@
+namespace netExtensionLib.Equations
+{
+    /// <summary>
+    /// Уравнение
+    /// </summary>
+    public delegate double NewtonEquation(params double[] x);
+}
