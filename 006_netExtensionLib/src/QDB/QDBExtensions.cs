@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
 
-namespace netExtensionLib.QDB
+namespace netExtensionLib
 {
     internal static class QDBExtensions
     {
