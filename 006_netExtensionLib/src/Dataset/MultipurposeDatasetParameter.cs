@@ -68,7 +68,7 @@ namespace netExtensionLib.Dataset
                 case DeviceDataType.Float:
                     return BitConverter.ToSingle(Data, 0);
                 case DeviceDataType.Int:
-                    return BitConverter.ToUInt32(Data, 0);
+                    return BitConverter.ToInt32(Data, 0);
 
             }
 

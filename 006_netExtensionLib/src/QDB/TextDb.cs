@@ -22,7 +22,7 @@ namespace netExtensionLib.QDB
             Stream = new FileStream(path, FileMode.OpenOrCreate, FileAccess.ReadWrite);
             if(Stream.Length > 0)
             {
-                Stream.Position = Stream.Length - 1;
+                Stream.Position = Stream.Length;
             }
             Writer = new StreamWriter(Stream, SelectedEncoding);
             Reader = new StreamReader(Stream, SelectedEncoding);
