@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using netExtensionLib.Dataset;
 using Xunit;
@@ -53,6 +55,22 @@ namespace VelneZo.Tests.Lib006
             Assert.Equal((true, true, true, false, true, false, (ushort)7, 0.1f), (back.Warning, back.Alarm, back.More, back.Less, back.IsSigned, back.IsFloat, back.Address, back.A));
             Assert.Equal(5, back.ConvertValue(new ushort[] { 100 }), 4);
             Assert.Null(new MultipurposeDataset().GetThresholds());
+        }
+
+        [Fact]
+        public void ParameterInfoLoadsTitlesByCulture()
+        {
+            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
+            File.WriteAllText(path, "<MultipurposeDatasetInfo><Cultures><MultipurposeDatasetCultire culture=\"ru\"><Parameters>" +
+                "<MultipurposeDatasetParameterInfo name=\"t1\" title=\"Пороги\" type=\"255\" /></Parameters></MultipurposeDatasetCultire>" +
+                "<MultipurposeDatasetCultire><Parameters><MultipurposeDatasetParameterInfo name=\"t1\" title=\"Thresholds\" />" +
+                "</Parameters></MultipurposeDatasetCultire></Cultures></MultipurposeDatasetInfo>");
+            var info = MultipurposeDatasetInfo.FromFileOrDefaultAndIndex(path);
+            Assert.Equal(DeviceDataType.ByteArray, info.GetInfo("ru", "ru-RU", "t1").ActualType);
+            Assert.Equal("Thresholds", info.GetTitle("de", null, "t1"));
+            File.WriteAllText(path, "<broken");
+            Assert.Empty(MultipurposeDatasetInfo.FromFileOrDefault(path).Cultures);
+            File.Delete(path);
         }
     }
 }
