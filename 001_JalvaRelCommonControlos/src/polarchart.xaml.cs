@@ -117,7 +117,7 @@ namespace JalvaRel.CommonControlos
         /// <summary>
         /// Index 0 is used below the warning level and the last index above the alarm level.
         /// </summary>
-        private static readonly System.Drawing.Color[] palette = ColorInterpolate.PRPD(512);
+        private static readonly System.Drawing.Color[] palette = netExtensionLib.Colors.ColorTools.PRPD(512);
         private DrawingVisual drawingVisual = new DrawingVisual();
 
         public PolarChart()
@@ -263,7 +263,7 @@ namespace JalvaRel.CommonControlos
             }
         }
 
-        public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register("ItemsSourceProperty", typeof(IEnumerable<Polar>), typeof(PolarChart), new FrameworkPropertyMetadata(null, ItemsSourceChanged));
+        public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register("ItemsSource", typeof(IEnumerable<Polar>), typeof(PolarChart), new FrameworkPropertyMetadata(null, ItemsSourceChanged));
 
         private static void ItemsSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {

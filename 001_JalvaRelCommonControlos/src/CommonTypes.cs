@@ -1,0 +1,27 @@
+namespace JalvaRel.CommonControlos
+{
+    /// <summary>
+    /// Kind of a joint on the temperature scale: it selects the marker image.
+    /// </summary>
+    public enum TemperatureScaleJointType
+    {
+        Ordinary,
+        Start,
+        End
+    }
+
+    public delegate void PolarChartDataEventHandler(object sender, PolarChartData data);
+
+    /// <summary>
+    /// A node of a relation diagram, shown by OneRelationControl under its name.
+    /// </summary>
+    public class RelationDiagramElement
+    {
+        public string Name { get; set; }
+
+        public override string ToString()
+        {
+            return Name;
+        }
+    }
+}
