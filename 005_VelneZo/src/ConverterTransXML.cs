@@ -8,7 +8,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Xml.Serialization;
 using System.Xml.Schema;
-using static VelneZo.ImportTransObjects;
 
 namespace VelneZo
 {

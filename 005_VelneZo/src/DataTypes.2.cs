@@ -5,7 +5,7 @@ namespace VelneZo
     /// <summary>
     /// Unknown is kept at 255, clear of the device numbers that grow from 0.
     /// </summary>
-    public enum VelnezoDevices : byte { VelneZo6, VelneZo7, Unknown = 255 }
+    public enum VelnezoDevices : byte { VelneZo6, VelneZo7, LF100 = VelneZo7, Unknown = 255 }
 
     /// <summary>
     /// State of VelneZo measurement device

@@ -278,7 +278,7 @@ namespace VelneZo
                 Velnezo7Measure fr7 = (Velnezo7Measure)Data;
                 List<MeasurePoint> res = new List<MeasurePoint>();
                 for (int i = 0; i < fr7.header.CountPoint; i++)
-                    res.Add(new MeasurePoint(fr7.data[i].Ampl[1], fr7.data[i].Freq, fr7.data[i].Phase[1]));
+                    res.Add(new MeasurePoint(fr7.data[i].Ampl[1], fr7.data[i].Freq, fr7.data[i].Phase[1], 0));
                 return res;
             }
             else return new List<MeasurePoint>();
@@ -307,7 +307,7 @@ namespace VelneZo
                     {
                         // Channel 0 has only amplitude and phase. Channels 1 and 2 add their own
                         // Rx, Tg and Cx.
-                        case 0: res.Add(new MeasurePoint(fr7.data[i].Ampl[chNum], fr7.data[i].Freq, fr7.data[i].Phase[chNum])); break;
+                        case 0: res.Add(new MeasurePoint(fr7.data[i].Ampl[chNum], fr7.data[i].Freq, fr7.data[i].Phase[chNum], 0)); break;
                         case 1: res.Add(new MeasurePoint(fr7.data[i].Ampl[chNum], fr7.data[i].Freq, fr7.data[i].Phase[chNum], fr7.data[i].Rx1, fr7.data[i].Tg1, fr7.data[i].Cx1)); break;
                         case 2: res.Add(new MeasurePoint(fr7.data[i].Ampl[chNum], fr7.data[i].Freq, fr7.data[i].Phase[chNum], fr7.data[i].Rx2, fr7.data[i].Tg2, fr7.data[i].Cx2)); break;
                         // Any other channel number skips every point, so the result is empty.
