@@ -1,0 +1,51 @@
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace VelneZo.Tests.Tree
+{
+    public class TemplateTests
+    {
+        [Fact]
+        public void UserSchemeTemplateIsSavedAndLoadedAtNextStart()
+        {
+            string old = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(Directory.CreateTempSubdirectory().FullName);
+            try
+            {
+                TemplateEditor.ChangeTransCollections(VelnezoDevices.VelneZo6);
+                TemplateEditor.LoadFromFile();
+                var user = new MeasureTestTemplate(VelnezoDevices.VelneZo6)
+                { Input = TransPhaseID.A, Output = TransPhaseID.C, TestType = TestTypeIndex.SHORT, IsUserTemplate = true };
+                user.Shorted.Add(TransPhaseID.a1);
+                user.Shorted.Add(TransPhaseID.b1);
+                TemplateEditor.GetTransTemplate("P3_W2_Dy1").Tests.Add(user);
+                TemplateEditor.SaveToFile();
+
+                TemplateEditor.ChangeTransCollections(VelnezoDevices.VelneZo6);
+                TemplateEditor.LoadFromFile();
+
+                var loaded = TemplateEditor.GetTransTemplate("P3_W2_Dy1").Tests.Last();
+                Assert.True(loaded.IsUserTemplate);
+                Assert.Equal(user.MeasureToString(TestNameTypeIndex.IEC_CIGRE), loaded.MeasureToString(TestNameTypeIndex.IEC_CIGRE));
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(old);
+            }
+        }
+
+        [Fact]
+        public void DefaultTemplatesFileIsWrittenAndReadBack()
+        {
+            string file = Path.Combine(Directory.CreateTempSubdirectory().FullName, "DefaultTemplates.xml");
+            var defaults = TemplateEditor.TransTemplates;
+
+            ConverterTransXML.ExportXML(file, defaults);
+            var imported = ConverterTransXML.Import(file, defaults);
+
+            Assert.Equal(defaults.Select(t => t.Index), imported.Select(t => t.Index));
+            Assert.Equal(defaults.Sum(t => t.Tests.Count), imported.Sum(t => t.Tests.Count));
+        }
+    }
+}
