@@ -62,7 +62,7 @@ namespace Modbus.Device
             pdu[1] = (byte)(data.Length >> 8);
             data.CopyTo(pdu, 2);
             var response = Execute(slaveAddress, functionCode, pdu);
-            var result = new byte[response.Length - 4];
+            var result = new byte[response.Length - 6];
             Array.Copy(response, 4, result, 0, result.Length);
             return result;
         }
