@@ -1,4 +1,4 @@
-// Written from its callers: reads a block of the device's memory with Modbus function 73, in chunks that fit one USB frame.
+// Written from its callers: reads a block of the device's memory with Modbus function 73 (request data: command, arg1, arg2 u16, offset u32, length u16, LE; answer: the block's bytes), in chunks that fit one USB frame.
 using System;
 using Modbus.Device;
 
@@ -9,10 +9,6 @@ namespace JalvaRel.IO.F73
         private const byte FunctionCode = 73;
         private const int ChunkSize = 16000;
 
-        /// <summary>
-        /// Request data: command u16, arg1 u16, arg2 u16, offset u32, length u16 (little-endian);
-        /// the answer data is the block's bytes from offset, at most length of them.
-        /// </summary>
         public static byte[] CustomCommand(byte slaveAddress, ModbusMaster master, int arg1, int arg2, uint byteLength, int command, Action<int> progress = null)
         {
             var result = new byte[byteLength];

@@ -15,7 +15,7 @@ namespace LibUsbDotNet
 
     public class UsbDevice : IUsbDevice, IDisposable
     {
-        public const int DefaultPort = 5021;
+        private const int DefaultPort = 5021;
         private readonly TcpClient _link;
 
         private UsbDevice(TcpClient link)

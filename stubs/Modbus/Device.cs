@@ -1,4 +1,4 @@
-// Stands in for NModbus4's Modbus.Device: an RTU master (CRC-16, functions 0x03, 0x06, 0x10 and the custom length-prefixed functions 71 and 73) over an IStreamResource.
+// Stands in for NModbus4's Modbus.Device: an RTU master (CRC-16, functions 0x03, 0x06, 0x10; user functions 71/73 framed [slave][fc][length u16 LE][data][crc] both ways) over an IStreamResource.
 using System;
 using System.IO;
 using Modbus.Data;
@@ -54,7 +54,6 @@ namespace Modbus.Device
             return new UserStrFunctionData(CustomFunction(slaveAddress, 71, data));
         }
 
-        /// <summary>User function frame: [slave][fc][length u16 LE][data][crc], answered in the same shape.</summary>
         public byte[] CustomFunction(byte slaveAddress, byte functionCode, byte[] data)
         {
             var pdu = new byte[2 + data.Length];

@@ -7,19 +7,18 @@ using System.Linq;
 
 namespace VelneZoDevice
 {
-    public class DeviceException : Exception
+    internal class DeviceException : Exception
     {
         public DeviceException(byte code) : base($"Modbus exception {code}") { Code = code; }
         public byte Code { get; }
     }
 
-    public record Point(double Freq, double[] Re, double[] Im, uint DT);
+    internal record Point(double Freq, double[] Re, double[] Im, uint DT);
 
     public class Instrument
     {
         public const string DeviceType = "VelneZo-SFRA", Version = "1.00";
-        public const int StageOk = 1, StageStarted = 4, StageEnd = 5, MaxPoints = 4000;
-        public const int HeaderRead = 0x8060, TableRead = 0x8070;
+        private const int StageOk = 1, StageStarted = 4, StageEnd = 5, MaxPoints = 4000, HeaderRead = 0x8060, TableRead = 0x8070;
 
         public int PointMs = 20;
         public ushort ChargeStatus = 0, ChargeLevel = 85, Config = 0, Errors = 0;

@@ -10,7 +10,7 @@ using System.Threading;
 
 namespace VelneZoDevice
 {
-    public sealed class RestServer : IDisposable
+    internal sealed class RestServer : IDisposable
     {
         private readonly Instrument _device;
         private readonly HttpListener _listener = new HttpListener();

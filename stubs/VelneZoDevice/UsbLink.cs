@@ -8,7 +8,7 @@ using System.Threading;
 
 namespace VelneZoDevice
 {
-    public sealed class UsbLink : IDisposable
+    internal sealed class UsbLink : IDisposable
     {
         private const byte Slave = 1;
         private readonly Instrument _device;

@@ -10,7 +10,6 @@ using Xunit;
 
 namespace VelneZo.Tests.Device
 {
-    // The USB adapter is one per process: every test that opens it joins the "Device" collection.
     [Collection("Device")]
     public class UsbLinkTests : IDisposable
     {
@@ -39,7 +38,6 @@ namespace VelneZo.Tests.Device
         public void StartedSweepIsReadBackInChunksWithFunction73()
         {
             using var master = Connect();
-            // 20 Hz to 2 MHz (0.01 Hz units, low word first), 500 points per decade, 10 V, start.
             master.WriteMultipleRegisters(1, 1610, new ushort[] { 2000, 0, 0xC200, 0x0BEB, 500, 1000, 0, 0, 0, 1 });
             Assert.Equal(new ushort[] { 1, 0, 5 }, master.ReadHoldingRegisters(1, 1602, 3));
 
