@@ -130,7 +130,7 @@ namespace VelneZoDevice
         private void StartSweep()
         {
             _settings[9] = 0;
-            double f0 = (_settings[0] | _settings[1] << 16) / 100.0, fn = (_settings[2] | _settings[3] << 16) / 100.0;
+            double f0 = (uint)(_settings[0] | _settings[1] << 16) / 100.0, fn = (uint)(_settings[2] | _settings[3] << 16) / 100.0;
             ushort pd = _settings[4], options = _settings[6];
             if (_stage == StageStarted)
                 throw new DeviceException(6);
