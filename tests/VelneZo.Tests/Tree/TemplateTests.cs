@@ -1,3 +1,4 @@
+// Scheme templates as MainWindow loads/saves them; LoadFromFileDefTemplates names WPF's MessageBox, so its two calls are made directly.
 using System.IO;
 using System.Linq;
 using Xunit;
