@@ -17,7 +17,7 @@ namespace VelneZo.Properties
         [UserScopedSetting, DefaultSettingValue("USB")]
         public string ConnectionType { get => (string)this[nameof(ConnectionType)]; set => this[nameof(ConnectionType)] = value; }
 
-        [UserScopedSetting, DefaultSettingValue("127.0.0.1:8090")]
+        [UserScopedSetting, DefaultSettingValue("127.0.0.1:5080")]
         public string IPAddr { get => (string)this[nameof(IPAddr)]; set => this[nameof(IPAddr)] = value; }
 
         [UserScopedSetting, DefaultSettingValue("en")]
