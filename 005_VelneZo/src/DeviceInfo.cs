@@ -112,5 +112,21 @@ namespace VelneZo
         public static bool IsInfoValid { get; set; }
 
         public static bool StartMeasResult { get; set; }
+
+        public static bool IsAlarmChrgLvl => IsInfoValid && !VelnezoBattery.IsInvalid && !VelnezoBattery.IsCharging && !VelnezoBattery.IsCharged && VelnezoBattery.Value < 20;
+        public static bool IsChrgMessageShown { get; set; }
+        public static bool IsMeasureEndShow { get; set; }
+        public static bool IsMeasureStoppedShow { get; set; }
+        public static bool IsNegTg50MsgShown { get; set; }
+        public static VelnezoMsgBox MeasureEndMsg { get; set; }
+        public static VelnezoMsgBox MeasureStoppedMsg { get; set; }
+        public static VelnezoMsgBox NegativeTgMsg { get; set; }
+
+        public static void CloseAllMsg()
+        {
+            MeasureEndMsg?.Close();
+            MeasureStoppedMsg?.Close();
+            NegativeTgMsg?.Close();
+        }
     }
 }

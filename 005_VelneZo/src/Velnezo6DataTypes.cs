@@ -49,6 +49,11 @@ namespace VelneZo
         ERROR = 0x00000006,//Ошибка
     }
 
+    public static class Velnezo6
+    {
+        public enum BatteryType { BAT_CHARGE1, BAT_CHARGE2, BAT_CHARGE3 }
+    }
+
     public struct Velnezo6BatteryInfo
     {
         public ushort Value;

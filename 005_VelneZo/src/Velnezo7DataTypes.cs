@@ -9,6 +9,12 @@ namespace VelneZo
         public double im;  // Мнимая
     };
 
+    public enum MeasureOption
+    {
+        Channel_1_Grounded = 8,
+        Channel_2_Grounded = 16,
+    }
+
     /// <summary>
     /// Options flags of command
     /// </summary>

@@ -187,12 +187,12 @@ namespace VelneZo
                 }
 
                 // With isStarted set, a busy-measuring stage throws instead of returning false.
-                if (isStarted && tmp[2] == (int)Velnezo6HardState.HW_STATE_BUSY_MEASURE)
+                if (isStarted && tmp[2] == (int)Velnezo6HardState.STARTED)
                 {
                     throw new Exception(Resources.DeviceInMeasure);
                 }
 
-                return tmp[0] == 1 && tmp[2] != (int) Velnezo6HardState.HW_STATE_ERROR && tmp[2] != (int)Velnezo6HardState.HW_STATE_BUSY_MEASURE ? true : false;
+                return tmp[0] == 1 && tmp[2] != (int) Velnezo6HardState.ERROR && tmp[2] != (int)Velnezo6HardState.STARTED ? true : false;
             }
         }
 

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Text;
-using static VelneZo.interfaces;
+using VelneZo.interfaces;
 using Newtonsoft.Json.Linq;
 using SkiaSharp;
 using ProtocolType = VelneZo.interfaces.ProtocolType;
@@ -303,6 +303,7 @@ namespace VelneZo {
                         measure.header.Command.Voltage = voltage;
                         measure.header.DT = DT;
                         measure.header.CountPoint = CountPoint;
+                        measure.header.CRC = Utilities.CRC_Jalvarel(Utilities.GetBytes(measure.header), measure.header.Lenght());
 
                         var values = json[resultsStructName]?[valuesStructName] as JArray;
                         // JSON points beyond the capacity of the fixed data array are dropped.
