@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using VelneZo.interfaces;
-using netExtensionLib.CustomMath;
+using System.Numerics;
 
 namespace VelneZo
 {
