@@ -1,0 +1,45 @@
+using System.IO;
+using System.Linq;
+using Xunit;
+using VelneZo.Properties;
+
+namespace VelneZo.Tests.Analysis
+{
+    [Collection("Analysis")]
+    public class FreqSettingsTests
+    {
+        [Fact]
+        public void BandsAreSavedAndLoadedBack()
+        {
+            var dir = Directory.CreateTempSubdirectory().FullName;
+            var oldDir = Settings.Default.WorkingDirectory;
+            Settings.Default.WorkingDirectory = dir;
+            var bands = CorrelationAnalysis.FrequencySettings;
+            try
+            {
+                bands.Clear();
+                FreqSettingsEditor.LoadFromFile();
+                Assert.Equal(new[] { "LF", "MF", "HF" }, bands.Select(b => b.Abbreviation));
+
+                bands[0].NormalWinding.MinValue = 2.5;
+                bands[0].SlightDeformation.MaxValue = 2.5;
+                bands.Add(new FrequencySettings { Name = "Test", Abbreviation = "TF", MinFreq = 20, MaxFreq = 2000000 });
+                FreqSettingsEditor.SaveToFile();
+                bands.Clear();
+                FreqSettingsEditor.LoadFromFile();
+
+                Assert.Equal(new[] { "LF", "MF", "HF", "TF" }, bands.Select(b => b.Abbreviation));
+                Assert.Equal("1 <= Rxy < 2.5", bands[0].SlightDeformation.Text);
+                Assert.Equal(DeformationType.SlightDeformation, bands[0].GetConclusion(2.2));
+                Assert.Equal("0.6 <= Rxy < 1", bands[1].SlightDeformation.Text);
+                Assert.Equal((20.0, 2e6, ""), (bands[3].MinFreq, bands[3].MaxFreq, bands[3].NormalWinding.Text));
+            }
+            finally
+            {
+                File.Delete(dir + @"\VelnezoFreqSettings.xml");
+                Settings.Default.WorkingDirectory = oldDir;
+                CorrelationAnalysis.DefaultFreqSettings();
+            }
+        }
+    }
+}
