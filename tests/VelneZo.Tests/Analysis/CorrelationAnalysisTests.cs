@@ -7,7 +7,7 @@ using static VelneZo.DeformationType;
 
 namespace VelneZo.Tests.Analysis
 {
-    [Collection("Analysis")]
+    [Collection("Settings")]
     public class CorrelationAnalysisTests
     {
         static List<DataPoint> Curve(Func<double, double> y)

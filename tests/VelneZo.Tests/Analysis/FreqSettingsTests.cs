@@ -5,7 +5,7 @@ using VelneZo.Properties;
 
 namespace VelneZo.Tests.Analysis
 {
-    [Collection("Analysis")]
+    [Collection("Settings")]
     public class FreqSettingsTests
     {
         [Fact]
@@ -37,6 +37,7 @@ namespace VelneZo.Tests.Analysis
             finally
             {
                 File.Delete(dir + @"\VelnezoFreqSettings.xml");
+                Directory.Delete(dir);
                 Settings.Default.WorkingDirectory = oldDir;
                 CorrelationAnalysis.DefaultFreqSettings();
             }
