@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Specialized;
+using System.Globalization;
 using System.IO;
 using VelneZo.Properties;
 using Xunit;
@@ -21,6 +22,16 @@ namespace VelneZo.Tests.Tree
 
             Assert.Equal(77, Settings.Default.SFRA_DvcPD);
             Assert.Equal("/data/base1", Settings.Default.Directories[0]);
+        }
+
+        [Fact]
+        public void InterfaceLanguageSwitchesBetweenEnglishAndRussian()
+        {
+            string en = Resources.ResourceManager.GetString("Attention", new CultureInfo("en"));
+            string ru = Resources.ResourceManager.GetString("Attention", new CultureInfo("ru"));
+
+            Assert.False(string.IsNullOrEmpty(en));
+            Assert.NotEqual(en, ru);
         }
 
         [Fact]
