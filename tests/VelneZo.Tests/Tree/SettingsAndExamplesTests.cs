@@ -10,18 +10,19 @@ namespace VelneZo.Tests.Tree
     public class SettingsAndExamplesTests
     {
         [Fact]
-        public void SettingSavedIsReadBackAfterReload()
+        public void SettingSavedIsReadBackAtNextStart()
         {
             Settings.Default.Directories = new StringCollection { "/data/base1" };
-            Settings.Default.SFRA_DvcPD = 77;
+            Settings.Default.TreeViewSettings = "{\"T1\":true}";
             Settings.Default.Save();
-            Settings.Default.SFRA_DvcPD = 5;
+
+            var atNextStart = new Settings();
+
+            Assert.Equal("/data/base1", atNextStart.Directories[0]);
+            Assert.Equal("{\"T1\":true}", atNextStart.TreeViewSettings);
             Settings.Default.Directories = null;
-
-            Settings.Default.Reload();
-
-            Assert.Equal(77, Settings.Default.SFRA_DvcPD);
-            Assert.Equal("/data/base1", Settings.Default.Directories[0]);
+            Settings.Default.TreeViewSettings = "";
+            Settings.Default.Save();
         }
 
         [Fact]

@@ -10,30 +10,23 @@ namespace VelneZo.Tests.Tree
         [Fact]
         public void UserSchemeTemplateIsSavedAndLoadedAtNextStart()
         {
-            string old = Directory.GetCurrentDirectory();
-            Directory.SetCurrentDirectory(Directory.CreateTempSubdirectory().FullName);
-            try
-            {
-                TemplateEditor.ChangeTransCollections(VelnezoDevices.VelneZo6);
-                TemplateEditor.LoadFromFile();
-                var user = new MeasureTestTemplate(VelnezoDevices.VelneZo6)
-                { Input = TransPhaseID.A, Output = TransPhaseID.C, TestType = TestTypeIndex.SHORT, IsUserTemplate = true };
-                user.Shorted.Add(TransPhaseID.a1);
-                user.Shorted.Add(TransPhaseID.b1);
-                TemplateEditor.GetTransTemplate("P3_W2_Dy1").Tests.Add(user);
-                TemplateEditor.SaveToFile();
+            File.Delete("VelnezoAlternativeTemplates.xml");
+            TemplateEditor.ChangeTransCollections(VelnezoDevices.VelneZo6);
+            TemplateEditor.LoadFromFile();
+            var user = new MeasureTestTemplate(VelnezoDevices.VelneZo6)
+            { Input = TransPhaseID.A, Output = TransPhaseID.C, TestType = TestTypeIndex.SHORT, IsUserTemplate = true };
+            user.Shorted.Add(TransPhaseID.a1);
+            user.Shorted.Add(TransPhaseID.b1);
+            TemplateEditor.GetTransTemplate("P3_W2_Dy1").Tests.Add(user);
+            TemplateEditor.SaveToFile();
 
-                TemplateEditor.ChangeTransCollections(VelnezoDevices.VelneZo6);
-                TemplateEditor.LoadFromFile();
+            TemplateEditor.ChangeTransCollections(VelnezoDevices.VelneZo6);
+            TemplateEditor.LoadFromFile();
 
-                var loaded = TemplateEditor.GetTransTemplate("P3_W2_Dy1").Tests.Last();
-                Assert.True(loaded.IsUserTemplate);
-                Assert.Equal(user.MeasureToString(TestNameTypeIndex.IEC_CIGRE), loaded.MeasureToString(TestNameTypeIndex.IEC_CIGRE));
-            }
-            finally
-            {
-                Directory.SetCurrentDirectory(old);
-            }
+            var loaded = TemplateEditor.GetTransTemplate("P3_W2_Dy1").Tests.Last();
+            Assert.True(loaded.IsUserTemplate);
+            Assert.Equal(user.MeasureToString(TestNameTypeIndex.IEC_CIGRE), loaded.MeasureToString(TestNameTypeIndex.IEC_CIGRE));
+            File.Delete("VelnezoAlternativeTemplates.xml");
         }
 
         [Fact]
