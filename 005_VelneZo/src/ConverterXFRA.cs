@@ -197,16 +197,16 @@ namespace VelneZo
             List<MeasurePoint> mpnts = new List<MeasurePoint>();
             for (int i = dataStr; i < rowString.Count; i++)
             {
-                string[] val = ((string)rowString[i]).Replace('.', ',').Split(new char[] { '\t', ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                string[] val = ((string)rowString[i]).Replace(',', '.').Split(new char[] { '\t', ' ' }, StringSplitOptions.RemoveEmptyEntries);
                 double a = 0;
                 double f = 0;
                 double p = 0;
 
                 if (val.Length == 3)
                 {
-                    f = Convert.ToDouble(val[0]);
-                    a = Convert.ToDouble(val[1]);
-                    p = Convert.ToDouble(val[2]);
+                    f = Convert.ToDouble(val[0], System.Globalization.CultureInfo.InvariantCulture);
+                    a = Convert.ToDouble(val[1], System.Globalization.CultureInfo.InvariantCulture);
+                    p = Convert.ToDouble(val[2], System.Globalization.CultureInfo.InvariantCulture);
                     // MeasurePoint takes amplitude first, so the file's frequency-amplitude order
                     // is swapped here. Impedance is not in the format and is set to 0.
                     mpnts.Add(new MeasurePoint(a, f, p, 0));
