@@ -33,6 +33,11 @@ namespace VelneZo.Tests.Analysis
                 Assert.Equal(DeformationType.SlightDeformation, bands[0].GetConclusion(2.2));
                 Assert.Equal("0.6 <= Rxy < 1", bands[1].SlightDeformation.Text);
                 Assert.Equal((20.0, 2e6, ""), (bands[3].MinFreq, bands[3].MaxFreq, bands[3].NormalWinding.Text));
+
+                File.WriteAllText(dir + @"\VelnezoFreqSettings.xml", "<VelnezoAppData><FreqSettings version=\"2\"/></VelnezoAppData>");
+                bands.Clear();
+                FreqSettingsEditor.LoadFromFile();
+                Assert.Equal(new[] { "LF", "MF", "HF" }, bands.Select(b => b.Abbreviation));
             }
             finally
             {
