@@ -7,7 +7,6 @@ using static VelneZo.DeformationType;
 
 namespace VelneZo.Tests.Analysis
 {
-    [Collection("Settings")]
     public class CorrelationAnalysisTests
     {
         static List<DataPoint> Curve(Func<double, double> y)

@@ -3,9 +3,11 @@ using System.Linq;
 using Xunit;
 using VelneZo.Properties;
 
+// Settings.Default and the analysis bands are process-wide, so no two tests may run at once.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace VelneZo.Tests.Analysis
 {
-    [Collection("Settings")]
     public class FreqSettingsTests
     {
         [Fact]
