@@ -1,0 +1,104 @@
+// Measurement jobs J13-J16 (start, poll, read, stop, repeat, download) through VelneZo6Device against the stand-in.
+using System;
+using System.Linq;
+using System.Threading;
+using VelneZo.Properties;
+using VelneZoDevice;
+using Xunit;
+
+namespace VelneZo.Tests.Device
+{
+    [Collection("Device")]
+    public class MeasurementTests : IDisposable
+    {
+        private readonly Instrument _device = new Instrument { PointMs = 1 };
+
+        public MeasurementTests()
+        {
+            _device.Start();
+            Environment.SetEnvironmentVariable("VELNEZO_DEVICE_PORT", _device.UsbPort.ToString());
+            Settings.Default.IPAddr = "127.0.0.1:" + _device.HttpPort;
+        }
+
+        public void Dispose() => _device.Stop();
+
+        private static VelneZo6Device Device(string connection)
+        {
+            Settings.Default.ConnectionType = connection;
+            return new VelneZo6Device(VelnezoDevices.VelneZo6);
+        }
+
+        // As MainWindow.ReadData: poll the state until the device reports the end, then read once more.
+        private static Velnezo6Measure ReadToEnd(VelnezoDevice device)
+        {
+            while (!device.MeasureIsFinished(false))
+            {
+                Assert.DoesNotContain("Error", device.ReadState());
+                Thread.Sleep(20);
+            }
+            return (Velnezo6Measure)device.ReadMeasure();
+        }
+
+        [Theory, InlineData("USB"), InlineData("HTTP")]
+        public void MeasurementRunsAtTheRequestedFrequencies(string connection)
+        {
+            var device = Device(connection);
+            Assert.True(device.StartMeasure(100, 100000, 10, 2, 0));
+            var measure = ReadToEnd(device);
+
+            Assert.Equal(31u, measure.header.CountPoint);
+            Assert.Equal(100000, measure.header.Command.FN);
+            Assert.All(Enumerable.Range(0, 31), i => Assert.Equal(100 * Math.Pow(10, i / 10.0), measure.data[i].Freq, 6));
+            Assert.Empty(device.GetListErrors());
+            VelnezoConsole.ConvertHeaderFromBytes(new Velnezo6Measure(), Utilities.GetBytes(measure.header));
+        }
+
+        [Fact]
+        public void StopEndsARunningMeasurement()
+        {
+            _device.PointMs = 50;
+            var device = Device("USB");
+            Assert.True(device.StartMeasure(20, 2000000, 100, 10, 0));
+            Thread.Sleep(300);
+            Assert.False(device.MeasureIsFinished(false));
+            device.StopMeasurement();
+            Assert.InRange(ReadToEnd(device).header.CountPoint, 1u, 100u);
+        }
+
+        [Fact]
+        public void StartWhileMeasuringGivesTheDeviceInMeasureMessage()
+        {
+            _device.PointMs = 50;
+            var device = Device("USB");
+            Assert.True(device.StartMeasure(20, 2000000, 100, 10, 0));
+            Assert.Contains(Resources.DeviceInMeasure, Assert.Throws<Exception>(() => device.StartMeasure(20, 2000000, 100, 10, 0)).Message);
+        }
+
+        [Fact]
+        public void RepeatRunsAgainWithTheStoredSettings()
+        {
+            var device = Device("USB");
+            Assert.True(device.StartMeasure(1000, 10000, 5, 1, 2));
+            var first = ReadToEnd(device);
+            Assert.True(device.RepeatMeasure());
+            var again = ReadToEnd(device);
+
+            Assert.NotEqual(first.header.DT, again.header.DT);
+            Assert.Equal(new[] { 10000, 6309.573, 3981.072, 2511.886, 1584.893, 1000 }, again.data.Take(6).Select(p => Math.Round(p.Freq, 3)));
+        }
+
+        [Fact]
+        public void DownloadOverHttpGivesTheLastMeasurementReadOverUsb()
+        {
+            var usb = Device("USB");
+            Assert.True(usb.StartMeasure(20, 2000, 20, 0.5, 0));
+            var measured = ReadToEnd(usb);
+            var downloaded = ReadToEnd(Device("HTTP"));
+
+            Assert.Equal(measured.header.DT, downloaded.header.DT);
+            Assert.Equal(measured.header.CountPoint, downloaded.header.CountPoint);
+            Assert.Equal(measured.data[7].Phase, downloaded.data[7].Phase, 9);
+            Assert.Equal(measured.data[7].Imp, downloaded.data[7].Imp, 9);
+        }
+    }
+}
