@@ -7,6 +7,9 @@ using Xunit;
 
 namespace VelneZo.Tests.Device
 {
+    [CollectionDefinition("Device", DisableParallelization = true)]
+    public class DeviceCollection { }
+
     [Collection("Device")]
     public class ConsoleTests : IDisposable
     {
