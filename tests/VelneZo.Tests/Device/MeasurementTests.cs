@@ -49,7 +49,8 @@ namespace VelneZo.Tests.Device
             Assert.Equal(31u, measure.header.CountPoint);
             Assert.Equal(100000, measure.header.Command.FN);
             Assert.All(Enumerable.Range(0, 31), i => Assert.Equal(100 * Math.Pow(10, i / 10.0), measure.data[i].Freq, 6));
-            Assert.Empty(device.GetListErrors());
+            _device.Errors = 0x0201;
+            Assert.Equal(new[] { Resources.DevErr_LoadingCalibr, Resources.DevErr_MeasConnect2 }, device.GetListErrors());
             VelnezoConsole.ConvertHeaderFromBytes(new Velnezo6Measure(), Utilities.GetBytes(measure.header));
         }
 
