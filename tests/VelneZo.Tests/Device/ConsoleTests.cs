@@ -22,7 +22,11 @@ namespace VelneZo.Tests.Device
             Settings.Default.IPAddr = "127.0.0.1:" + _device.HttpPort;
         }
 
-        public void Dispose() => _device.Stop();
+        public void Dispose()
+        {
+            _device.Stop();
+            Settings.Default.Reload();
+        }
 
         [Theory, InlineData("USB"), InlineData("HTTP")]
         public void StatusPollFindsTheDeviceAndItsBattery(string connection)
