@@ -1,6 +1,7 @@
 // Orders the tests of a transformer in the tree by the sort type chosen in MainWindow (missing from the first commit).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace VelneZo
 {
@@ -25,16 +26,15 @@ namespace VelneZo
         private static int ShemaIndex(TransTest test)
         {
             var tests = test.Owner?.TransType?.Tests;
-            int index = tests == null || test.TestTemplate == null ? -1 : tests.IndexOf(test.TestTemplate);
+            if (tests == null || test.TestTemplate == null)
+                return int.MaxValue;
+            string scheme = test.TestTemplate.MeasureToString(TestNameTypeIndex.IEC_CIGRE);
+            int index = tests.ToList().FindIndex(t => t.MeasureToString(TestNameTypeIndex.IEC_CIGRE) == scheme);
             return index < 0 ? int.MaxValue : index;
         }
     }
 
-    public class DeviceTestsComparator : IComparer<TransTest>
+    public class DeviceTestsComparator
     {
-        public int Compare(TransTest x, TransTest y)
-        {
-            return (x.TestTemplate?.DeviceType ?? 0).CompareTo(y.TestTemplate?.DeviceType ?? 0);
-        }
     }
 }
