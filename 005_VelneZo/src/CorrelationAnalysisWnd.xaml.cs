@@ -8,37 +8,6 @@ using VelneZo.Properties;
 namespace VelneZo
 {
     /// <summary>
-    /// Row-level rule run by the settings grid on the updated values; it rejects a band whose lower
-    /// frequency exceeds its upper one, or any criterion whose bounds are both set and not strictly
-    /// increasing.
-    /// </summary>
-    public class FrSettingsValidationRule : System.Windows.Controls.ValidationRule
-    {
-        public override ValidationResult Validate(object value, System.Globalization.CultureInfo cultureInfo)
-        {
-            // The grid passes its BindingGroup, and the edited row object is its first item.
-            FrequencySettings frS_Old = (value as BindingGroup).Items[0] as FrequencySettings;
-            
-            if (frS_Old.MinFreq > frS_Old.MaxFreq)
-            {
-                return new ValidationResult(false, Resources.W_CmpMinMax);
-            }
-            
-            foreach (InterpretationCriteria entry in frS_Old.Criterias)
-            {
-                // A null bound means open-ended, so a criterion with only one bound always passes.
-                if (entry.MinValue != null && entry.MaxValue != null 
-                                           && entry.MinValue >= entry.MaxValue)
-                {
-                    return new ValidationResult(false, Resources.W_CmpMinMax);
-                }
-            }
-            
-            return ValidationResult.ValidResult;
-        }
-    }
-    
-    /// <summary>
     /// Interaction logic for CorrelationAnalysisWnd.xaml
     /// </summary>
     public partial class CorrelationAnalysisWnd : Window

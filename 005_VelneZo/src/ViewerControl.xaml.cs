@@ -1,7 +1,5 @@
 using JalvaRel.IO;
 using WeltaRel;
-using ModbusWorks;
-using Odyssey.TemplateParser;
 using OxyPlot;
 using OxyPlot.Series;
 using OxyPlot.Wpf;
@@ -14,7 +12,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using System.Data.OleDb;
 using OxyPlot.Annotations;
 using VelneZo.Properties;
 using Microsoft.Win32;
