@@ -318,7 +318,7 @@ namespace VelneZo
                         // если точек с такой частотой по сигналу 1 нет, то найдем для этой частоты значение амплитуды 
                         // по сигналу 1 линейной интерполяцией
                         double Y = (signal1[pos].Y - signal1[pos - 1].Y) * (point.X - signal1[pos - 1].X) / (signal1[pos].X - signal1[pos - 1].X) + signal1[pos - 1].Y;
-                        pnts.Add(new DataPoint(point.X, point.Y - Y));
+                        pnts.Add(new DataPoint(point.X, Y - point.Y));
                     }
                 }
             }

@@ -7,13 +7,7 @@ namespace OxyPlot.Wpf
 {
     public class PlotView : ContentControl
     {
-        private readonly Canvas canvas = new Canvas { ClipToBounds = true, Background = Brushes.White };
         private PlotModel model;
-
-        public PlotView()
-        {
-            Content = canvas;
-        }
 
         public PlotModel Model
         {
@@ -30,7 +24,7 @@ namespace OxyPlot.Wpf
         {
             if (model == null) return;
             ((IPlotModel)model).Update(updateData);
-            Render();
+            if (ActualWidth > 0 && ActualHeight > 0) Render();
         }
 
         public void ResetAllAxes()
@@ -42,14 +36,14 @@ namespace OxyPlot.Wpf
         protected override void OnRenderSizeChanged(SizeChangedInfo sizeInfo)
         {
             base.OnRenderSizeChanged(sizeInfo);
-            Render();
+            if (model != null) Render();
         }
 
         private void Render()
         {
-            canvas.Children.Clear();
-            if (model == null || ActualWidth <= 0 || ActualHeight <= 0) return;
+            var canvas = new Canvas { ClipToBounds = true, Background = Brushes.White };
             ((IPlotModel)model).Render(new CanvasRenderContext(canvas), new OxyRect(0, 0, ActualWidth, ActualHeight));
+            Content = canvas;
         }
     }
 }

@@ -1,7 +1,12 @@
+// Charts J17, J18 and the report's PNG through ChartFunctions on a PlotView, as ChartControl drives them.
+using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using OxyPlot;
 using OxyPlot.Axes;
 using OxyPlot.Series;
+using OxyPlot.Wpf;
 using SkiaSharp;
 using Xunit;
 
@@ -9,36 +14,72 @@ namespace VelneZo.Tests.Charts
 {
     public class ChartTests
     {
-        [Fact]
-        public void LogCheckboxTurnsAxisLogarithmicOnce()
+        static Measurement Sfra(params (double freq, double gain)[] points)
         {
-            var axis = new ChartAxis { Type = ChartAxis.AxisType.X, Title = "Freq", Unit = "Hz" };
-            int changed = 0;
-            axis.AxisChanged += (s, e) => changed++;
-            Assert.IsType<LinearAxis>(axis.Get());
-            axis.IsLog = true;
-            axis.IsLog = true;
-            Assert.Equal(1, changed);
-            var log = Assert.IsType<LogarithmicAxis>(axis.Get());
-            Assert.Equal((AxisPosition.Bottom, "Hz"), (log.Position, log.Unit));
-            Assert.Equal(AxisPosition.Left, new ChartAxis { Type = ChartAxis.AxisType.Y }.Get().Position);
+            var data = new Velnezo6Measure();
+            data.header.CountPoint = (uint)points.Length;
+            for (int i = 0; i < points.Length; i++)
+                data.data[i] = new Velnezo6Value { Freq = points[i].freq, Re = new[] { 1.0, points[i].gain }, Im = new[] { 0.0, 0.0 } };
+            return new Measurement(DateTime.Now, DataType.VelneZo6, data) { Owner = new TransTest() };
+        }
+
+        static ChartView View(bool logX) => new ChartView
+        {
+            Title = "Magnitude",
+            AxisX = new ChartAxis { Type = ChartAxis.AxisType.X, IsLog = logX },
+            AxisY = new ChartAxis { Type = ChartAxis.AxisType.Y }
+        };
+
+        [Fact]
+        public void MeasurementsArePlottedWithTheirPointsOnTheAxesAsked()
+        {
+            var view = View(true);
+            var chart = new PlotView();
+            chart.SetUp(view);
+            view.AxisX.AxisChanged += (s, e) => chart.ChangeAxes(view);
+            var m1 = Sfra((100, 1), (1000, 0.1), (10000, 0.01));
+            var m2 = Sfra((200, 0.5), (2000, 0.05));
+            chart.AddAFData(m1, false);
+            chart.AddAFData(m2, false);
+            chart.RecalcAxes();
+
+            var series = chart.GetSignalSeries().Cast<LineSeries>().ToList();
+            Assert.Equal(new[] { m1.Name, m2.Name }, series.Select(s => s.Title));
+            Assert.Equal(new[] { (100.0, 0.0), (1000, -20), (10000, -40) }, series[0].Points.Select(p => (p.X, Math.Round(p.Y, 9))));
+            Assert.Equal(2, series[1].Points.Count);
+            Axis x = Assert.IsType<LogarithmicAxis>(chart.Model.Axes.Single(a => a.Position == AxisPosition.Bottom));
+            Assert.Equal((95.0, 10500.0), (x.Minimum, x.Maximum));
+
+            view.AxisX.IsLog = false;
+            x = (Axis)Assert.IsType<LinearAxis>(chart.Model.Axes.Single(a => a.Position == AxisPosition.Bottom));
+            Assert.Equal((1.0, 10099.0), (x.Minimum, x.Maximum));
+        }
+
+        [Fact]
+        public void DifferenceIsSignalOneLessSignalTwoOnBothGrids()
+        {
+            var chart = new PlotView();
+            chart.SetUp(View(false));
+            chart.AddDifference(
+                new List<DataPoint> { new DataPoint(10, 0), new DataPoint(20, 10), new DataPoint(30, 20) },
+                new List<DataPoint> { new DataPoint(15, 5), new DataPoint(25, 5), new DataPoint(35, 5) });
+
+            var dif = (LineSeries)chart.GetSignalSeries().Single();
+            Assert.Equal(new[] { (15.0, 0.0), (20, 5), (25, 10), (30, 15) }, dif.Points.Select(p => (p.X, p.Y)));
         }
 
         [Fact]
         public void ChartExportsToPngImage()
         {
-            var view = new ChartView { Title = "Magnitude", AxisX = new ChartAxis { Type = ChartAxis.AxisType.X, IsLog = true }, AxisY = new ChartAxis { Type = ChartAxis.AxisType.Y } };
-            var model = new PlotModel { Title = view.Title };
-            model.Axes.Add(view.AxisY.Get());
-            model.Axes.Add(view.AxisX.Get());
-            var series = new LineSeries();
-            series.Points.AddRange(new[] { new DataPoint(20, -30), new DataPoint(2000, -10), new DataPoint(2e6, -45) });
-            model.Series.Add(series);
+            var chart = new PlotView();
+            chart.SetUp(View(true));
+            chart.AddAFData(Sfra((20, 1), (2000, 0.3), (2e6, 0.01)), true);
             string path = Path.Combine(Path.GetTempPath(), "velnezo-chart.png");
             using (var file = File.Create(path))
-                new OxyPlot.Wpf.PngExporter().Export(model, file);
+                new PngExporter().Export(chart.ActualModel, file);
+
             byte[] png = File.ReadAllBytes(path);
-            Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, png[..4]);
+            Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, png.Take(4));
             using var bitmap = SKBitmap.Decode(png);
             Assert.True(bitmap.Width > 0 && bitmap.Height > 0);
         }

@@ -7,6 +7,8 @@ namespace System.Windows
 
     public static class MessageBox
     {
+        public static MessageBoxResult Show(string messageBoxText) => Show(messageBoxText, "", MessageBoxButton.OK, MessageBoxImage.None);
+
         public static MessageBoxResult Show(string messageBoxText, string caption, MessageBoxButton button, MessageBoxImage icon)
         {
             Console.Error.WriteLine(caption + ": " + messageBoxText);
