@@ -1,13 +1,6 @@
-// Test stand-in for WPF's PresentationCore (absent on Linux): the colour types ChartFunctions builds its band palette from.
+// Test stand-in for WPF's PresentationCore (absent on Linux): the named colours ChartFunctions builds its band palette from (none here).
 namespace System.Windows.Media
 {
-    public struct Color
-    {
-        public byte R { get; set; }
-        public byte G { get; set; }
-        public byte B { get; set; }
-    }
-
     public static class Colors
     {
     }
