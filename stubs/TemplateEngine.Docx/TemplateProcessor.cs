@@ -192,6 +192,7 @@ namespace TemplateEngine.Docx
             using (var stream = new MemoryStream(data))
                 part.FeedData(stream);
             blip.Embed = main.GetIdOfPart(part);
+            drawing.Descendants<DW.DocProperties>().First().Id = (uint)(1000 + _filled.Count);
             if (data.Length > 24 && data[1] == (byte)'P')
             {
                 // A PNG keeps the template's width and takes the height its own proportions give.
