@@ -44,6 +44,16 @@ namespace VelneZo
         KeepWithNext,
     }
 
+    public class ReportElement
+    {
+        public ReportElementType Type { get; set; }
+        public string Text { get; set; }
+        public int FontSize { get; set; } = 12;
+        public string FontColor { get; set; }
+
+        public ReportElement Clone() => (ReportElement)MemberwiseClone();
+    }
+
     interface IParent<T>
     {
         IEnumerable<T> GetChildren();
