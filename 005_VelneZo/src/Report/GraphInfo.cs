@@ -1,4 +1,3 @@
-using VelneZo.Class.GraphOxyPlot;
 using System.IO;
 
 namespace VelneZo.Report
