@@ -216,8 +216,8 @@ namespace VelneZo
                         Margin = new Thickness(PointsToPixels(5), 20, 0, 0),
                         FontSize = PointsToPixels(12),
                         Text = _text,
-                        VerticalAlignment = VerticalAlignment.Top,
-                        HorizontalAlignment = HorizontalAlignment.Left,
+                        VerticalAlignment = System.Windows.VerticalAlignment.Top,
+                        HorizontalAlignment = System.Windows.HorizontalAlignment.Left,
                         TextAlignment = System.Windows.TextAlignment.Left,
                         TextWrapping = TextWrapping.Wrap
                     };
@@ -238,7 +238,7 @@ namespace VelneZo
             var eli = new Ellipse
             {
                 Margin = new Thickness(5, 5, 0, 0),
-                VerticalAlignment = VerticalAlignment.Top,
+                VerticalAlignment = System.Windows.VerticalAlignment.Top,
                 Stroke = Brushes.Black,
                 Fill = brush,
                 StrokeThickness = 1.0,
@@ -251,8 +251,8 @@ namespace VelneZo
                 Margin = new Thickness(PointsToPixels(5), 0, 0, 0),
                 FontSize = PointsToPixels(12),
                 Text = text,
-                VerticalAlignment = VerticalAlignment.Top,
-                HorizontalAlignment = HorizontalAlignment.Left,
+                VerticalAlignment = System.Windows.VerticalAlignment.Top,
+                HorizontalAlignment = System.Windows.HorizontalAlignment.Left,
                 TextAlignment = System.Windows.TextAlignment.Left,
                 TextWrapping = TextWrapping.Wrap
             };

@@ -39,7 +39,7 @@ namespace VelneZo
             var eli = new Ellipse
             {
                 Margin = new Thickness(5, 5, 0, 0),
-                VerticalAlignment = VerticalAlignment.Top,
+                VerticalAlignment = System.Windows.VerticalAlignment.Top,
                 Stroke = Brushes.Black,
                 Fill = brush,
                 StrokeThickness = 1.0,
@@ -53,8 +53,8 @@ namespace VelneZo
                 FontSize = PrintLayout.PointsToPixels(fontSize),
                 FontFamily = fontFamily,
                 Text = text,
-                VerticalAlignment = VerticalAlignment.Top,
-                HorizontalAlignment = HorizontalAlignment.Left,
+                VerticalAlignment = System.Windows.VerticalAlignment.Top,
+                HorizontalAlignment = System.Windows.HorizontalAlignment.Left,
                 TextAlignment = System.Windows.TextAlignment.Left,
                 TextWrapping = TextWrapping.Wrap
             };
