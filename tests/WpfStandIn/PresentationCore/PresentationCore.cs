@@ -1,0 +1,45 @@
+// Test stand-in for WPF's PresentationCore (absent on Linux): the text and colour types the report writer reads.
+namespace System.Windows
+{
+    public class UIElement { }
+
+    public enum TextAlignment { Left, Right, Center, Justify }
+
+    public struct FontWeight
+    {
+        internal int Weight;
+        public static bool operator ==(FontWeight left, FontWeight right) => left.Weight == right.Weight;
+        public static bool operator !=(FontWeight left, FontWeight right) => left.Weight != right.Weight;
+        public override bool Equals(object o) => o is FontWeight w && w == this;
+        public override int GetHashCode() => Weight;
+    }
+
+    public static class FontWeights
+    {
+        public static FontWeight Normal => new FontWeight { Weight = 400 };
+        public static FontWeight Bold => new FontWeight { Weight = 700 };
+    }
+}
+
+namespace System.Windows.Media
+{
+    public struct Color
+    {
+        public byte A { get; set; }
+        public byte R { get; set; }
+        public byte G { get; set; }
+        public byte B { get; set; }
+    }
+
+    public abstract class Brush { }
+
+    public sealed class SolidColorBrush : Brush
+    {
+        public Color Color { get; set; }
+    }
+
+    public static class Brushes
+    {
+        public static SolidColorBrush Black => new SolidColorBrush { Color = new Color { A = 255 } };
+    }
+}

@@ -1,0 +1,18 @@
+// Test stand-in for WPF's System.Windows.Thickness (PresentationFramework), as the report page layout uses it.
+namespace System.Windows
+{
+    public struct Thickness
+    {
+        public Thickness(double left, double top, double right, double bottom)
+        {
+            Left = left;
+            Top = top;
+            Right = right;
+            Bottom = bottom;
+        }
+        public double Left { get; set; }
+        public double Top { get; set; }
+        public double Right { get; set; }
+        public double Bottom { get; set; }
+    }
+}
