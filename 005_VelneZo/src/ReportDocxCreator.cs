@@ -19,6 +19,7 @@ using System.Text.RegularExpressions;
 using OxyPlot.Axes;
 using System.Windows.Data;
 using System.Globalization;
+using FontWeights = System.Windows.FontWeights;
 
 namespace VelneZo
 {

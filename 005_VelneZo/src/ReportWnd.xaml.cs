@@ -12,6 +12,7 @@ using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using VelneZo.Properties;
 using netExtensionLib.net4.Wpf;
+using JalvaRel.FileHelper;
 using Microsoft.Win32;
 using PdfSharp.Pdf;
 using PdfSharp.Xps;
