@@ -1,7 +1,3 @@
-using VelneZo.Protocols.era300;
-using VelneZo.Protocols.RFID;
-using VelneZo.Protocols.RLC.RLC_CH1;
-using VelneZo.Protocols.RLC.RLC_IRv6;
 using VelneZo.Properties;
 using System;
 using System.Collections.Generic;
