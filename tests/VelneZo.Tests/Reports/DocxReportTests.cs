@@ -12,12 +12,12 @@ namespace VelneZo.Tests.Reports
         [Fact]
         public void WordReportHoldsTheTableRows()
         {
-            string old = Directory.GetCurrentDirectory();
-            Directory.SetCurrentDirectory(Directory.CreateTempSubdirectory().FullName);
+            // The header logo path is Windows-relative; on Linux it is one file name in the working folder.
+            const string logo = "..\\..\\Images\\LogoHeader.jpg";
+            string file = Path.Combine(Directory.CreateTempSubdirectory().FullName, "report.docx");
+            File.WriteAllBytes(logo, new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
             try
             {
-                // The header logo path is Windows-relative; on Linux it is one file name in the working folder.
-                File.WriteAllBytes("..\\..\\Images\\LogoHeader.jpg", new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
                 var table = new DataTable();
                 table.Columns.Add(new DataColumnExt("No.", 1));
                 table.Columns.Add(new DataColumnExt("Name", 2));
@@ -25,13 +25,13 @@ namespace VelneZo.Tests.Reports
                 table.Rows.Add("1", "A-a", "0.9876");
                 table.Rows.Add("2", "B-b", "1.2345");
 
-                using (var creator = new DocXReportCreator("report.docx", PrintLayout.A4_1))
+                using (var creator = new DocXReportCreator(file, PrintLayout.A4_1))
                 {
                     creator.AddDataTable(table, "Times New Roman", 12, true);
                     creator.Save();
                 }
 
-                using var doc = WordprocessingDocument.Open("report.docx", false);
+                using var doc = WordprocessingDocument.Open(file, false);
                 var rows = doc.MainDocumentPart.Document.Body.Descendants<TableRow>()
                     .Select(r => string.Join("|", r.Elements<TableCell>().Select(c => c.InnerText))).ToArray();
                 Assert.Equal(new[] { "No.|Name|LF", "1|A-a|0.9876", "2|B-b|1.2345" }, rows);
@@ -39,7 +39,7 @@ namespace VelneZo.Tests.Reports
             }
             finally
             {
-                Directory.SetCurrentDirectory(old);
+                File.Delete(logo);
             }
         }
     }
