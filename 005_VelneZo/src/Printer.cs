@@ -79,10 +79,9 @@ namespace VelneZo
                 table.RowGroups.Add(group);
                 for (int i = 0; i < dataGrid.Items.Count; i++)
                 {
-                    // Every item must be a DataRowView, or the cast throws. Cells follow the
-                    // DataRow's ItemArray order, so headers and values line up only when the grid
-                    // shows every table column in table order.
-                    System.Data.DataRowView rowSelected = (System.Data.DataRowView)dataGrid.Items.GetItemAt(i);
+                    // Cells take each grid column's bound value, so rows of any item type line up
+                    // with the headers.
+                    object rowSelected = dataGrid.Items.GetItemAt(i);
                     table.BorderBrush = System.Windows.Media.Brushes.Gray;
                     table.BorderThickness = new System.Windows.Thickness(1, 1, 0, 0);
                     table.FontStyle = dataGrid.FontStyle;
@@ -90,10 +89,9 @@ namespace VelneZo
                     table.FontSize = 13;
                     group = new TableRowGroup();
                     row1 = new TableRow();
-                    for (int k = 0; k < rowSelected.Row.ItemArray.Count(); k++)
+                    for (int k = 0; k < dataGrid.Columns.Count; k++)
                     {
-                        // A DBNull value prints as an empty cell.
-                        row1.Cells.Add(new TableCell(new Paragraph(new Run(rowSelected.Row.ItemArray[k].ToString()))));
+                        row1.Cells.Add(new TableCell(new Paragraph(new Run(dataGrid.Columns[k].OnCopyingCellClipboardContent(rowSelected)?.ToString()))));
                         row1.Cells[k].ColumnSpan = 4;
                         row1.Cells[k].Padding = new System.Windows.Thickness(4);
                         row1.Cells[k].BorderBrush = System.Windows.Media.Brushes.DarkGray;
