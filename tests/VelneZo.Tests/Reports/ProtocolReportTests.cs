@@ -45,5 +45,26 @@ namespace VelneZo.Tests.Reports
             Assert.Equal("9", body.Descendants<TableRow>().First(r => r.InnerText.StartsWith(Properties.Resources.R_TapPosition)).Elements<TableCell>().Last().InnerText);
             Assert.Contains(doc.MainDocumentPart.ImageParts, p => { using var s = new MemoryStream(); p.GetStream().CopyTo(s); return s.ToArray().SequenceEqual(png.ToArray()); });
         }
+
+        [Fact]
+        public void LfProtocolHasAHumidityRowPerChannelNotGrounded()
+        {
+            var test = new TransTest { Owner = new Transformer { Name = "T-7", TransType = new TransTemplate(TransTypeIndex.P3_W2_Dy1, "Dy1", "none.png") } };
+            var header = new Velnezo7Header { Tenv = 21.5f, Hm = 1.75f };
+            header.Command.Options = (uint)MeasureOption.Channel_2_Grounded;
+            var m = new Measurement(new DateTime(2024, 5, 2, 9, 0, 0), DataType.VelneZo7, new Velnezo7Measure { header = header }) { Owner = test };
+            string path = Path.Combine(Directory.CreateTempSubdirectory().FullName, "report.docx");
+            File.Copy(Path.Combine(AppContext.BaseDirectory, "Report", "Report Velnezo-LF.docx"), path);
+
+            Assert.True(FastReport.CreateReportLF(new List<Measurement> { m }, path, new List<GraphInfo>()));
+
+            using var doc = WordprocessingDocument.Open(path, false);
+            var body = doc.MainDocumentPart.Document.Body;
+            foreach (var value in new[] { "T-7", m.Name, "21.5", "1.75" })
+                Assert.Contains(value, body.InnerText);
+            Assert.DoesNotContain("##", body.InnerText);
+            var hmRows = body.Descendants<TableRow>().SkipWhile(r => !r.InnerText.StartsWith(Properties.Resources.R_ChNum)).ToList();
+            Assert.Equal(new[] { Properties.Resources.R_ChNum, "1" }, hmRows.Select(r => r.Elements<TableCell>().First().InnerText));
+        }
     }
 }
