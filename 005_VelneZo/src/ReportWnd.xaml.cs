@@ -221,7 +221,7 @@ namespace VelneZo
                 func(fileName);
                 // Cleanup runs in the background alongside opening the file.
                 Task.Factory.StartNew(ClearTempFile, fileName);
-                Process.Start(fileName);
+                Process.Start(new ProcessStartInfo(fileName) { UseShellExecute = true });
             }
             catch (Exception exception)
             {

@@ -54,6 +54,7 @@ namespace PdfSharp.Xps
         {
             _pdf = pdf;
             _xps = xps.GetDocument();
+            PdfSharp.Fonts.GlobalFontSettings.UseWindowsFontsUnderWindows = true;
         }
 
         // XPS measures in 1/96 inch, PDF in points.
