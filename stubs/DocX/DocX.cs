@@ -10,10 +10,10 @@ using W = DocumentFormat.OpenXml.Wordprocessing;
 namespace Novacode
 {
     public enum Alignment { left, center, right, both }
-    public enum AutoFit { Contents, ColumnWidth }
+    public enum AutoFit { ColumnWidth }
     public enum TableDesign { None, TableGrid }
     public enum PageNumberFormat { normal }
-    public enum VerticalAlignment { Top, Center, Bottom }
+    public enum VerticalAlignment { Center }
 
     public class Font
     {
@@ -248,7 +248,7 @@ namespace Novacode
 
         public AutoFit AutoFit
         {
-            set => Props.TableLayout = new W.TableLayout { Type = value == AutoFit.ColumnWidth ? W.TableLayoutValues.Fixed : W.TableLayoutValues.Autofit };
+            set => Props.TableLayout = new W.TableLayout { Type = W.TableLayoutValues.Fixed };
         }
 
         public TableDesign Design
@@ -325,7 +325,7 @@ namespace Novacode
 
         public VerticalAlignment VerticalAlignment
         {
-            set => _xml.TableCellProperties.TableCellVerticalAlignment = new W.TableCellVerticalAlignment { Val = value == VerticalAlignment.Center ? W.TableVerticalAlignmentValues.Center : value == VerticalAlignment.Bottom ? W.TableVerticalAlignmentValues.Bottom : W.TableVerticalAlignmentValues.Top };
+            set => _xml.TableCellProperties.TableCellVerticalAlignment = new W.TableCellVerticalAlignment { Val = W.TableVerticalAlignmentValues.Center };
         }
     }
 }
