@@ -1,40 +1,43 @@
-using System.Data;
+using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Wordprocessing;
+using OxyPlot;
 using Xunit;
 
 namespace VelneZo.Tests.Reports
 {
+    [Collection("Settings")]
     public class DocxReportTests
     {
         [Fact]
-        public void WordReportHoldsTheTableRows()
+        public void WordReportHoldsTheAnalysisTableRows()
         {
+            CorrelationAnalysis.DefaultFreqSettings();
+            var curve = Enumerable.Range(0, 60).Select(i => new DataPoint(2000 * Math.Pow(1.11, i), Math.Sin(i))).ToList();
+            var results = CorrelationAnalysis.Run(new List<AnalyzedSignal> { new AnalyzedSignal { Name = "A", Data = curve }, new AnalyzedSignal { Name = "B", Data = curve } });
             // The header logo path is Windows-relative; on Linux it is one file name in the working folder.
             const string logo = "..\\..\\Images\\LogoHeader.jpg";
             string file = Path.Combine(Directory.CreateTempSubdirectory().FullName, "report.docx");
             File.WriteAllBytes(logo, new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
             try
             {
-                var table = new DataTable();
-                table.Columns.Add(new DataColumnExt("No.", 1));
-                table.Columns.Add(new DataColumnExt("Name", 2));
-                table.Columns.Add(new DataColumnExt("LF", 1));
-                table.Rows.Add("1", "A-a", "0.9876");
-                table.Rows.Add("2", "B-b", "1.2345");
-
                 using (var creator = new DocXReportCreator(file, PrintLayout.A4_1))
                 {
-                    creator.AddDataTable(table, "Times New Roman", 12, true);
+                    // The analysis report's table, as ReportCreator.CreateReportDlAnalysis adds it after the chart.
+                    typeof(ReportCreator).GetMethod("AddAnalysisTable", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { creator, results });
                     creator.Save();
                 }
 
                 using var doc = WordprocessingDocument.Open(file, false);
-                var rows = doc.MainDocumentPart.Document.Body.Descendants<TableRow>()
-                    .Select(r => string.Join("|", r.Elements<TableCell>().Select(c => c.InnerText))).ToArray();
-                Assert.Equal(new[] { "No.|Name|LF", "1|A-a|0.9876", "2|B-b|1.2345" }, rows);
+                var rows = doc.MainDocumentPart.Document.Body.Descendants<TableRow>().Select(r => r.Elements<TableCell>().ToList()).ToList();
+                Assert.Equal(new[] { Properties.Resources.AnalysisId, Properties.Resources.Name, "LF", "MF", "HF", Properties.Resources.Conclusion }, rows[0].Select(c => c.InnerText));
+                var r = results.Single();
+                Assert.Equal(new[] { r.Id, r.Name }.Concat(r.Results.Select(b => b.Value?.ToString("N4"))).Append(Properties.Resources.DeformationNotDetected), rows[1].Select(c => c.InnerText));
+                Assert.Equal("00FF00", rows[1].Last().TableCellProperties.Shading.Fill.Value);
                 Assert.Contains("PAGE", doc.MainDocumentPart.FooterParts.Single().Footer.OuterXml);
             }
             finally

@@ -38,6 +38,15 @@ namespace System.Windows.Media
         public Color Color { get; set; }
     }
 
+    public static class Colors
+    {
+        public static Color Red => new Color { A = 255, R = 255 };
+        public static Color Orange => new Color { A = 255, R = 255, G = 165 };
+        public static Color Yellow => new Color { A = 255, R = 255, G = 255 };
+        public static Color Lime => new Color { A = 255, G = 255 };
+        public static Color Transparent => new Color { R = 255, G = 255, B = 255 };
+    }
+
     public static class Brushes
     {
         public static SolidColorBrush Black => new SolidColorBrush { Color = new Color { A = 255 } };
