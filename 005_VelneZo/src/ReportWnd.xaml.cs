@@ -12,6 +12,7 @@ using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using VelneZo.Properties;
 using netExtensionLib.net4.Wpf;
+using JalvaRel.FileHelper;
 using Microsoft.Win32;
 using PdfSharp.Pdf;
 using PdfSharp.Xps;
@@ -220,7 +221,7 @@ namespace VelneZo
                 func(fileName);
                 // Cleanup runs in the background alongside opening the file.
                 Task.Factory.StartNew(ClearTempFile, fileName);
-                Process.Start(fileName);
+                Process.Start(new ProcessStartInfo(fileName) { UseShellExecute = true });
             }
             catch (Exception exception)
             {
