@@ -1,8 +1,10 @@
-// Charts J17, J18 and the report's PNG through ChartFunctions on a PlotView, as ChartControl drives them.
+// Charts J17, J18, J22 and the report's PNG through ChartFunctions on a PlotView, as ChartControl drives them.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using OxyPlot;
 using OxyPlot.Axes;
 using OxyPlot.Series;
@@ -66,6 +68,16 @@ namespace VelneZo.Tests.Charts
 
             var dif = (LineSeries)chart.GetSignalSeries().Single();
             Assert.Equal(new[] { (15.0, 0.0), (20, 5), (25, 10), (30, 15) }, dif.Points.Select(p => (p.X, p.Y)));
+        }
+
+        [Fact]
+        public void CopiedPointsAreTheCurvesFrequencyAndAmplitude()
+        {
+            var m = Sfra((100, 1), (1000, 0.1));
+            object charts = RuntimeHelpers.GetUninitializedObject(typeof(ChartControl));
+            var parse = typeof(ChartControl).GetMethod("ParseMeasureToStr", BindingFlags.NonPublic | BindingFlags.Instance);
+            string nl = Environment.NewLine;
+            Assert.Equal($"{m.Name}:{nl}Point\tFreq\tAmpl{nl}1\t100\t0{nl}2\t1000\t-20{nl}", parse.Invoke(charts, new object[] { m }));
         }
 
         [Fact]

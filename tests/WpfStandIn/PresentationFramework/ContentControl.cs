@@ -1,4 +1,4 @@
-// Test stand-in for WPF's PresentationFramework (absent on Linux): the control base OxyPlot.Wpf's PlotView stands on; it is never laid out.
+// Test stand-in for WPF's PresentationFramework (absent on Linux): the control bases OxyPlot.Wpf's PlotView and the code-behind classes stand on; never laid out.
 namespace System.Windows
 {
     public class FrameworkElement
@@ -13,5 +13,17 @@ namespace System.Windows.Controls
     public class ContentControl : FrameworkElement
     {
         public object Content { get; set; }
+    }
+
+    public class UserControl : ContentControl
+    {
+    }
+}
+
+namespace System.Windows.Markup
+{
+    public interface IStyleConnector
+    {
+        void Connect(int connectionId, object target);
     }
 }
