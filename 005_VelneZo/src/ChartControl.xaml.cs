@@ -768,10 +768,9 @@ namespace VelneZo
 
         private void OnSignalChecked(object sender, RoutedEventArgs e) {
             try {
-                 // Uses the grid's selected row, not the row that owns the clicked box. When no
-                 // row is selected the index is -1 and the update is ignored. The catch also
-                 // covers a Source that is not a CheckBox.
-                 int index = dgSignals.SelectedIndex;
+                 // Uses the row that owns the clicked box. The catch also covers a Source that
+                 // is not a CheckBox.
+                 int index = ChartSignals.IndexOf((e.Source as CheckBox).DataContext as ChartSignal);
                  bool isSelected = (e.Source as CheckBox).IsChecked.GetValueOrDefault();
                  UpdChartSignalsVisability(index, isSelected);
             }
@@ -782,7 +781,7 @@ namespace VelneZo
             try {
                 // The index into the humidity grid is used as a series index. This matches the
                 // positional link made in BuildChartSignals.
-                int index = dgHumiditiesInfo.SelectedIndex;
+                int index = humidities.IndexOf((e.Source as CheckBox).DataContext as HumidityInfoCs);
                 bool isSelected = (e.Source as CheckBox).IsChecked.GetValueOrDefault();
                 UpdChartSignalsVisability(index, isSelected);
             }
