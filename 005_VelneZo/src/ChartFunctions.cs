@@ -123,6 +123,7 @@ namespace VelneZo
 
             switch (measurement.Type)
             {
+                case DataType.Import:
                 case DataType.VelneZo6:
                     measurement.GetSignal().ToList().ForEach(delegate (MeasurePoint point)
                     {
@@ -184,6 +185,7 @@ namespace VelneZo
             };
             switch (measurement.Type)
             {
+                case DataType.Import:
                 case DataType.VelneZo6:
                     measurement.GetSignal().ToList().ForEach(delegate (MeasurePoint point)
                     {
@@ -238,6 +240,7 @@ namespace VelneZo
             };
             switch (measurement.Type)
             {
+                case DataType.Import:
                 case DataType.VelneZo6:
                     measurement.GetSignal().ToList().ForEach(delegate (MeasurePoint point)
                     {

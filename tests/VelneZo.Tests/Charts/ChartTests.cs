@@ -40,7 +40,7 @@ namespace VelneZo.Tests.Charts
             chart.SetUp(view);
             view.AxisX.AxisChanged += (s, e) => chart.ChangeAxes(view);
             var m1 = Sfra((100, 1), (1000, 0.1), (10000, 0.01));
-            var m2 = Sfra((200, 0.5), (2000, 0.05));
+            var m2 = new Measurement(DateTime.Now, DataType.Import, new List<MeasurePoint> { new MeasurePoint(-6, 200, 0, 0), new MeasurePoint(-26, 2000, 0, 0) }) { Owner = new TransTest() };
             chart.AddAFData(m1, false);
             chart.AddAFData(m2, false);
             chart.RecalcAxes();
