@@ -27,8 +27,8 @@ namespace VelneZo
         {
             var m = (Velnezo7Measure)measure;
             int len = m.data[0].Lenght();
-            for (int i = 0; i < m.header.CountPoint; i++)
-                m.data[i] = Utilities.FromBytes<Velnezo7Value>(arr[(data_shift + i * len)..]);
+            for (int i = 0, at = data_shift; i < m.header.CountPoint; i++, at += len)
+                m.data[i] = Utilities.FromBytes<Velnezo7Value>(arr[at..(at + len)]);
         }
 
         public override (double, double, double) ApplyMultiplier(double startFr, double stopFr, double volt) =>
