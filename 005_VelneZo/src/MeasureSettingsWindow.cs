@@ -21,9 +21,10 @@ public partial class MeasureSettingsWindow : Window
     public ushort PD => Convert.ToUInt16(tbPD.Text);
     public double Voltage => Convert.ToDouble(tbVoltage.Text);
     //	Температура
-    public Single Tenv => Single.Parse(tbTenv.Text.Replace(".", ","));
+    public Single Tenv => Single.Parse(tbTenv.Text);
     //	Влажность
-    public Single Hm => Single.Parse(tbHm.Text.Replace(".", ","));
+    public Single Hm => Single.Parse(tbHm.Text);
+    public string Comment => tbComment.Text;
 
     //	Опции измерения
     public ushort Options
@@ -119,10 +120,6 @@ public partial class MeasureSettingsWindow : Window
 
             tbHm.Visibility = Visibility.Visible;
             tbTenv.Visibility = Visibility.Visible;
-
-            //	Влажность и температура при измерении
-            tbHm.Text = Properties.Settings.Default.StgHm.ToString();
-            tbTenv.Text = Properties.Settings.Default.StgTenv.ToString();
         }
         else
         {
@@ -145,6 +142,9 @@ public partial class MeasureSettingsWindow : Window
             tbHm.Visibility = Visibility.Hidden;
             tbTenv.Visibility = Visibility.Hidden;
         }
+        //	Влажность и температура при измерении
+        tbHm.Text = Properties.Settings.Default.StgHm.ToString();
+        tbTenv.Text = Properties.Settings.Default.StgTenv.ToString();
     }
 
     //	Проверка входных данных
@@ -210,8 +210,8 @@ public partial class MeasureSettingsWindow : Window
 
         try
         {
-            // Parsed only to check the format; the value is discarded. This check runs for every
-            // model, including the one where this box is hidden.
+            // Parsed only to check the format; the value is discarded. The box is filled for every
+            // model, including the one where it is hidden.
             Convert.ToDouble(tbTenv.Text);
         }
         catch

@@ -85,6 +85,7 @@ namespace VelneZo
                 TestTypes = protocol.TestTypes;
                 FillDataGrid();
             }
+            DataContext = this;
         }
 
         /// <summary>

@@ -22,8 +22,8 @@ namespace VelneZo.DataTree
         public HumidityInfo(HumidityInfoCs humidityInfo) : this()
         {
             // Each label keeps its caption from the XAML and has the value appended after it.
-            k_lbl.Content += $" {humidityInfo.dTg_dFreq}";
-            b_lbl.Content += $" {humidityInfo.b}";
+            k_lbl.Content += $" {humidityInfo.DTg_dFreq}";
+            b_lbl.Content += $" {humidityInfo.B}";
             // The frequency of the minimum tg is shown as a linear value and also as its log-scale
             // counterpart.
             freqTgMin_lbl.Content += $" {humidityInfo.FreqPoint.PLine.Freq} Hz (log: {humidityInfo.FreqPoint.PLog.Freq})";

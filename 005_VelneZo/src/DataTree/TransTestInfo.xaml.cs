@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Windows;
-using VelneZo.DataTree.Model;
 
 namespace VelneZo.DataTree
 {
@@ -20,6 +19,8 @@ namespace VelneZo.DataTree
         public float Hm { get; private set; }
 
         public bool IsDataValid { get; private set; }
+        public bool isMeasEdit;
+        public Measurement measurement;
 
         public TransTestInfo()
         {
@@ -36,6 +37,7 @@ namespace VelneZo.DataTree
             // Starts as valid; only an unrecognised measurement type clears it in the default
             // branch.
             IsDataValid = true;
+            this.measurement = measurement;
             switch (measurement.Type)
             {
                 case DataType.VelneZo6:                 

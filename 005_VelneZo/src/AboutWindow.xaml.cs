@@ -1,0 +1,14 @@
+// About box opened from Help > About (missing from the first commit).
+using System.Windows;
+
+namespace VelneZo
+{
+    public partial class AboutWindow : Window
+    {
+        public AboutWindow()
+        {
+            InitializeComponent();
+            tbVersion.Text = typeof(AboutWindow).Assembly.GetName().Version.ToString();
+        }
+    }
+}

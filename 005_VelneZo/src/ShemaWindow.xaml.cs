@@ -1,0 +1,15 @@
+// Shows the connection/type scheme picture enlarged (missing from the first commit).
+using System.Windows;
+using System.Windows.Media;
+
+namespace VelneZo
+{
+    public partial class ShemaWindow : Window
+    {
+        public ShemaWindow(ImageSource source)
+        {
+            InitializeComponent();
+            imShema.Source = source;
+        }
+    }
+}
