@@ -1,5 +1,3 @@
-using BelreTor_TransformatorSoftware.Resources.Scripts;
-using SettingsLib;
 using System;
 using System.Collections.ObjectModel;
 using System.IO;
