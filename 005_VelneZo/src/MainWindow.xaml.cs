@@ -19,16 +19,12 @@ using System.Windows.Markup;
 using System.Runtime.InteropServices;
 using System.IO;
 using JalvaRel.IO;
-using JalvaRel.Debug;
-using ModbusNet.Base;
-using ModbusNet.TagDefinition;
 using System.Threading;
 using JalvaRel.FileHelper;
 using System.Globalization;
 using System.Windows.Shell;
 using Microsoft.Win32;
 using CustomControls.WPF.Theme.Silver;
-using JalvaRel.IO.enums;
 
 namespace VelneZo
 {
