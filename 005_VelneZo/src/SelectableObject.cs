@@ -1,14 +1,32 @@
-// A check-list item wrapping one object, for the shorted/grounded terminal lists (missing from the first commit).
+// A check-list item: an object and whether it is selected (missing from the first commit).
+using System.ComponentModel;
+
 namespace VelneZo
 {
-    public class SelectableObject<T>
+    public class SelectableObject<T> : INotifyPropertyChanged
     {
-        public T ObjectData { get; }
-        public bool IsSelected { get; set; }
+        private bool m_IsSelected;
+
+        public T ObjectData { get; private set; }
+
+        public bool IsSelected
+        {
+            get { return m_IsSelected; }
+            set
+            {
+                if (m_IsSelected != value)
+                {
+                    m_IsSelected = value;
+                    PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("IsSelected"));
+                }
+            }
+        }
 
         public SelectableObject(T objectData)
         {
             ObjectData = objectData;
         }
+
+        public event PropertyChangedEventHandler PropertyChanged;
     }
 }
