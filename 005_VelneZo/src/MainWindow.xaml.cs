@@ -268,7 +268,7 @@ namespace VelneZo
 
 		private void RestartApp()
 		{
-			Process.Start(Application.ResourceAssembly.Location);
+			Process.Start(Environment.ProcessPath);
 			Application.Current.Shutdown();
 		}
 
