@@ -1616,10 +1616,9 @@ namespace VelneZo
 				}
 				else if(data is TransTest)
 				{
-					// The prompt depends on how many siblings are checked. With exactly one, the
+					// The prompt depends on how many siblings are checked. With one or none, the
 					// single-item prompt for the clicked node is used. Otherwise all checked
-					// siblings are deleted after confirmation; with none checked the prompt shows
-					// (0) and nothing is removed.
+					// siblings are deleted after confirmation.
 					int itemCount = 0;
 					var checkedTests = new List<TransTest>();
 					foreach(var td in ((TransTest)data).Owner.Members)
@@ -1630,7 +1629,7 @@ namespace VelneZo
 							checkedTests.Add(td);
 						}
 					}
-					if(itemCount == 1)
+					if(itemCount <= 1)
 					{
 						if(MessageBox.Show(Properties.Resources.Q_DeleteTest + " " + ((TransTest)data).Name, Title,
 							MessageBoxButton.OKCancel, MessageBoxImage.Question) == MessageBoxResult.OK)
@@ -1664,7 +1663,7 @@ namespace VelneZo
 							checkedMeasurements.Add(md);
 						}
 					}
-					if(itemCount == 1)
+					if(itemCount <= 1)
 					{
 						if(MessageBox.Show(Properties.Resources.Q_DeleteMeasure + " " + ((Measurement)data).Name, Title,
 						MessageBoxButton.OKCancel, MessageBoxImage.Question) == MessageBoxResult.OK)
