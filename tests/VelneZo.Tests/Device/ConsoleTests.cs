@@ -7,6 +7,9 @@ using Xunit;
 
 namespace VelneZo.Tests.Device
 {
+    [CollectionDefinition("Device", DisableParallelization = true)]
+    public class DeviceCollection { }
+
     [Collection("Device")]
     public class ConsoleTests : IDisposable
     {
@@ -19,7 +22,11 @@ namespace VelneZo.Tests.Device
             Settings.Default.IPAddr = "127.0.0.1:" + _device.HttpPort;
         }
 
-        public void Dispose() => _device.Stop();
+        public void Dispose()
+        {
+            _device.Stop();
+            Settings.Default.Reload();
+        }
 
         [Theory, InlineData("USB"), InlineData("HTTP")]
         public void StatusPollFindsTheDeviceAndItsBattery(string connection)
