@@ -1006,7 +1006,7 @@ namespace VelneZo
         }
 
         private void BtnPrint_Click(object sender, RoutedEventArgs e) {
-            Printer.PrintVisual(dgAnalyzer, "DL/T 911 - 2016 " + Properties.Resources.Analysis);
+            Printer.PrintDataGrid(dgAnalyzer, Properties.Resources.AnalysisResult);
         }
         private void BtnReport_Click(object sender, RoutedEventArgs e) {
 
