@@ -1005,7 +1005,7 @@ namespace VelneZo
         }
 
         private void BtnPrint_Click(object sender, RoutedEventArgs e) {
-          
+            Printer.PrintDataGrid(dgAnalyzer, Properties.Resources.AnalysisResult);
         }
         private void BtnReport_Click(object sender, RoutedEventArgs e) {
 
