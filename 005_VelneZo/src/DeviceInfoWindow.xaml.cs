@@ -78,6 +78,7 @@ namespace VelneZo
                 list.Add(Encoding.ASCII);
                 // If code page 1251 cannot be created, the list keeps only ASCII. The finally
                 // block binds whatever was added.
+                Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
                 list.Add(Encoding.GetEncoding(1251));
             }
             catch
