@@ -42,10 +42,10 @@ namespace VelneZo
         public int Lenght() => Marshal.SizeOf(typeof(Velnezo7Value));
 
         public double Rx1 => R[1];
-        public double Cx1 => C[1] * 1e9;
+        public double Cx1 => C[1];
         public double Tg1 => 100 / (2 * Math.PI * Freq * R[1] * C[1]);
         public double Rx2 => R[2];
-        public double Cx2 => C[2] * 1e9;
+        public double Cx2 => C[2];
         public double Tg2 => 100 / (2 * Math.PI * Freq * R[2] * C[2]);
     }
 
