@@ -1,5 +1,6 @@
 // Measurement jobs J13-J16 (start, poll, read, stop, repeat, download) through VelneZo6Device against the stand-in.
 using System;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using VelneZo.Properties;
@@ -43,19 +44,31 @@ namespace VelneZo.Tests.Device
             return (Velnezo6Measure)device.ReadMeasure();
         }
 
+        // As MainWindow.StartMeasureAsync and ReadData: the measurement is added to its test, filled while
+        // the device measures, saved as .msfr, and loads back with its points at the requested frequencies.
         [Theory, InlineData("USB"), InlineData("HTTP")]
-        public void MeasurementRunsAtTheRequestedFrequencies(string connection)
+        public void MeasurementIsSavedAsMsfrAtTheRequestedFrequencies(string connection)
         {
+            Settings.Default.WorkingDirectory = Path.Combine(Path.GetTempPath(), "velnezo-device");
+            var test = new TransTest { Folder = "test", Owner = new Transformer { Name = "T1" } };
             var device = Device(connection);
             Assert.True(device.StartMeasure(100, 100000, 10, 2, 0));
-            var measure = ReadToEnd(device);
+            var measurement = new Measurement(DateTime.Now, device.DataType);
+            TreeEditor.AddMeasure(test, measurement);
+            for (bool finished = false; !finished;)
+            {
+                finished = device.MeasureIsFinished(false);
+                var data = device.ReadMeasure(measurement);
+                if (data != null) measurement.UpdateData(data);
+            }
+            TreeEditor.SaveVelnezoMeasure(measurement);
+            var file = TreeEditor.TestPath(test) + "\\" + measurement.FileName;
+            var loaded = ConverterVelnezo6.ImportNew(file);
+            File.Delete(file);
 
-            Assert.Equal(31u, measure.header.CountPoint);
-            Assert.Equal(100000, measure.header.Command.FN);
-            Assert.All(Enumerable.Range(0, 31), i => Assert.Equal(100 * Math.Pow(10, i / 10.0), measure.data[i].Freq, 6));
+            Assert.Equal(Enumerable.Range(0, 31).Select(i => Math.Round(100 * Math.Pow(10, i / 10.0), 6)), loaded.GetSignal().Select(p => Math.Round(p.Freq, 6)));
             _device.Errors = 0x0201;
             Assert.Equal(new[] { Resources.DevErr_LoadingCalibr, Resources.DevErr_MeasConnect2 }, device.GetListErrors());
-            VelnezoConsole.ConvertHeaderFromBytes(new Velnezo6Measure(), Utilities.GetBytes(measure.header));
         }
 
         [Fact]
