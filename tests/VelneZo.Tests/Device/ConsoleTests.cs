@@ -10,13 +10,15 @@ namespace VelneZo.Tests.Device
     [CollectionDefinition("Device", DisableParallelization = true)]
     public class DeviceCollection { }
 
+    // Starts the stand-in on free loopback ports and points the program's settings at it.
     [Collection("Device")]
-    public class ConsoleTests : IDisposable
+    public abstract class StandInTests : IDisposable
     {
-        private readonly Instrument _device = new Instrument();
+        protected readonly Instrument _device;
 
-        public ConsoleTests()
+        protected StandInTests(int pointMs)
         {
+            _device = new Instrument { PointMs = pointMs };
             _device.Start();
             Environment.SetEnvironmentVariable("VELNEZO_DEVICE_PORT", _device.UsbPort.ToString());
             Settings.Default.IPAddr = "127.0.0.1:" + _device.HttpPort;
@@ -27,6 +29,11 @@ namespace VelneZo.Tests.Device
             _device.Stop();
             Settings.Default.Reload();
         }
+    }
+
+    public class ConsoleTests : StandInTests
+    {
+        public ConsoleTests() : base(20) { }
 
         [Theory, InlineData("USB"), InlineData("HTTP")]
         public void StatusPollFindsTheDeviceAndItsBattery(string connection)

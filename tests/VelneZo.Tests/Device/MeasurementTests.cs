@@ -9,23 +9,9 @@ using Xunit;
 
 namespace VelneZo.Tests.Device
 {
-    [Collection("Device")]
-    public class MeasurementTests : IDisposable
+    public class MeasurementTests : StandInTests
     {
-        private readonly Instrument _device = new Instrument { PointMs = 1 };
-
-        public MeasurementTests()
-        {
-            _device.Start();
-            Environment.SetEnvironmentVariable("VELNEZO_DEVICE_PORT", _device.UsbPort.ToString());
-            Settings.Default.IPAddr = "127.0.0.1:" + _device.HttpPort;
-        }
-
-        public void Dispose()
-        {
-            _device.Stop();
-            Settings.Default.Reload();
-        }
+        public MeasurementTests() : base(1) { }
 
         private static VelneZo6Device Device(string connection)
         {

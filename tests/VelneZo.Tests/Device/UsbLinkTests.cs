@@ -10,18 +10,9 @@ using Xunit;
 
 namespace VelneZo.Tests.Device
 {
-    [Collection("Device")]
-    public class UsbLinkTests : IDisposable
+    public class UsbLinkTests : StandInTests
     {
-        private readonly Instrument _device = new Instrument { PointMs = 0 };
-
-        public UsbLinkTests()
-        {
-            _device.Start();
-            Environment.SetEnvironmentVariable("VELNEZO_DEVICE_PORT", _device.UsbPort.ToString());
-        }
-
-        public void Dispose() => _device.Stop();
+        public UsbLinkTests() : base(0) { }
 
         private static ModbusMaster Connect() => ModbusSerialMaster.CreateRtu(new USBAdapter { ReadTimeout = 100 });
 
