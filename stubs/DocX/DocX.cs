@@ -1,5 +1,6 @@
 // Stands in for DocX (Novacode): writes a .docx with paragraphs, tables, pictures, fonts, alignment, header, footer and page numbers on DocumentFormat.OpenXml.
 using System;
+using System.Buffers.Binary;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -33,13 +34,12 @@ namespace Novacode
         public Headers Headers { get; private set; }
         public Footers Footers { get; private set; }
 
-        // Page sizes and margins are in points (twentieths in the file).
         public float PageWidth { get => Size.Width.Value / 20f; set => Size.Width = (uint)(value * 20); }
-        public float PageHeight { get => Size.Height.Value / 20f; set => Size.Height = (uint)(value * 20); }
+        public float PageHeight { set => Size.Height = (uint)(value * 20); }
         public float MarginLeft { get => Margin.Left.Value / 20f; set => Margin.Left = (uint)(value * 20); }
         public float MarginRight { get => Margin.Right.Value / 20f; set => Margin.Right = (uint)(value * 20); }
-        public float MarginTop { get => Margin.Top.Value / 20f; set => Margin.Top = (int)(value * 20); }
-        public float MarginBottom { get => Margin.Bottom.Value / 20f; set => Margin.Bottom = (int)(value * 20); }
+        public float MarginTop { set => Margin.Top = (int)(value * 20); }
+        public float MarginBottom { set => Margin.Bottom = (int)(value * 20); }
 
         private DocX(string fileName)
         {
@@ -132,10 +132,7 @@ namespace Novacode
         internal byte[] Data { get; }
         internal Image(byte[] data) { Data = data; }
 
-        // Sizes are in pixels; without them a PNG takes its own size.
-        public Picture CreatePicture() => Data.Length > 24 && Data[1] == (byte)'P'
-            ? CreatePicture((Data[20] << 24) | (Data[21] << 16) | (Data[22] << 8) | Data[23], (Data[16] << 24) | (Data[17] << 16) | (Data[18] << 8) | Data[19])
-            : CreatePicture(96, 96);
+        public Picture CreatePicture() => CreatePicture(BinaryPrimitives.ReadInt32BigEndian(Data.AsSpan(20)), BinaryPrimitives.ReadInt32BigEndian(Data.AsSpan(16)));
 
         public Picture CreatePicture(float height, float width) => new Picture(this, height, width);
     }
@@ -157,7 +154,6 @@ namespace Novacode
 
         private W.ParagraphProperties Props => Xml.ParagraphProperties ?? Xml.PrependChild(new W.ParagraphProperties());
 
-        // Run formatting applies to every run the paragraph holds.
         private Paragraph Format(Action<W.RunProperties> set)
         {
             foreach (var run in Xml.Descendants<W.Run>())
@@ -205,7 +201,7 @@ namespace Novacode
         public Paragraph AppendPicture(Picture picture)
         {
             var data = picture.Image.Data;
-            var type = data[0] == 0xFF ? ImagePartType.Jpeg : data[0] == (byte)'B' ? ImagePartType.Bmp : ImagePartType.Png;
+            var type = data[0] == 0xFF ? ImagePartType.Jpeg : ImagePartType.Png;
             var part = _part is HeaderPart header ? header.AddImagePart(type) : ((MainDocumentPart)_part).AddImagePart(type);
             using (var ms = new MemoryStream(data))
                 part.FeedData(ms);
@@ -234,7 +230,6 @@ namespace Novacode
 
         public List<Row> Rows => _xml.Elements<W.TableRow>().Select(r => new Row(_part, r)).ToList();
 
-        // Widths are in pixels (fifteen twentieths of a point each).
         public void SetWidths(float[] widths)
         {
             var grid = _xml.GetFirstChild<W.TableGrid>();
@@ -274,7 +269,6 @@ namespace Novacode
             (row.TableRowProperties ?? row.PrependChild(new W.TableRowProperties())).AppendChild(new W.TableHeader());
         }
 
-        // Merges the cells of a column from startRow down to the last row.
         public void MergeCellsInColumn(int columnIndex, int startRow)
         {
             var rows = _xml.Elements<W.TableRow>().Skip(startRow).ToList();
@@ -293,7 +287,6 @@ namespace Novacode
 
         public List<Cell> Cells => _xml.Elements<W.TableCell>().Select(c => new Cell(_part, c)).ToList();
 
-        // The first cell spans the merged ones, which are removed with their content.
         public void MergeCells(int startIndex, int endIndex)
         {
             var cells = _xml.Elements<W.TableCell>().ToList();

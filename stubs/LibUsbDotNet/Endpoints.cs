@@ -40,7 +40,7 @@ namespace LibUsbDotNet
             }
             catch (Exception ex) when (ex is IOException || ex is ObjectDisposedException)
             {
-                return ErrorCode.IoCancelled;
+                return ErrorCode.Error;
             }
         }
     }
@@ -93,13 +93,9 @@ namespace LibUsbDotNet
                 transferLength = Link.Read(buffer, offset, count);
                 return ErrorCode.None;
             }
-            catch (IOException ex) when (ex.InnerException is SocketException { SocketErrorCode: SocketError.TimedOut })
-            {
-                return ErrorCode.IoTimedOut;
-            }
             catch (Exception ex) when (ex is IOException || ex is ObjectDisposedException)
             {
-                return ErrorCode.IoCancelled;
+                return ErrorCode.Error;
             }
         }
 

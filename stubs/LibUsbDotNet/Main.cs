@@ -12,7 +12,7 @@ namespace LibUsbDotNet.Main
 
     public enum WriteEndpointID : byte { Ep02 = 0x02 }
 
-    public enum ErrorCode { None = 0, IoTimedOut = -7, IoCancelled = -5 }
+    public enum ErrorCode { None, Error }
 
     public class EndpointDataEventArgs : EventArgs
     {

@@ -17,7 +17,7 @@ namespace Modbus.Message
 
 namespace Modbus.Data
 {
-    public static class RegisterCollection
+    internal static class RegisterCollection
     {
         public static byte[] ToBytes(ushort[] registers)
         {

@@ -1,9 +1,13 @@
-// Stands in for Odyssey's OutlookSection: a plain Expander with a Header and content.
+// Stands in for Odyssey's OutlookSection: a plain Expander with a Header and content, open at the start.
 using System.Windows.Controls;
 
 namespace Odyssey.Controls
 {
     public class OutlookSection : Expander
     {
+        public OutlookSection()
+        {
+            IsExpanded = true;
+        }
     }
 }

@@ -57,7 +57,6 @@ namespace PdfSharp.Xps
             PdfSharp.Fonts.GlobalFontSettings.UseWindowsFontsUnderWindows = true;
         }
 
-        // XPS measures in 1/96 inch, PDF in points.
         public PdfPage CreatePage(int index)
         {
             var page = _pdf.AddPage();

@@ -83,8 +83,6 @@ namespace TemplateEngine.Docx
 
         public TemplateProcessor FillContent(Content content)
         {
-            // Tables and lists first, so their rows and items take their own values before the
-            // document-wide fields fill what is left.
             Fill(_doc.MainDocumentPart.Document.Body, content.Tables.Cast<IContentItem>().Concat(content.Lists).Concat(content.Fields));
             return this;
         }
@@ -133,7 +131,6 @@ namespace TemplateEngine.Docx
 
         private void FillTable(SdtElement sdt, TableContent content)
         {
-            // The last row holding controls is the pattern repeated once per row of content.
             var pattern = sdt.Descendants<TableRow>().LastOrDefault(r => r.Descendants<SdtElement>().Any());
             if (pattern == null)
                 return;
@@ -195,7 +192,6 @@ namespace TemplateEngine.Docx
             drawing.Descendants<DW.DocProperties>().First().Id = (uint)(1000 + _filled.Count);
             if (data.Length > 24 && data[1] == (byte)'P')
             {
-                // A PNG keeps the template's width and takes the height its own proportions give.
                 long w = (data[16] << 24) | (data[17] << 16) | (data[18] << 8) | data[19];
                 long h = (data[20] << 24) | (data[21] << 16) | (data[22] << 8) | data[23];
                 var extent = drawing.Descendants<DW.Extent>().First();
