@@ -1,4 +1,4 @@
-// Stands in for OxyPlot.Wpf's CanvasRenderContext: draws OxyPlot primitives as WPF shapes on a Canvas.
+// Stands in for OxyPlot.Wpf's CanvasRenderContext: draws OxyPlot lines, polygons and text as WPF shapes on a Canvas.
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
@@ -40,11 +40,6 @@ namespace OxyPlot.Wpf
         public override void DrawPolygon(IList<ScreenPoint> points, OxyColor fill, OxyColor stroke, double thickness, EdgeRenderingMode edgeRenderingMode, double[] dashArray, LineJoin lineJoin)
         {
             Add(new Polygon { Points = ToPoints(points) }, fill, stroke, thickness, dashArray, lineJoin);
-        }
-
-        public override void DrawEllipse(OxyRect rect, OxyColor fill, OxyColor stroke, double thickness, EdgeRenderingMode edgeRenderingMode)
-        {
-            Add(new Path { Data = new EllipseGeometry(ToRect(rect)) }, fill, stroke, thickness, null, LineJoin.Miter);
         }
 
         public override void DrawText(ScreenPoint p, string text, OxyColor fill, string fontFamily, double fontSize, double fontWeight, double rotation, HorizontalAlignment halign, VerticalAlignment valign, OxySize? maxSize)

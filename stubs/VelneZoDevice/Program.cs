@@ -1,4 +1,4 @@
-// Starts the VelneZo-SFRA stand-in: `dotnet run --project stubs/VelneZoDevice [usbPort] [httpPort]`.
+// Starts the VelneZo-SFRA stand-in: `dotnet run --project stubs/VelneZoDevice [usbPort] [httpPort] [pointMs]`.
 using System;
 using System.Threading;
 

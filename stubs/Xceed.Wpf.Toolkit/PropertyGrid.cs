@@ -3,16 +3,9 @@ using System.Windows;
 
 namespace Xceed.Wpf.Toolkit.PropertyGrid
 {
-    public class CustomPropertyItem : DependencyObject
+    public class CustomPropertyItem
     {
-        public static readonly DependencyProperty ValueProperty =
-            DependencyProperty.Register("Value", typeof(object), typeof(CustomPropertyItem));
-
-        public object Value
-        {
-            get { return GetValue(ValueProperty); }
-            set { SetValue(ValueProperty, value); }
-        }
+        public object Value { get; set; }
     }
 
     public class PropertyItem : CustomPropertyItem
