@@ -18,10 +18,11 @@ namespace VelneZoDevice
     public class Instrument
     {
         public const string DeviceType = "VelneZo-SFRA", Version = "1.00";
+        private const ushort ChargeStatus = 0, ChargeLevel = 85, Config = 0;
         private const int StageOk = 1, StageStarted = 4, StageEnd = 5, MaxPoints = 4000, HeaderRead = 0x8060, TableRead = 0x8070;
 
         public int PointMs = 20;
-        public ushort ChargeStatus = 0, ChargeLevel = 85, Config = 0, Errors = 0;
+        public ushort Errors = 0;
 
         private readonly object _lock = new object();
         private readonly ushort[] _settings = new ushort[10];
