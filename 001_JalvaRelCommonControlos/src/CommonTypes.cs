@@ -13,15 +13,9 @@ namespace JalvaRel.CommonControlos
     public delegate void PolarChartDataEventHandler(object sender, PolarChartData data);
 
     /// <summary>
-    /// A node of a relation diagram, shown by OneRelationControl under its name.
+    /// A node of a relation diagram, the item OneRelationControl shows.
     /// </summary>
     public class RelationDiagramElement
     {
-        public string Name { get; set; }
-
-        public override string ToString()
-        {
-            return Name;
-        }
     }
 }
