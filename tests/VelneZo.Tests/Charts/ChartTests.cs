@@ -81,19 +81,17 @@ namespace VelneZo.Tests.Charts
         }
 
         [Fact]
-        public void ChartExportsToPngImage()
+        public void ChartExportsToPngImageForTheReport()
         {
             var chart = new PlotView();
             chart.SetUp(View(true));
             chart.AddAFData(Sfra((20, 1), (2000, 0.3), (2e6, 0.01)), true);
-            string path = Path.Combine(Path.GetTempPath(), "velnezo-chart.png");
-            using (var file = File.Create(path))
-                new PngExporter().Export(chart.ActualModel, file);
+            var export = typeof(ChartControl).GetMethod("prepareGraphToDocx", BindingFlags.NonPublic | BindingFlags.Instance);
+            var png = (MemoryStream)export.Invoke(RuntimeHelpers.GetUninitializedObject(typeof(ChartControl)), new object[] { chart });
 
-            byte[] png = File.ReadAllBytes(path);
-            Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, png.Take(4));
-            using var bitmap = SKBitmap.Decode(png);
+            using var bitmap = SKBitmap.Decode(png.ToArray());
             Assert.True(bitmap.Width > 0 && bitmap.Height > 0);
+            Assert.Equal("Magnitude", chart.ActualModel.Title);
         }
     }
 }

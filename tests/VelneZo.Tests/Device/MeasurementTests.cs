@@ -35,7 +35,7 @@ namespace VelneZo.Tests.Device
         [Theory, InlineData("USB"), InlineData("HTTP")]
         public void MeasurementIsSavedAsMsfrAtTheRequestedFrequencies(string connection)
         {
-            Settings.Default.WorkingDirectory = Path.Combine(Path.GetTempPath(), "velnezo-device");
+            Settings.Default.WorkingDirectory = Directory.CreateTempSubdirectory().FullName;
             var test = new TransTest { Folder = "test", Owner = new Transformer { Name = "T1" } };
             var device = Device(connection);
             Assert.True(device.StartMeasure(100, 100000, 10, 2, 0));
@@ -95,14 +95,14 @@ namespace VelneZo.Tests.Device
         public void DownloadOverHttpGivesTheLastMeasurementReadOverUsb()
         {
             var usb = Device("USB");
-            Assert.True(usb.StartMeasure(20, 2000, 20, 0.5, 0));
+            Assert.True(usb.StartMeasure(20, 2000000, 60, 0.5, 0));
             var measured = ReadToEnd(usb);
             var downloaded = ReadToEnd(Device("HTTP"));
 
             Assert.Equal(measured.header.DT, downloaded.header.DT);
             Assert.Equal(measured.header.CountPoint, downloaded.header.CountPoint);
-            Assert.Equal(measured.data[7].Phase, downloaded.data[7].Phase, 9);
-            Assert.Equal(measured.data[7].Imp, downloaded.data[7].Imp, 9);
+            Assert.Equal(measured.data[290].Phase, downloaded.data[290].Phase, 9);
+            Assert.Equal(measured.data[290].Imp, downloaded.data[290].Imp, 9);
         }
     }
 }

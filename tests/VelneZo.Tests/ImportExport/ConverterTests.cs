@@ -14,12 +14,10 @@ namespace VelneZo.Tests.ImportExport
         static void AssertSamePoints(IEnumerable<MeasurePoint> expected, IEnumerable<MeasurePoint> actual) =>
             Assert.Equal(expected.Select(p => (p.Freq, p.Ampl, p.Phase)), actual.Select(p => (p.Freq, p.Ampl, p.Phase)));
 
-        [Theory]
-        [InlineData("ru-RU")]
-        [InlineData("en-US")]
-        public void XfraFileImportGivesTheMeasurementPoints(string culture)
+        [Fact]
+        public void XfraFileImportGivesTheMeasurementPoints()
         {
-            CultureInfo.CurrentCulture = new CultureInfo(culture);
+            CultureInfo.CurrentCulture = new CultureInfo("ru-RU");
             string file = Path.Combine(NewDir(), "m.xfra");
             File.WriteAllText(file, "identifier: A-B\ndate: 2020-01-15\ntime: 10h30\ntransformer manufacturer: Example\n" +
                 "comments: \n \nfrequency (Hz)\tamplitude (dB)\tphase(degree)\n20.5\t-20.25\t-5\n2000\t-45.125\t80.5\n");

@@ -20,9 +20,7 @@ namespace VelneZo.Tests.Tree
 
             Assert.Equal("/data/base1", atNextStart.Directories[0]);
             Assert.Equal("{\"T1\":true}", atNextStart.TreeViewSettings);
-            Settings.Default.Directories = null;
-            Settings.Default.TreeViewSettings = "";
-            Settings.Default.Save();
+            Settings.Default.Reset();
         }
 
         [Fact]

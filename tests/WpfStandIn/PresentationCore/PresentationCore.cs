@@ -3,7 +3,7 @@ namespace System.Windows
 {
     public class UIElement { }
 
-    public enum TextAlignment { Left, Right, Center, Justify }
+    public enum TextAlignment { }
 
     public struct FontWeight
     {

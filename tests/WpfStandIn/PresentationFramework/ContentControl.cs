@@ -12,7 +12,6 @@ namespace System.Windows.Controls
 {
     public class ContentControl : FrameworkElement
     {
-        public object Content { get; set; }
     }
 
     public class UserControl : ContentControl
