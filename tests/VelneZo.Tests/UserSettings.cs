@@ -1,0 +1,13 @@
+// Every test run keeps the program's saved user settings in a folder of its own, not in the user.config that all runs of testhost share.
+using System;
+using System.IO;
+using System.Runtime.CompilerServices;
+
+namespace VelneZo.Tests
+{
+    static class UserSettings
+    {
+        [ModuleInitializer]
+        internal static void Isolate() => Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateTempSubdirectory().FullName);
+    }
+}
