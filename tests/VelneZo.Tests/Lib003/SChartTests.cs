@@ -1,4 +1,5 @@
 using System;
+using SkiaSharp;
 using SkiaSharpUtils;
 using Xunit;
 
@@ -30,6 +31,13 @@ namespace VelneZo.Tests.Lib003
             series.Points.Add(new SDoublePoint(1, 1));
             chart.Series.Add(series);
             Assert.ThrowsAny<ArgumentException>(() => chart.Draw(100, 100));
+        }
+
+        [Fact]
+        public void ColourSwatchIsAnEllipseOnWhite()
+        {
+            using var swatch = SKBitmap.Decode(SKToGdi.RenderEllipse(SKColors.Red, 20));
+            Assert.Equal((SKColors.White, SKColors.Red), (swatch.GetPixel(0, 0), swatch.GetPixel(10, 10)));
         }
     }
 }
