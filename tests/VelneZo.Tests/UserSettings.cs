@@ -2,6 +2,10 @@
 using System;
 using System.IO;
 using System.Runtime.CompilerServices;
+using Xunit;
+
+// Settings.Default and the analysis bands are shared by the whole test process: tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace VelneZo.Tests
 {

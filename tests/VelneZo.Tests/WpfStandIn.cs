@@ -1,4 +1,4 @@
-// Loads the test stand-ins for WPF's WindowsBase and PresentationFramework (tests/WpfStandIn), which Linux lacks.
+// Loads the test stand-ins for WPF's assemblies and the Windows Forms message box (tests/WpfStandIn), which Linux lacks.
 using System;
 using System.IO;
 using System.Runtime.CompilerServices;

@@ -3,9 +3,6 @@ using System.Linq;
 using Xunit;
 using VelneZo.Properties;
 
-// Settings.Default and the analysis bands are process-wide, so no two tests may run at once.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace VelneZo.Tests.Analysis
 {
     public class FreqSettingsTests
