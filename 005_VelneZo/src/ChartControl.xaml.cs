@@ -441,9 +441,12 @@ namespace VelneZo
                 int j = 0;
                 for(int i = start; i < chartAF.Model.Series.Count; i++, j++) {
                     LineSeries s = (LineSeries)chartAF.Model.Series[i];
+                    // A test without a template (an imported one) names its signals by the
+                    // measurement alone, as ChartFunctions titles its series.
+                    MeasureTestTemplate template = measurements[j].Owner.TestTemplate;
                     ChartSignals.Add(new ChartSignal() {
-                        Name = measurements[j].Owner.TestTemplate.Input.ToString() + "-" +
-                        measurements[j].Owner.TestTemplate.Output.ToString() + " " + 
+                        Name = (template != null ? template.Input.ToString() + "-" +
+                        template.Output.ToString() + " " : string.Empty) +
                         measurements[j].Name,
                         Color = s.ActualColor,
                         IsSelected = true
@@ -810,6 +813,15 @@ namespace VelneZo
                             s += string.Format("{0}\t", velnezo7Measure.data[i].Tg2);
                         else
                             s += "not enabled\t";
+                        s += Environment.NewLine;
+                    }
+                }
+                else if(measurement.Type == DataType.Import) {
+                    // Imported curves are written in the VelneZo6 columns, as ChartFunctions plots them.
+                    s += string.Format("Point\tFreq\tAmpl" + Environment.NewLine);
+                    List<MeasurePoint> points = measurement.GetSignal();
+                    for(int i = 0; i < points.Count; ++i) {
+                        s += string.Format("{0}\t{1}\t{2}", i + 1, points[i].Freq, points[i].Ampl);
                         s += Environment.NewLine;
                     }
                 }

@@ -20,8 +20,9 @@ namespace VelneZo
         /// </summary>
         public CorrelationAnalysisWnd()
         {
-            InitializeComponent();
+            // Set before InitializeComponent, where the grid's binding reads it.
             FrequencySettings = CorrelationAnalysis.FrequencySettings;
+            InitializeComponent();
         }
 
         private void DgSettings_AddingNewItem(object sender, AddingNewItemEventArgs e)

@@ -676,6 +676,7 @@ namespace VelneZo
 						DeviceInfo.TimeFromMeasStart = 0;
 						DeviceInfo.IsNegTg50MsgShown = false;
 						DeviceInfo.IsMeasureStoppedShow = false;
+						DeviceInfo.IsMeasureEndShow = false;
 						// This timer advances the elapsed-time counter once per second. It is
 						// stopped as soon as ReadData returns, so the clock ends with the
 						// measurement.

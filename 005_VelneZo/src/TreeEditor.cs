@@ -192,8 +192,8 @@ namespace VelneZo
         public static void AddTest(Transformer transformer, TransTest test)
         {
             // Folder is the test name, "_" and the creation timestamp. "|" is replaced because it
-            // cannot appear in a Windows path.
-            test.Folder = (test.Name + "_" + test.CreationTime.ToString(DateStringFormat)).Replace("|", "_");
+            // cannot appear in a Windows path, "/" (from a short date) because it separates folders.
+            test.Folder = (test.Name + "_" + test.CreationTime.ToString(DateStringFormat)).Replace("|", "_").Replace("/", "_");
             // Owner must be set before SaveTestInfo, because TestPath walks Owner to find the
             // transformer folder.
             test.Owner = transformer;

@@ -1,6 +1,7 @@
 // Charts J17, J18, J22 and the report's PNG through ChartFunctions on a PlotView, as ChartControl drives them.
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -78,6 +79,25 @@ namespace VelneZo.Tests.Charts
             var parse = typeof(ChartControl).GetMethod("ParseMeasureToStr", BindingFlags.NonPublic | BindingFlags.Instance);
             string nl = Environment.NewLine;
             Assert.Equal($"{m.Name}:{nl}Point\tFreq\tAmpl{nl}1\t100\t0{nl}2\t1000\t-20{nl}", parse.Invoke(charts, new object[] { m }));
+        }
+
+        [Fact]
+        public void ImportedCurveIsListedAsASignalAndCopiedWithItsPoints()
+        {
+            var m = new Measurement(DateTime.Now, DataType.Import, new List<MeasurePoint> { new MeasurePoint(-6, 200, 0, 0), new MeasurePoint(-26, 2000, 0, 0) }) { Owner = new TransTest() };
+            var chart = new PlotView();
+            chart.SetUp(View(true));
+            chart.AddAFData(m, true);
+            var charts = (ChartControl)RuntimeHelpers.GetUninitializedObject(typeof(ChartControl));
+            charts.ChartSignals = new ObservableCollection<ChartSignal>();
+            typeof(ChartControl).GetField("chartAF", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(charts, chart);
+
+            typeof(ChartControl).GetMethod("BuildChartSignals", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(charts, new object[] { new List<Measurement> { m }, true });
+            var parse = typeof(ChartControl).GetMethod("ParseMeasureToStr", BindingFlags.NonPublic | BindingFlags.Instance);
+
+            Assert.Equal(m.Name, Assert.Single(charts.ChartSignals).Name);
+            string nl = Environment.NewLine;
+            Assert.Equal($"{m.Name}:{nl}Point\tFreq\tAmpl{nl}1\t200\t-6{nl}2\t2000\t-26{nl}", parse.Invoke(charts, new object[] { m }));
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 // Scheme templates as MainWindow loads/saves them; LoadFromFileDefTemplates names WPF's MessageBox, so its two calls are made directly.
+using System;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -40,6 +41,20 @@ namespace VelneZo.Tests.Tree
 
             Assert.Equal(defaults.Select(t => t.Index), imported.Select(t => t.Index));
             Assert.Equal(defaults.Sum(t => t.Tests.Count), imported.Sum(t => t.Tests.Count));
+        }
+
+        [Fact]
+        public void EverySchemePictureTheTemplatesNameIsShippedAndAJpgIsShownFromItsPath()
+        {
+            foreach (var device in new[] { VelnezoDevices.VelneZo6, VelnezoDevices.VelneZo7 })
+            {
+                TemplateEditor.ChangeTransCollections(device);
+                var paths = TemplateEditor.TransTemplates.SelectMany(t => t.Tests.Select(test => test.ImgPath).Append(t.ImgPath)).Where(p => p != null);
+                foreach (string name in paths.Select(p => p.Split('\\', '/').Last()).Distinct())
+                    Assert.True(File.Exists(Path.Combine(AppContext.BaseDirectory, "Images", name)), name);
+            }
+            string jpg = Path.Combine(AppContext.BaseDirectory, "Images", "a.jpg");
+            Assert.Equal(jpg, Utilities.Svg2BmpConvertor(jpg, false));
         }
     }
 }

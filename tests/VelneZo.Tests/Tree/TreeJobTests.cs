@@ -65,6 +65,17 @@ namespace VelneZo.Tests.Tree
         }
 
         [Fact]
+        public void TestNamedWithAShortDateGetsOneFolder()
+        {
+            var trans = AddTrans("T1");
+            var test = new TransTest { Owner = trans, Name = "I-1 12/13/2026", CreationTime = new DateTime(2026, 12, 13) };
+
+            TreeEditor.AddTest(trans, test);
+
+            Assert.Equal("I-1 12_13_2026_20261213000000", test.Folder);
+        }
+
+        [Fact]
         public void RenamedTransformerKeepsItsDataAndAFailedRenameChangesNothing()
         {
             var trans = AddTrans("T1");

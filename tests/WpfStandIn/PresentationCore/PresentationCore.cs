@@ -1,4 +1,4 @@
-// Test stand-in for WPF's PresentationCore (absent on Linux): the text and colour types the report writer reads.
+// Test stand-in for WPF's PresentationCore (absent on Linux): the text and colour types the report writer reads, and the image types Utilities names.
 namespace System.Windows
 {
     public class UIElement { }
@@ -33,6 +33,8 @@ namespace System.Windows.Media
 
     public abstract class Brush { }
 
+    public abstract class ImageSource { }
+
     public sealed class SolidColorBrush : Brush
     {
         public Color Color { get; set; }
@@ -50,5 +52,20 @@ namespace System.Windows.Media
     public static class Brushes
     {
         public static SolidColorBrush Black => new SolidColorBrush { Color = new Color { A = 255 } };
+    }
+}
+
+namespace System.Windows.Media.Imaging
+{
+    public enum BitmapCacheOption { OnLoad }
+
+    public class BitmapImage : ImageSource
+    {
+        public BitmapImage() { }
+        public BitmapImage(Uri uri) { }
+        public IO.Stream StreamSource { get; set; }
+        public BitmapCacheOption CacheOption { get; set; }
+        public void BeginInit() { }
+        public void EndInit() { }
     }
 }
