@@ -48,6 +48,8 @@ namespace VelneZo
             }
 
             FillDataGrid();
+            // The lists above are set after InitializeComponent, so the bindings read them from here.
+            DataContext = this;
         }
 
         /// <summary>

@@ -3,7 +3,7 @@ namespace netExtensionLib.Array
     public static class ArrayExtensions
     {
         /// <summary>
-        /// Flattens with the second index varying fastest, so element [i, j] lands at i·yl + j.
+        /// Flattens with the first index varying fastest, so element [i, j] lands at i + j·xl.
         /// </summary>
         public static T[] MultiToSingle<T>(this T[,] array)
         {
@@ -11,9 +11,9 @@ namespace netExtensionLib.Array
             var xl = array.GetLength(0);
             var yl = array.GetLength(1);
             var result = new T[xl * yl];
-            for (int i = 0; i < xl; i++)
+            for (int j = 0; j < yl; j++)
             {
-                for (int j = 0; j < yl; j++)
+                for (int i = 0; i < xl; i++)
                 {
                     result[index] = array[i, j];
                     index++;

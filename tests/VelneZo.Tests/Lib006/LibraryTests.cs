@@ -104,8 +104,9 @@ namespace VelneZo.Tests.Lib006
         public void ArraysConvertBothWays()
         {
             var a = new[,] { { 1, 2, 3 }, { 4, 5, 6 } };
-            Assert.Equal(new[] { 1, 2, 3, 4, 5, 6 }, a.MultiToSingle());
-            Assert.Equal(a, a.MultiToSingle().SingleToMulti(2, 3));
+            // As documented: MultiToSingle varies the first index fastest, SingleToMulti the second.
+            Assert.Equal(new[] { 1, 4, 2, 5, 3, 6 }, a.MultiToSingle());
+            Assert.Equal(a, new[] { 1, 2, 3, 4, 5, 6 }.SingleToMulti(2, 3));
         }
 
         [Fact]

@@ -31,6 +31,21 @@ namespace VelneZo.Tests.Tree
         }
 
         [Fact]
+        public void TestIsNamedByTheChosenLabelingStandard()
+        {
+            var shorted = new MeasureTestTemplate(VelnezoDevices.VelneZo6) { Input = TransPhaseID.A, Output = TransPhaseID.C, TestType = TestTypeIndex.SHORT };
+            shorted.Shorted.Add(TransPhaseID.a1);
+            shorted.Shorted.Add(TransPhaseID.b1);
+            var grounded = new MeasureTestTemplate(VelnezoDevices.VelneZo6) { Input = TransPhaseID.A, Output = TransPhaseID.a1, TestType = TestTypeIndex.IIW };
+            grounded.Grounded.Add(TransPhaseID.N);
+
+            var names = new[] { TestNameTypeIndex.IEC_CIGRE, TestNameTypeIndex.VDE_CIGRE, TestNameTypeIndex.IEEE }
+                .Select(labeling => (shorted.MeasureToString(labeling), grounded.MeasureToString(labeling)));
+
+            Assert.Equal(new[] { ("A-C [short a1-b1]", "A-a1 [IIW, GND N]"), ("U-W [short u1-v1]", "U-u1 [ICIW, GND N]"), ("H1-H3 [short X1-X2]", "H1-X1 [TA, GND H0]") }, names);
+        }
+
+        [Fact]
         public void DefaultTemplatesFileIsWrittenAndReadBack()
         {
             string file = Path.Combine(Directory.CreateTempSubdirectory().FullName, "DefaultTemplates.xml");
