@@ -816,21 +816,13 @@ namespace VelneZo
                         s += Environment.NewLine;
                     }
                 }
-                else if(measurement.Type == DataType.Import) {
-                    // Imported curves are written in the VelneZo6 columns, as ChartFunctions plots them.
+                else if(measurement.Type == DataType.VelneZo6 || measurement.Type == DataType.Import) {
+                    // Imported curves share the VelneZo6 columns, as ChartFunctions plots both through GetSignal.
                     s += string.Format("Point\tFreq\tAmpl" + Environment.NewLine);
                     List<MeasurePoint> points = measurement.GetSignal();
                     for(int i = 0; i < points.Count; ++i) {
-                        s += string.Format("{0}\t{1}\t{2}", i + 1, points[i].Freq, points[i].Ampl);
-                        s += Environment.NewLine;
-                    }
-                }
-                else if(measurement.Type == DataType.VelneZo6) {
-                    s += string.Format("Point\tFreq\tAmpl" + Environment.NewLine);
-                    Velnezo6Measure velnezo6Measure = measurement.Data as Velnezo6Measure;
-                    for(int i = 0; i < velnezo6Measure.header.CountPoint; ++i) {
                         s += string.Format("{0}\t{1}\t{2}", i + 1,
-                        velnezo6Measure.data[i].Freq, velnezo6Measure.data[i].Ampl);
+                        points[i].Freq, points[i].Ampl);
                         s += Environment.NewLine;
                     }
                 }
