@@ -221,8 +221,8 @@ namespace JalvaRel.CommonControlos
 
                 // New translation is drag-start translation plus pointer movement: origin (10,0),
                 // start (100,100), pointer (130,90) gives (40,-10).
-                var x = origin.X - v.X;
-                var y = origin.Y - v.Y;
+                var x = -v.X;
+                var y = -v.Y;
 
                 var transform = this.root.LayoutTransform as RotateTransform;
                 if (transform != null)
@@ -234,8 +234,8 @@ namespace JalvaRel.CommonControlos
                     y = point.Y;
                 }
 
-                tt.X = x;
-                tt.Y = y;
+                tt.X = origin.X + x;
+                tt.Y = origin.Y + y;
 
                 e.Handled = true;
             };
