@@ -189,9 +189,9 @@ namespace JalvaRel.CommonControlos
                 if(DownShift != null && Step != null && Minimum != null)
                 {
                     // Min plus DownShift is snapped down by Step but never falls below Minimum,
-                    // and the maximum is snapped up by Step. Step is truncated to int.
-                    _minY = Math.Max(Less(_minY + DownShift.Value, (int)Step), Minimum.Value);
-                    _maxY = More(_maxY, (int)Step);
+                    // and the maximum is snapped up by Step. Step is truncated to int, at least 1.
+                    _minY = Math.Max(Less(_minY + DownShift.Value, Math.Max(1, (int)Step)), Minimum.Value);
+                    _maxY = More(_maxY, Math.Max(1, (int)Step));
                     wasDownShift = false;
                 }
                 else if (Minimum != null)
