@@ -421,10 +421,10 @@ namespace JalvaRel.CommonControlos
                                 dMin = Values.Min(v => v.Distance);
                             }
 
-                            // One slot per distance unit at most, and never more than the number
-                            // of values or 512. For example, 300 values over 1000 m give 300 slots
+                            // One slot per distance unit at most, never more than the number of
+                            // values or 512, and at least 2. For example, 300 values over 1000 m give 300 slots
                             // of about 3.3 m each.
-                            resolution = Math.Min((int)Math.Abs(dMax - dMin), resolution);
+                            resolution = Math.Max(2, Math.Min((int)Math.Abs(dMax - dMin), resolution));
                             int m = 0;
                             double[] array = new double[resolution];
                             for (int i = 0; i < resolution; i++)
@@ -562,7 +562,7 @@ namespace JalvaRel.CommonControlos
                             // distance in the data is shaded as having no reading.
                             if (cuts.Any(cut => cut.CanUse()))
                             {
-                                var cutStart = Scale(cuts.Min(cut => cut.C0), dMin, dMax, 0, width);
+                                var cutStart = Scale(cuts.Where(cut => cut.CanUse()).Min(cut => cut.C0), dMin, dMax, 0, width);
                                 var end = Scale(pmax, dMin, dMax, 0, width);
                                 context.DrawRectangle(Brushes.WhiteSmoke, null, new Rect(cutStart, 0, end - cutStart, height));
                                 context.DrawLine(new Pen(Brushes.Gray, 1), new System.Windows.Point(cutStart, 0), new System.Windows.Point(cutStart, height));
