@@ -124,6 +124,7 @@ namespace JalvaRel.IO.F73
             // The cached setup is dropped so that a fresh one is taken from data after the
             // restart.
             if (Tools is CDM6153045MonitoringDataConverter t) t.Setup = null;
+            lock (_lock)
             try
             {
                 // The master is created lazily from the callback. If the callback is missing or
