@@ -200,7 +200,7 @@ namespace SkiaSharpUtils
                     }
 
                     // Raises maxY one unit at a time, at most 100 times, until the span is a
-                    // multiple of 50, or of 10 for smaller maxima. This gives round tick values. A
+                    // multiple of 50, or of 10 for smaller maxima. This gives a round top value. A
                     // span of 215 becomes 250.
                     var battery = Math.Abs(maxY);
 
@@ -233,7 +233,7 @@ namespace SkiaSharpUtils
                     {
                         var size = new SKRect();
 
-                        paint.MeasureText(FormatValue(i.Scale(0, 10, minY, maxY)), ref size);
+                        paint.MeasureText(FormatValue(i.Scale(0, 9, minY, maxY)), ref size);
 
                         maxXHeight = Math.Max(maxXHeight, size.Height);
                         maxXWidth = Math.Max(maxXWidth, size.Width);
@@ -346,11 +346,10 @@ namespace SkiaSharpUtils
 
                         for (var i = 0d; i < 9; i++)
                         {
-                            // Label positions step by ninths of the height, but the values step by
-                            // tenths of the range. Labels 0 to 8 therefore show 0 to 80 percent of
-                            // the range.
+                            // Label positions step by ninths of the height, and the values step by
+                            // ninths of the range, so each label matches its grid line.
                             var y = height - (float)i.Scale(0, 9, 0, height) - axisSize.Height / 2;
-                            var value = i.Scale(0, 10, series.MinY, series.MaxY);
+                            var value = i.Scale(0, 9, series.MinY, series.MaxY);
 
                             DrawText(canvas, (float)aw, y, FormatValue(value), textBrush);
                         }
@@ -409,8 +408,8 @@ namespace SkiaSharpUtils
 
                 using (new SKAutoCanvasRestore(canvas))
                 {
-                    canvas.RotateDegrees(angle);
                     canvas.Translate(p);
+                    canvas.RotateDegrees(angle);
 
                     canvas.DrawText(text, new SKPoint(0, 0), font);
 
