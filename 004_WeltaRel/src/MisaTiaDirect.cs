@@ -42,7 +42,13 @@ namespace WeltaRel
         {
             try
             {
-                return UsbDevice.OpenUsbDevice(UsbFinder) != null;
+                var device = UsbDevice.OpenUsbDevice(UsbFinder);
+                if (device == null)
+                {
+                    return false;
+                }
+                device.Close();
+                return true;
             }
             catch
             {
@@ -259,10 +265,8 @@ namespace WeltaRel
 
             byte[] _Buffer = Copy(buffer, offset, count);
 
-            // The result of Send is ignored; count is always returned unless Send throws.
-            Send(_Buffer);
-
-            return count;
+            // Returns count when Send succeeds and 0 when it reports failure.
+            return Send(_Buffer) ? count : 0;
         }
 
         private static readonly object staticReadLock = new object();

@@ -138,7 +138,10 @@ namespace WeltaRel
                         return;
                     }
 
-                    _usb.Write(buffer, offset, count, WriteTimeout);
+                    if (_usb.Write(buffer, offset, count, WriteTimeout) < count)
+                    {
+                        throw new TimeoutException();
+                    }
                 }
             }
             catch (ObjectDisposedException)
