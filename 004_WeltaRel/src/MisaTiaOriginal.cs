@@ -66,7 +66,9 @@ namespace WeltaRel
         {
             try
             {
-                return UsbDevice.OpenUsbDevice(UsbFinder) != null;
+                var device = UsbDevice.OpenUsbDevice(UsbFinder);
+                device?.Close();
+                return device != null;
             }
             catch
             {
