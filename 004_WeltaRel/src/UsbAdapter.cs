@@ -199,7 +199,7 @@ namespace WeltaRel
 
         public bool IsDisposed { get; set; }
 
-        public bool ResetEnabled { get => _usb.ResetEnabled; set => _usb.ResetEnabled = value; }
+        public bool ResetEnabled { get => _usb?.ResetEnabled ?? false; set { if (_usb != null) _usb.ResetEnabled = value; } }
 
         public void Dispose()
         {
