@@ -57,13 +57,15 @@ namespace WeltaRel
                         if (forceDirect)
                         {
                             this.Source = new MisaTiaDirect(usb);
-                            // Returning here skips ActiveWatch.Restart and CurrentUsb below, so
-                            // only the Protocol 1 path is tracked there.
+                            // Returning here skips ActiveWatch.Restart below, so only the
+                            // Protocol 1 path restarts the watch.
+                            CurrentUsb = this.Source;
                             return;
                         }
                         else
                         {
                             this.Source = new MisaTiaOriginal(usb, true);
+                            CurrentUsb = this.Source;
                             return;
                         }
                     }
@@ -118,7 +120,13 @@ namespace WeltaRel
         {
             try
             {
-                return UsbDevice.OpenUsbDevice(UsbFinder) != null;
+                var device = UsbDevice.OpenUsbDevice(UsbFinder);
+                if (device == null)
+                {
+                    return false;
+                }
+                device.Close();
+                return true;
             }
             catch
             {
