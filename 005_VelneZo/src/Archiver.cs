@@ -149,6 +149,7 @@ namespace VelneZo
             try
             {
                 string path = state.ToString();
+                Exception extractError = null;
                 using (var zip = ZipFile.Read(path, new ReadOptions { Encoding = ARCHIVE_ENCODING }))
                 {
                     var destinationFolderPath = new DirectoryInfo(Properties.Settings.Default.WorkingDirectory).FullName;
@@ -183,16 +184,25 @@ namespace VelneZo
                     }
 
                     // Each entry fails on its own: one that cannot be extracted is skipped without
-                    // stopping the rest. Entries that would land outside the destination are
-                    // skipped as well.
+                    // stopping the rest, and the first error is reported. Files that already exist
+                    // are kept. Entries that would land outside the destination are skipped as well.
                     foreach (ZipEntry entry in zip.Entries.ToArray())
                         try
                         {
                             if (entry.FileName.ToLowerInvariant() == detailsFileName) continue;
                             if (!IsInsideFolder(destinationFolderPath, Path.Combine(destinationFolderPath, entry.FileName))) continue;
-                            entry.Extract(destinationFolderPath);
+                            entry.Extract(destinationFolderPath, ExtractExistingFileAction.DoNotOverwrite);
                         }
-                        catch { }
+                        catch (Exception entryEx)
+                        {
+                            if (extractError == null)
+                                extractError = entryEx;
+                        }
+                }
+                if (extractError != null)
+                {
+                    MessageBox.Show(extractError.Message, Properties.Resources.Error, MessageBoxButton.OK, MessageBoxImage.Error);
+                    return false;
                 }
                 return true;
             }
