@@ -851,11 +851,11 @@ namespace VelneZo
 			string currentPath;
 			string fullReportPath;
 			// The template is chosen by type (LF for VelneZo7, SFRA otherwise) and resolved relative
-			// to the current working directory.
+			// to the application's base directory.
 			if (measurements[0].Type == DataType.VelneZo7)
-				currentPath = new FileInfo(@"Report\Report Velnezo-LF.docx").FullName;
+				currentPath = new FileInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"Report\Report Velnezo-LF.docx")).FullName;
 			else
-				currentPath = new FileInfo(@"Report\Report Velnezo-SFRA.docx").FullName;
+				currentPath = new FileInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"Report\Report Velnezo-SFRA.docx")).FullName;
 
 			var reportFolder = Properties.Settings.Default.ReportDirectory;
 			string fileName;

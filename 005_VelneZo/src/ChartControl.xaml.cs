@@ -1039,10 +1039,9 @@ namespace VelneZo
                 }
 
             }
-            // Relative template paths are resolved against the process's current directory, not
-            // the executable's folder.
+            // Template paths are resolved against the executable's folder.
             string template = measurements[0].Type == DataType.VelneZo7 ? 
-                new FileInfo($@"Report\Report Velnezo-LF.docx").FullName : new FileInfo(@"Report\Report Velnezo-SFRA.docx").FullName;
+                new FileInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"Report\Report Velnezo-LF.docx")).FullName : new FileInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"Report\Report Velnezo-SFRA.docx")).FullName;
 
             string folder = Properties.Settings.Default.ReportDirectory;
             string name = measurements[0].Type == DataType.VelneZo7 ? "Velnezo-LF Report " : "Velnezo-SFRA Report ";
