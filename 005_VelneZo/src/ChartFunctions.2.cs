@@ -422,7 +422,7 @@ namespace VelneZo
 
                 // The frequency bands are stretched to the new Y range so they always fill the
                 // plot from top to bottom.
-                UpdateFrAreas(chart, minAmpl, maxAmpl);
+                UpdateFrAreas(chart, axisY.Minimum, axisY.Maximum);
                 chart.InvalidatePlot(true);
             }
             catch (Exception ex)

@@ -513,9 +513,9 @@ namespace VelneZo
                     if (axisY.Maximum <= axisY.Minimum) axisY.Maximum = axisY.Minimum + 1;
                 }
 
-                // Receives the padded values, not the log-adjusted axis limits. Every annotation
+                // Receives the axis limits, log-adjusted on a logarithmic axis. Every annotation
                 // must be a RectangleAnnotation, or the cast throws.
-                chart.UpdateFrAreas(YMin, YMax);
+                chart.UpdateFrAreas(axisY.Minimum, axisY.Maximum);
 
                 // ActualMinimum and ActualMaximum come from the previous render.
                 if (axisY.ActualMinimum != axisY.ActualMaximum)
