@@ -105,6 +105,7 @@ namespace VelneZo
             }
             catch
             {
+                throw;
             }
         }
 
@@ -240,6 +241,7 @@ namespace VelneZo
             catch (Exception ex)
             {
                 string msg = ex.Message;
+                throw;
             }
         }
 
