@@ -98,8 +98,8 @@ namespace VelneZo
         }
 
         /// <summary>
-        /// Any failure is swallowed, including a measurement without data, so the caller cannot
-        /// tell whether the file was written.
+        /// Any failure, including a measurement without data, is passed on to the caller, so the
+        /// caller can tell whether the file was written.
         /// </summary>
         public static void Export(string fileName, Measurement measurement)
         {
@@ -109,6 +109,7 @@ namespace VelneZo
             }
             catch
             {
+                throw;
             }
         }
 
@@ -216,7 +217,7 @@ namespace VelneZo
 
         /// <summary>
         /// ImportNew rebuilds the measurement from the Data element alone. MeasureData is an extra
-        /// readable copy that is never read back. Errors are swallowed.
+        /// readable copy that is never read back. Errors are passed on to the caller.
         /// </summary>
         public static void ExportNew(string fileName, Measurement measurement)
         {
@@ -265,6 +266,7 @@ namespace VelneZo
             catch (Exception ex)
             {
                 string message = ex.Message;
+                throw;
             }
         }
         /// <summary>
