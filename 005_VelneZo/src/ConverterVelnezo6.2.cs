@@ -149,10 +149,9 @@ namespace VelneZo
                     xeResult.Add(new XElement("CountPoint", new XAttribute("value", System.Xml.XmlConvert.ToString(f7Measure.header.CountPoint))));
                     xeResult.Add(new XElement("Tenv", new XAttribute("value", System.Xml.XmlConvert.ToString(f7Measure.header.Tenv))));
                     xeResult.Add(new XElement("Hm", new XAttribute("value", System.Xml.XmlConvert.ToString(f7Measure.header.Hm))));
-                    // The step and direction are taken from the current application settings, not
-                    // from the measurement, so they show the options in effect when exporting.
-                    xeResult.Add(new XElement("freqStep", new XAttribute("value", (Properties.Settings.Default.LF_DvcOptions & 1) > 0 ? "Line" : "Log")));
-                    xeResult.Add(new XElement("freqDirection", new XAttribute("value", (Properties.Settings.Default.LF_DvcOptions & 2) > 0 ? "HighToLow" : "LowToHigh")));
+                    // The step and direction are taken from the measurement's stored options.
+                    xeResult.Add(new XElement("freqStep", new XAttribute("value", (f7Measure.header.Command.Options & 1) > 0 ? "Line" : "Log")));
+                    xeResult.Add(new XElement("freqDirection", new XAttribute("value", (f7Measure.header.Command.Options & 2) > 0 ? "HighToLow" : "LowToHigh")));
                     xeResult.Add(new XElement("ch1", new XAttribute("IsGrounded", measurement.IsChGrounded(1))));
                     xeResult.Add(new XElement("ch2", new XAttribute("IsGrounded", measurement.IsChGrounded(2))));
 

@@ -151,13 +151,12 @@ namespace VelneZo
                     xeMeasurParam.Add(new XElement("CountPoint", new XAttribute("value", XmlConvert.ToString(velnezo.header.CountPoint))));
                     xeMeasurParam.Add(new XElement("Tenv", new XAttribute("value", XmlConvert.ToString(velnezo.header.Tenv))));
                     xeMeasurParam.Add(new XElement("Hm", new XAttribute("value", XmlConvert.ToString(velnezo.header.Hm))));
-                    // Step and direction come from the application settings at export time, not
-                    // from the measurement header. Bit 0 gives Line and bit 1 gives HighToLow, so
-                    // a value of 3 writes Line and HighToLow.
+                    // Step and direction come from the measurement header's Options. Bit 0 gives
+                    // Line and bit 1 gives HighToLow, so a value of 3 writes Line and HighToLow.
                     xeMeasurParam.Add(new XElement("freqStep", new XAttribute("value",
-                        (Properties.Settings.Default.LF_DvcOptions & 0x1) > 0 ? "Line" : "Log")));
+                        (velnezo.header.Command.Options & 0x1) > 0 ? "Line" : "Log")));
                     xeMeasurParam.Add(new XElement("freqDirection", new XAttribute("value",
-                        (Properties.Settings.Default.LF_DvcOptions & 0x2) > 0 ? "HighToLow" : "LowToHigh")));
+                        (velnezo.header.Command.Options & 0x2) > 0 ? "HighToLow" : "LowToHigh")));
 
                     xeMeasurParam.Add(new XElement("ch1", new XAttribute("IsGrounded", measurement.IsChGrounded(1))));
                     xeMeasurParam.Add(new XElement("ch2", new XAttribute("IsGrounded", measurement.IsChGrounded(2))));

@@ -50,12 +50,11 @@ namespace VelneZo.DataTree
                     Voltage = tmpdata.header.Command.Voltage;
                     Options = tmpdata.header.Command.Options;
                     CountPoint = tmpdata.header.CountPoint;
-                    //advanced settings from settings
-                    freqStep = ((VelneZo.Properties.Settings.Default.SFRA_DvcOptions & 0x0001) > 0) ? Properties.Resources.Line : Properties.Resources.Log;//lin or log
-                    // Step type and direction come from the current application settings, not from
-                    // the stored Options, so they show today's SFRA settings rather than those
-                    // used for the measurement.
-                    freqDirection = ((VelneZo.Properties.Settings.Default.SFRA_DvcOptions & 0x0002) > 0) ? Properties.Resources.HighToLow : Properties.Resources.LowToHigh;//High - > Low or Low -> High        
+                    //advanced settings from stored options
+                    freqStep = ((Options & 0x0001) > 0) ? Properties.Resources.Line : Properties.Resources.Log;//lin or log
+                    // Step type and direction come from the stored Options, so they show the
+                    // settings used for the measurement.
+                    freqDirection = ((Options & 0x0002) > 0) ? Properties.Resources.HighToLow : Properties.Resources.LowToHigh;//High - > Low or Low -> High        
                     Tenv_lbl.Visibility = Visibility.Collapsed;
                     Hm_lbl.Visibility = Visibility.Collapsed;
                     ChNum_lbl.Visibility = Visibility.Collapsed;
@@ -74,10 +73,10 @@ namespace VelneZo.DataTree
                     CountPoint = data.header.CountPoint;
                     Tenv= data.header.Tenv;
                     Hm = data.header.Hm;
-                    //advanced settings from settings
-                    freqStep = ((VelneZo.Properties.Settings.Default.LF_DvcOptions & 0x0001) > 0) ? Properties.Resources.Line : Properties.Resources.Log;//lin or log
-                    // Same bit layout as the SFRA branch, but read from the LF device settings.
-                    freqDirection = ((VelneZo.Properties.Settings.Default.LF_DvcOptions & 0x0002) > 0) ? Properties.Resources.HighToLow : Properties.Resources.LowToHigh;//High - > Low or Low -> High        
+                    //advanced settings from stored options
+                    freqStep = ((Options & 0x0001) > 0) ? Properties.Resources.Line : Properties.Resources.Log;//lin or log
+                    // Same bit layout as the SFRA branch, read from the stored Options.
+                    freqDirection = ((Options & 0x0002) > 0) ? Properties.Resources.HighToLow : Properties.Resources.LowToHigh;//High - > Low or Low -> High        
                     Tenv_lbl.Visibility = Visibility.Visible;
                     Tenv_lbl.Content += ": " + Tenv.ToString();
                     Hm_lbl.Visibility = Visibility.Visible;
