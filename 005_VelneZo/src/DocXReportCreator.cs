@@ -15,11 +15,11 @@ namespace VelneZo
     internal class DocXReportCreator : IReportCreator, IDisposable
     {
         /// <summary>
-        /// This is a relative path, so it is resolved against the current working directory.
+        /// This is a relative path, so it is resolved against the application's base directory.
         /// </summary>
         private const string ImageDirectory = "..\\..\\Images\\";
 
-        private readonly string ImageLogoPath = ImageDirectory + "LogoHeader.jpg";
+        private readonly string ImageLogoPath = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ImageDirectory + "LogoHeader.jpg"));
 
         public DocX Document { get; private set; }
 
