@@ -253,6 +253,10 @@ namespace VelneZo
                     // loop continues.
                     try
                     {
+                        // Only the Guid-named files that Saver.GenerateTempFilePath creates are
+                        // removed.
+                        if (!Guid.TryParse(Path.GetFileNameWithoutExtension(fileName), out _))
+                            continue;
                         // Full paths are compared case-insensitively, with trailing backslashes
                         // removed, so another spelling of the kept path still matches.
                         if (

@@ -33,19 +33,21 @@ namespace VelneZo.ForTesting
         #region PDF
         private string m_ImagePath = "/VelneZo;component/Images/";
         private FlowDocument _document;
+        private XpsDocument _loadedXps;
 
         public TestReportWnd()
         {
             InitializeComponent();
 
             _document = CreateFlowDocument();
-            // Sizes are in device-independent units.
-            _document.PageWidth = 210;
-            _document.PageHeight = 297;
-            _document.PagePadding = new Thickness(15, 20, 10, 20);
+            // Sizes are given in millimetres and converted to device-independent units (96 per inch).
+            const double mm = 96 / 25.4;
+            _document.PageWidth = 210 * mm;
+            _document.PageHeight = 297 * mm;
+            _document.PagePadding = new Thickness(15 * mm, 20 * mm, 10 * mm, 20 * mm);
             // 185 = 210 − 15 − 10, the width left between the left and right padding, so the text
             // runs in a single column.
-            _document.ColumnWidth = 185;
+            _document.ColumnWidth = 185 * mm;
 
             // Assigned before Window_Loaded creates the paginator.
             BaseHeaderModel.HeaderText = "HEADER";
@@ -202,7 +204,8 @@ namespace VelneZo.ForTesting
         }
 
         /// <summary>
-        /// Deletes every .pdf and .docx in the temp folder except the file passed in. Paths are
+        /// Deletes every .pdf and .docx in the temp folder whose name is a Guid, as this window
+        /// creates them, except the file passed in. Paths are
         /// compared ignoring case and trailing backslashes. Files that cannot be deleted, for
         /// example ones still open, are skipped one by one.
         /// </summary>
@@ -218,6 +221,8 @@ namespace VelneZo.ForTesting
                 {
                     try
                     {
+                        if (!Guid.TryParse(Path.GetFileNameWithoutExtension(item), out _))
+                            continue;
                         if (string.Compare(Path.GetFullPath(item).TrimEnd('\\'), Path.GetFullPath(file).TrimEnd('\\'), StringComparison.InvariantCultureIgnoreCase) == 0)
                             continue;
 
@@ -256,9 +261,11 @@ namespace VelneZo.ForTesting
             dialog.Filter = "XPS Files (*.xps)|*.xps";
             if (dialog.ShowDialog().GetValueOrDefault())
             {
-                using (var xps = new XpsDocument(dialog.FileName, FileAccess.Read))
-                    //read xps document to viewer.
-                    documentViewer.Document = xps.GetFixedDocumentSequence();
+                var xps = new XpsDocument(dialog.FileName, FileAccess.Read);
+                //read xps document to viewer.
+                documentViewer.Document = xps.GetFixedDocumentSequence();
+                _loadedXps?.Close();
+                _loadedXps = xps;
             }
         }
 
@@ -346,6 +353,7 @@ namespace VelneZo.ForTesting
                 // Must match the URI used in ConvertDocument, or the package stays in the store
                 // after the window closes.
                 PackageStore.RemovePackage(new Uri("memorystream://report.xps"));
+                _loadedXps?.Close();
                 Task.Factory.StartNew(Collect);
             }
             catch { }
