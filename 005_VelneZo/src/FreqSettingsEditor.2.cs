@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Specialized;
 using System.ComponentModel;
+using System.Globalization;
 using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
@@ -65,12 +66,12 @@ namespace VelneZo
 
             if (xnCriteria["MinValue"] != null)
             {
-                criteria.MinValue = Convert.ToDouble(xnCriteria["MinValue"].InnerText);
+                criteria.MinValue = Convert.ToDouble(xnCriteria["MinValue"].InnerText.Replace(',', '.'), CultureInfo.InvariantCulture);
             }
 
             if (xnCriteria["MaxValue"] != null)
             {
-                criteria.MaxValue = Convert.ToDouble(xnCriteria["MaxValue"].InnerText);
+                criteria.MaxValue = Convert.ToDouble(xnCriteria["MaxValue"].InnerText.Replace(',', '.'), CultureInfo.InvariantCulture);
             }
         }
 
@@ -82,8 +83,8 @@ namespace VelneZo
             FrequencySettings settings = new FrequencySettings(
                 xnSettings["Name"].InnerText,
                 xnSettings["Abbreviation"].InnerText,
-                Convert.ToDouble(xnSettings["MinFreq"].InnerText),
-                Convert.ToDouble(xnSettings["MaxFreq"].InnerText),
+                Convert.ToDouble(xnSettings["MinFreq"].InnerText.Replace(',', '.'), CultureInfo.InvariantCulture),
+                Convert.ToDouble(xnSettings["MaxFreq"].InnerText.Replace(',', '.'), CultureInfo.InvariantCulture),
                 null, null, null, null, null, null, null, null)
             {
                 IsUserSettings = true

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Specialized;
+using System.Globalization;
 using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
@@ -46,8 +47,8 @@ namespace VelneZo
         }
 
         /// <summary>
-        /// Numbers are read and written with the current culture, so the file reads back as written
-        /// only under the same number format.
+        /// Numbers are written with the current culture and read with either decimal separator,
+        /// so the file reads back under any number format.
         /// </summary>
         private static void ChangeCriteria(XmlNode xnCriteria, FrequencySettings settings)
         {
@@ -57,11 +58,11 @@ namespace VelneZo
             // An absent element leaves the value the constructor set.
             if (xnCriteria["MinValue"] != null)
             {
-                criteria.MinValue = Convert.ToDouble(xnCriteria["MinValue"].InnerText);
+                criteria.MinValue = Convert.ToDouble(xnCriteria["MinValue"].InnerText.Replace(',', '.'), CultureInfo.InvariantCulture);
             }
             if (xnCriteria["MaxValue"] != null)
             {
-                criteria.MaxValue = Convert.ToDouble(xnCriteria["MaxValue"].InnerText);
+                criteria.MaxValue = Convert.ToDouble(xnCriteria["MaxValue"].InnerText.Replace(',', '.'), CultureInfo.InvariantCulture);
             }
         }
 
@@ -72,7 +73,8 @@ namespace VelneZo
         private static FrequencySettings GetSettings(XmlNode xnSettings)
         {
             var settings = new FrequencySettings(xnSettings["Name"].InnerText, xnSettings["Abbreviation"].InnerText,
-                Convert.ToDouble(xnSettings["MinFreq"].InnerText), Convert.ToDouble(xnSettings["MaxFreq"].InnerText))
+                Convert.ToDouble(xnSettings["MinFreq"].InnerText.Replace(',', '.'), CultureInfo.InvariantCulture),
+                Convert.ToDouble(xnSettings["MaxFreq"].InnerText.Replace(',', '.'), CultureInfo.InvariantCulture))
             {
                 IsUserSettings = true
             };
