@@ -284,6 +284,9 @@ namespace VelneZo
                         }
                     }
 
+                    if ((chNUm <= 0) || (chNUm >= 3))
+                        return new HumidityInfoCs();
+
                     // The result is always kept within 0.2–5. NaN, Infinity and the untouched 0
                     // all become 0.2.
                     if ((Double.IsNaN(hm)) || (Double.IsInfinity(hm)))
