@@ -59,6 +59,8 @@ namespace VelneZo
         public int CompareTo(MeasurePoint other)
         {
             //сравнение по частоте (пустую точку считаем 0гц т.е. наименьшей)
+            if (this.Freq == 0 && other.Freq == 0) return 0;
+            if (this.Freq == 0) return -1;
             if (other.Freq == 0) return 1;
             return this.Freq.CompareTo(other.Freq);
         }

@@ -39,7 +39,11 @@ namespace VelneZo
         {
             // A point with zero frequency is ordered before any other point. A null argument
             // throws.
-            if (other.Freq == 0)
+            if (this.Freq == 0 && other.Freq == 0)
+                return 0;
+            else if (this.Freq == 0)
+                return -1;
+            else if (other.Freq == 0)
                 return 1;
             else
                 return (this.Freq.CompareTo(other.Freq));
