@@ -38,13 +38,13 @@ namespace VelneZo
                 {
                     var parent = d.GetValue(ParentProperty) as IParent<object>;
                     var parentDependencyObject = d.GetValue(ParentProperty) as DependencyObject;
-                    // Children that are null (indeterminate) count as neither checked nor
-                    // unchecked.
                     var countIsCheckedChildren = parent?.GetChildren()?.Where(x => GetIsChecked(x as DependencyObject) == true).Count() ?? 0;
                     var countNotIsCheckedChildren = parent?.GetChildren()?.Where(x => GetIsChecked(x as DependencyObject) == false).Count() ?? 0;
-                    // A mix of checked and unchecked children makes the parent null; if none are
-                    // checked the parent becomes false, including when it has no children.
-                    if (countNotIsCheckedChildren > 0 && countIsCheckedChildren > 0)
+                    var countNullChildren = parent?.GetChildren()?.Where(x => GetIsChecked(x as DependencyObject) == null).Count() ?? 0;
+                    // A mix of checked and unchecked children, or any null (indeterminate) child,
+                    // makes the parent null; if none are checked the parent becomes false,
+                    // including when it has no children.
+                    if ((countNotIsCheckedChildren > 0 && countIsCheckedChildren > 0) || countNullChildren > 0)
                     {
                         // Setting the parent raises this callback on the parent, so the
                         // recomputation climbs the tree up to the root.
