@@ -749,6 +749,12 @@ namespace VelneZo
 		/// </summary>
 		private async void DownloadMeasureAsync(TransTest test)
 		{
+			if (lastMeasure != null)
+			{
+				MessageBox.Show(W_NeedStopMeasure);
+				return;
+			}
+
 			try
 			{
 				btnShow.IsEnabled = false;
@@ -859,6 +865,11 @@ namespace VelneZo
 						velnezoDevice.StopMeasurement();
 						ShowState(MeasureStopped, string.Empty);
 					}
+				}
+				else
+				{
+					MessageBox.Show(e.Message, this.Title, MessageBoxButton.OK, MessageBoxImage.Hand);
+					ShowState(string.Empty, string.Empty);
 				}
 			}
 			finally
@@ -1302,6 +1313,7 @@ namespace VelneZo
 			var win = new DeviceInfoWindow();
 			deviceInfoUpdtimer.Stop();
 			win.ShowDialog();
+			deviceInfoUpdtimer.Start();
 		}
 
 		#region Настройки
@@ -1743,9 +1755,9 @@ namespace VelneZo
 						}
 					}
 
-					// With exactly one checked sibling, the item that was right-clicked is
-					// deleted. Otherwise every checked sibling is deleted after one confirmation.
-					if (checkedCount == 1)
+					// With one or no checked sibling, the item that was right-clicked is deleted.
+					// Otherwise every checked sibling is deleted after one confirmation.
+					if (checkedCount <= 1)
 					{
 						if (MessageBox.Show(Q_DeleteTest + " " + test.Name, Title, MessageBoxButton.OKCancel, MessageBoxImage.Question) == MessageBoxResult.OK)
 						{
@@ -1779,7 +1791,7 @@ namespace VelneZo
 						}
 					}
 
-					if (checkedCount == 1)
+					if (checkedCount <= 1)
 					{
 						if (MessageBox.Show(Q_DeleteMeasure + " " + measure.Name, Title, MessageBoxButton.OKCancel, MessageBoxImage.Question) == MessageBoxResult.OK)
 						{
