@@ -266,10 +266,18 @@ namespace VelneZo
 			// bound to the TreeView. The task only moves the call off the click handler.
 			this.Dispatcher.Invoke(() =>
 			  {
-				  TreeEditor.LoadTree();
-				  simpleIndicator.IsBusy = false;
-				  // Expansion state is restored after loading, matched by node name.
-				  RestoreFromDictionary();
+				  try
+				  {
+					  TreeEditor.LoadTree();
+					  simpleIndicator.IsBusy = false;
+					  // Expansion state is restored after loading, matched by node name.
+					  RestoreFromDictionary();
+				  }
+				  catch (Exception ex)
+				  {
+					  simpleIndicator.IsBusy = false;
+					  MessageBox.Show(ex.Message, this.Title, MessageBoxButton.OK, MessageBoxImage.Error);
+				  }
 			  });
 		}
 

@@ -252,9 +252,17 @@ namespace VelneZo
 		{
 			Dispatcher.Invoke(() =>
 			{
-				TreeEditor.LoadTree();
-				simpleIndicator.IsBusy = false;
-				RestoreFromDictionary();
+				try
+				{
+					TreeEditor.LoadTree();
+					simpleIndicator.IsBusy = false;
+					RestoreFromDictionary();
+				}
+				catch(Exception ex)
+				{
+					simpleIndicator.IsBusy = false;
+					MessageBox.Show(ex.Message, Title, MessageBoxButton.OK, MessageBoxImage.Hand);
+				}
 			});
 		}
 
@@ -738,6 +746,11 @@ namespace VelneZo
 
 		private async void DownloadMeasureAsync(TransTest test)
 		{
+			if(lastMeasure != null)
+			{
+				MessageBox.Show(VelneZo.Properties.Resources.W_NeedStopMeasure);
+				return;
+			}
 			try
 			{
 				skipUpdDeviceInfoFlag = true;
@@ -846,6 +859,11 @@ namespace VelneZo
 						velnezoDevice.StopMeasurement();
 						ShowState(Properties.Resources.MeasureStopped, string.Empty);
 					}
+				}
+				else
+				{
+					MessageBox.Show(ex.Message, Title, MessageBoxButton.OK, MessageBoxImage.Hand);
+					ShowState(string.Empty, string.Empty);
 				}
 			}
 			finally
@@ -1072,7 +1090,9 @@ namespace VelneZo
 				{
 					// Without a current state string, the text before the first space is kept and
 					// the rest is replaced with the current elapsed time.
-					infoString = infoString.Remove(infoString.IndexOf(" "));
+					int spaceIndex = infoString.IndexOf(" ");
+					if(spaceIndex >= 0)
+						infoString = infoString.Remove(spaceIndex);
 					ShowState(infoString + " " + DeviceInfo.StrMeasTime, null);
 				}
 				else
@@ -1218,6 +1238,7 @@ namespace VelneZo
 		{
             string baseDir = Properties.Settings.Default.WorkingDirectory;
             var settingsWnd = new AppSettingsWnd();
+			bool wasSkipping = skipUpdDeviceInfoFlag;
 			skipUpdDeviceInfoFlag = true;
 			try
 			{
@@ -1233,13 +1254,15 @@ namespace VelneZo
 			}
 			finally
 			{
-				skipUpdDeviceInfoFlag = false;
+				if(!wasSkipping)
+					skipUpdDeviceInfoFlag = false;
 			}
 		}
 
 		private void MIFindInstrument_Click(object sender, RoutedEventArgs e)
 		{
 			var findInstrumentWnd = new DeviceInfoWindow();
+			bool wasSkipping = skipUpdDeviceInfoFlag;
 			skipUpdDeviceInfoFlag = true;
 			try
 			{
@@ -1251,7 +1274,8 @@ namespace VelneZo
 			}
 			finally
 			{
-				skipUpdDeviceInfoFlag = false;
+				if(!wasSkipping)
+					skipUpdDeviceInfoFlag = false;
 			}
 
 		}
