@@ -234,9 +234,13 @@ namespace VelneZo
 
         public object Clone()
         {
-            // This is a shallow copy. The clone shares the Shorted and Grounded collections with
-            // the original and inherits its PropertyChanged subscribers.
-            return this.MemberwiseClone();
+            // The clone gets its own copies of the Shorted and Grounded collections and starts
+            // with no PropertyChanged subscribers.
+            var clone = (MeasureTestTemplate)this.MemberwiseClone();
+            clone.Shorted = new ObservableCollection<TransPhaseID>(this.Shorted);
+            clone.Grounded = new ObservableCollection<TransPhaseID>(this.Grounded);
+            clone.PropertyChanged = null;
+            return clone;
         }
 
         #endregion
