@@ -156,7 +156,7 @@ namespace VelneZo.Report
                 if (File.Exists(filePath))
                 {
                     // This stores the caller's list, not a copy. The single-measurement overloads
-                    // clear and refill this same static list, so concurrent report calls would
+                    // replace this static list with a new one, so concurrent report calls would
                     // interfere with each other.
                     localMeausurements = measurements;
 
@@ -299,7 +299,7 @@ namespace VelneZo.Report
         /// <param name="results"> Analysis results </param>
         public static bool CreateReportSFRA(Measurement measurement, string filePath, List<GraphInfo> graphList, List<AnalysisTotalResult> results)
         {
-            localMeausurements.Clear();
+            localMeausurements = new List<Measurement>();
             localMeausurements.Add(measurement);
 
             return CreateReportSFRA(localMeausurements, filePath, graphList, results);
@@ -449,9 +449,9 @@ namespace VelneZo.Report
         /// <param name="graphList"> List of graph </param>
         public static bool CreateReportLF(Measurement measurement, string filePath, List<GraphInfo> graphList)
         {
-            // The single measurement replaces the contents of the shared static list, which is
+            // The single measurement is put in a new list held by the shared static field, which is
             // then passed as the list argument.
-            localMeausurements.Clear();
+            localMeausurements = new List<Measurement>();
             localMeausurements.Add(measurement);
 
             return CreateReportLF(localMeausurements, filePath, graphList);
