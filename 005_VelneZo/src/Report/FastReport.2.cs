@@ -119,11 +119,9 @@ namespace VelneZo.Report
                     }
 
                     // Even on this early return the finally block adds the list to the content.
-                    // Exceptions thrown while filling it are swallowed, so a partial list is still
-                    // added.
                     return result;
                 }
-                catch (Exception) { }
+                catch (Exception) { throw; }
                 finally
                 {
                     if (listTransContent != null)

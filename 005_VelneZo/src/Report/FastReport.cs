@@ -97,9 +97,8 @@ namespace VelneZo.Report
                 }
                 catch (Exception)
                 {
-                    // On any failure the partial content is returned, and because finally runs
-                    // before the method exits, cnt still carries the items added before the error.
-                    return cnt;
+                    // Any failure is passed on to the caller.
+                    throw;
                 }
                 finally
                 {
