@@ -81,7 +81,7 @@ namespace VelneZo.Report
                             case ".bmp":
                             case ".jpg":
                                 {
-                                    System.Drawing.Image _img = System.Drawing.Image.FromFile(imgPath);
+                                    using (System.Drawing.Image _img = System.Drawing.Image.FromFile(imgPath))
 
                                     using (MemoryStream outStream = new MemoryStream())
                                     {
