@@ -75,7 +75,7 @@ namespace VelneZo.Report
                             break;
 
                         case ".png" or ".bmp" or ".jpg":
-                            var file = System.Drawing.Image.FromFile(imgPath);
+                            using (var file = System.Drawing.Image.FromFile(imgPath))
 
                             using (var imgStream = new MemoryStream())
                             {
