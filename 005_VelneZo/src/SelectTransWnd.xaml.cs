@@ -171,8 +171,9 @@ namespace VelneZo
             // select item
             if (igr.SelectedTrans != null)
             {
-                // This is null while the tree has not generated a container for the item. In that
-                // case nothing is selected.
+                // The list has just been refilled; UpdateLayout makes the tree create its
+                // containers, so the tab's earlier pick can be selected again.
+                tvTrans.UpdateLayout();
                 var tvItem = tvTrans.ItemContainerGenerator.ContainerFromItem(igr.SelectedTrans) as TreeViewItem;
                 if (tvItem != null)
                     tvItem.IsSelected = true;
