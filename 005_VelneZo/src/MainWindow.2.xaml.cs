@@ -1854,7 +1854,14 @@ namespace VelneZo
 					Location = transEditor.Location,
 					TransType = transEditor.TransType
 				};
-				TreeEditor.AddTrans(newTrans);
+				try
+				{
+					TreeEditor.AddTrans(newTrans);
+				}
+				catch (Exception ex)
+				{
+					MessageBox.Show(ex.Message, this.Title, MessageBoxButton.OK, MessageBoxImage.Hand);
+				}
 			}
 		}
 

@@ -285,7 +285,14 @@ namespace VelneZo
                     Location = dlg.Location,
                     TransType = dlg.TransType
                 };
-                TreeEditor.AddTrans(newTrans);
+                try
+                {
+                    TreeEditor.AddTrans(newTrans);
+                }
+                catch (System.Exception ex)
+                {
+                    MessageBox.Show(ex.Message, Title, MessageBoxButton.OK, MessageBoxImage.Hand);
+                }
                 FillTransList();
             }
         }

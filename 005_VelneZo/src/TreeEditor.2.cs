@@ -126,8 +126,14 @@ namespace VelneZo
         {
             Transformers.Add(trans);
             // The collection is updated before the XML is written. SaveTransInfo swallows its own
-            // errors, so a failed write leaves the transformer in memory with no folder on disk.
+            // errors, so the file is checked afterwards and a failed write removes the transformer
+            // again and is reported to the caller.
             SaveTransInfo(trans);
+            if (!File.Exists(TransPath(trans) + TransFileName))
+            {
+                Transformers.Remove(trans);
+                throw new IOException("Transformer data could not be saved: " + TransPath(trans));
+            }
         }
 
         /// <summary>

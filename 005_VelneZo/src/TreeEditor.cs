@@ -140,8 +140,14 @@ namespace VelneZo
         {
             Transformers.Add(trans);
             // Writes transinfo.xml and creates the transformer folder if it is missing. Write
-            // errors are swallowed inside SaveTransInfo.
+            // errors are swallowed inside SaveTransInfo, so a missing file afterwards takes the
+            // transformer out again and is reported to the caller.
             SaveTransInfo(trans); // saving transformer if it's new
+            if (!File.Exists(TransPath(trans) + TransFileName))
+            {
+                Transformers.Remove(trans);
+                throw new IOException("Transformer data could not be saved: " + TransPath(trans));
+            }
         }
 
         /// <summary>
