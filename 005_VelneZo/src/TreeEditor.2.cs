@@ -302,6 +302,8 @@ namespace VelneZo
                 var directory = fileInfo.FullName;
                 Measurement m = null;
 
+                try
+                {
                 switch (fileInfo.Extension)
                 {
                     case ".ms":
@@ -347,6 +349,11 @@ namespace VelneZo
                         }
                     default:
                         break;
+                }
+                }
+                catch
+                {
+                    m = null;
                 }
 
                 if (m != null)

@@ -348,6 +348,8 @@ namespace VelneZo
                 string file = s;
                 Measurement measurement = null;
 
+                try
+                {
                 switch (Path.GetExtension(file))
                 {
                     case ".ms":
@@ -382,6 +384,11 @@ namespace VelneZo
                                 measurement = null;
                         }
                         break;
+                }
+                }
+                catch
+                {
+                    measurement = null;
                 }
 
                 if (measurement != null)
