@@ -278,13 +278,13 @@ namespace VelneZo
 
         /// <summary>
         /// Backspace removes enabled rows. Removing from RecommendedTests shrinks SelectedItems
-        /// while the loop runs, so the index goes past the next selected row.
+        /// while the loop runs, so the loop walks the selection from the end.
         /// </summary>
         private void DgTestsAdvanced_KeyDown(object sender, KeyEventArgs e)
         {
             if (e.Key == Key.Back)
             {
-                for (int i = 0; i < dgTestsAdvanced.SelectedItems.Count; i++)
+                for (int i = dgTestsAdvanced.SelectedItems.Count - 1; i >= 0; i--)
                 {
                     var item = (MeasureTestView)dgTestsAdvanced.SelectedItems[i];
                     if (item.IsEnabled)
