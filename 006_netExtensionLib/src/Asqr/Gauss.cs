@@ -43,10 +43,10 @@ namespace netExtensionLib.Asqr
             {
                 var index = k;
 
-                // The pivot is the row at or below k whose value in column k is greatest.
+                // The pivot is the row at or below k whose absolute value in column k is greatest.
                 for (var i = k; i < _ts; i++)
                 {
-                    if (_ta[i, k] > _ta[index, k] && _ta[i, k] != 0)
+                    if (System.Math.Abs(_ta[i, k]) > System.Math.Abs(_ta[index, k]) && _ta[i, k] != 0)
                         index = i;
                 }
 
