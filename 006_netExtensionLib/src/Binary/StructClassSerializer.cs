@@ -76,9 +76,9 @@ namespace netExtensionLib.Binary
                             // of structs write nothing.
                             if (!(enumerable is System.Array array))
                                 continue;
-                            // Sizes are marshalled sizes, e.g. an int[4] gives 16 bytes.
+                            // Sizes are in-memory byte sizes, e.g. an int[4] gives 16 bytes.
                             // Buffer.BlockCopy accepts only arrays of primitive types.
-                            var length = Marshal.SizeOf(type1) * array.Length;
+                            var length = Buffer.ByteLength(array);
                             var dest = new byte[length];
                             Buffer.BlockCopy(array, 0, dest, 0, length);
                             stream.Write(dest, 0, dest.Length);
@@ -129,8 +129,8 @@ namespace netExtensionLib.Binary
                 {
                     if (field.FieldType.GetInterface(typeof(IEnumerable).FullName) == null)
                     {
-                        var obj = Load(field.FieldType, bytes, field.GetValue(currentObject), ref offset, out init);
-                        if (init)
+                        var obj = Load(field.FieldType, bytes, field.GetValue(currentObject), ref offset, out var created);
+                        if (created)
                             field.SetValue(currentObject, obj);
                     }
                     else
@@ -142,22 +142,19 @@ namespace netExtensionLib.Binary
                         // Existing elements are filled in order; none are added or removed.
                         if (type1.IsClass)
                             foreach (var obj in enumerable)
-                                Load(type1, bytes, obj, ref offset, out init);
+                                Load(type1, bytes, obj, ref offset, out _);
                         else
                         {
-                            // The byte count comes from the current element count, e.g. a preset
-                            // float[3] consumes 12 bytes. The array must already exist with the
-                            // saved length.
-                            var length = Marshal.SizeOf(type1) * enumerable
-                                .OfType<object>()
-                                .Count();
-
-                            // For collections that are not arrays, the bytes are skipped rather
-                            // than read.
+                            // Collections that are not arrays were not written, so nothing is
+                            // read for them.
                             if (!(enumerable is System.Array array))
-                                offset += length;
+                                continue;
                             else
                             {
+                                // The byte count comes from the current element count, e.g. a preset
+                                // float[3] consumes 12 bytes. The array must already exist with the
+                                // saved length.
+                                var length = Buffer.ByteLength(array);
                                 Buffer.BlockCopy(bytes, offset, array, 0, length);
                                 offset += length;
                             }
@@ -195,7 +192,7 @@ namespace netExtensionLib.Binary
             ptr = Marshal.AllocHGlobal(size);
             try
             {
-                Marshal.StructureToPtr(str, ptr, true);
+                Marshal.StructureToPtr(str, ptr, false);
                 Marshal.Copy(ptr, bytearray, 0, size);
             }
             finally
