@@ -325,20 +325,23 @@ namespace netExtensionLib.QDB
                 return null;
             }
 
-            var positionStore = _stream.Position;
-
-            if (_stream.Position != _header.FooterOffset)
+            lock (_iolock)
             {
-                _stream.Position = _header.FooterOffset;
+                var positionStore = _stream.Position;
+
+                if (_stream.Position != _header.FooterOffset)
+                {
+                    _stream.Position = _header.FooterOffset;
+                }
+
+                var footer = new byte[_header.FooterSize];
+
+                _stream.Read(footer, 0, _header.FooterSize);
+
+                _stream.Position = positionStore;
+
+                return footer;
             }
-
-            var footer = new byte[_header.FooterSize];
-
-            _stream.Read(footer, 0, _header.FooterSize);
-
-            _stream.Position = positionStore;
-
-            return footer;
         }
 
         /// <summary>
@@ -363,6 +366,11 @@ namespace netExtensionLib.QDB
                     Version = VERSION
                 };
 
+                if (_position == 0)
+                {
+                    _position = _headerSize;
+                }
+
                 header.IndexOffset = _position;
 
                 if (_stream.Position != _position)
@@ -383,6 +391,8 @@ namespace netExtensionLib.QDB
                     header.FooterOffset = _stream.Position;
                     _stream.Write(footer, 0, footer.Length);
                 }
+
+                _stream.SetLength(_stream.Position);
 
                 // The header goes last because IndexOffset and the footer fields are known only
                 // now.
