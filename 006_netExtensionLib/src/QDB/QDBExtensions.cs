@@ -27,6 +27,8 @@ namespace netExtensionLib
             GCHandle pinned = GCHandle.Alloc(data, GCHandleType.Pinned);
             try
             {
+                if (data.Length < Marshal.SizeOf(typeof(T)))
+                    return default(T);
                 return (T)Marshal.PtrToStructure(pinned.AddrOfPinnedObject(), typeof(T));
             }
             catch
@@ -52,7 +54,7 @@ namespace netExtensionLib
             IntPtr ptr = Marshal.AllocHGlobal(size);
             try
             {
-                Marshal.StructureToPtr(str, ptr, true);
+                Marshal.StructureToPtr(str, ptr, false);
                 Marshal.Copy(ptr, arr, 0, size);
             }
             finally
