@@ -95,7 +95,7 @@ namespace netExtensionLib.QDB
                 // the least recently fetched one, which cannot be the one just fetched.
                 if (Items.Count > MaxPoolsSize)
                 {
-                    string k = Items.OrderBy(i => i.Value.Created).Select(v => v.Key).FirstOrDefault();
+                    string k = Items.Where(i => i.Key != path).OrderBy(i => i.Value.Created).Select(v => v.Key).FirstOrDefault();
                     if (k != null)
                     {
                         if (Items.TryRemove(k, out var el))
