@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -14,6 +15,7 @@ namespace VelneZo.Tests.Analysis
             var oldDir = Settings.Default.WorkingDirectory;
             Settings.Default.WorkingDirectory = dir;
             var bands = CorrelationAnalysis.FrequencySettings;
+            var culture = CultureInfo.CurrentCulture;
             try
             {
                 bands.Clear();
@@ -33,6 +35,15 @@ namespace VelneZo.Tests.Analysis
                 Assert.Equal("0.6 <= Rxy < 1", bands[1].SlightDeformation.Text);
                 Assert.Equal((20.0, 2e6, ""), (bands[3].MinFreq, bands[3].MaxFreq, bands[3].NormalWinding.Text));
 
+                // Written with a decimal comma, read under a culture with a decimal point.
+                bands[3].MinFreq = 0.5;
+                CultureInfo.CurrentCulture = new CultureInfo("ru-RU");
+                FreqSettingsEditor.SaveToFile();
+                CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+                bands.Clear();
+                FreqSettingsEditor.LoadFromFile();
+                Assert.Equal(("1 <= Rxy < 2.5", 0.5), (bands[0].SlightDeformation.Text, bands[3].MinFreq));
+
                 File.WriteAllText(dir + @"\VelnezoFreqSettings.xml", "<VelnezoAppData><FreqSettings version=\"2\"/></VelnezoAppData>");
                 bands.Clear();
                 FreqSettingsEditor.LoadFromFile();
@@ -40,6 +51,7 @@ namespace VelneZo.Tests.Analysis
             }
             finally
             {
+                CultureInfo.CurrentCulture = culture;
                 File.Delete(dir + @"\VelnezoFreqSettings.xml");
                 Directory.Delete(dir);
                 Settings.Default.WorkingDirectory = oldDir;

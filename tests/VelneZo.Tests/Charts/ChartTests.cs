@@ -59,6 +59,22 @@ namespace VelneZo.Tests.Charts
         }
 
         [Fact]
+        public void FrequencyBandsSpanTheLogarithmicAmplitudeAxis()
+        {
+            var view = View(true);
+            view.AxisY.IsLog = true;
+            var chart = new PlotView();
+            chart.SetUp(view);
+            chart.AddAFData(Sfra((100, 10), (1000, 100)), false);
+            chart.AddFrAreas(new ObservableCollection<FrequencySettings> { new FrequencySettings { Name = "Low", Abbreviation = "LF", MinFreq = 100, MaxFreq = 1000 } });
+            chart.RecalcAxes();
+
+            Axis y = chart.Model.Axes.Single(a => a.Position == AxisPosition.Left);
+            var band = (OxyPlot.Annotations.RectangleAnnotation)Assert.Single(chart.Model.Annotations);
+            Assert.Equal((y.Minimum, y.Maximum), (band.MinimumY, band.MaximumY));
+        }
+
+        [Fact]
         public void DifferenceIsSignalOneLessSignalTwoOnBothGrids()
         {
             var chart = new PlotView();

@@ -37,6 +37,8 @@ namespace VelneZo.Tests.ImportExport
             Assert.Equal(3, files.Length);
             Assert.Equal(files, Directory.GetFiles(unzipped, "*", SearchOption.AllDirectories).Select(f => Path.GetRelativePath(unzipped, f)).Order());
             Assert.All(files, f => Assert.Equal(File.ReadAllBytes(Path.Combine(transDir, f)), File.ReadAllBytes(Path.Combine(unzipped, f))));
+            // Unpacking it again over the same tree keeps the files there and succeeds.
+            Assert.True(Archiver.UnzipArchiveAsync(zip));
         }
 
         static string MakeZip(ArchiveDetails details, params string[] entries)

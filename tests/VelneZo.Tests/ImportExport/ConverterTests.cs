@@ -53,6 +53,17 @@ namespace VelneZo.Tests.ImportExport
         }
 
         [Fact]
+        public void MsfrSaveThatCannotWriteItsFileFails()
+        {
+            var measurement = new Measurement(new DateTime(2024, 5, 2, 9, 0, 0), DataType.VelneZo7, new Velnezo7Measure { header = new Velnezo7Header { Tenv = 21.5f } });
+            string dir = NewDir();
+            ConverterVelnezo6.ExportNew(Path.Combine(dir, "m.msfr"), measurement);
+            Assert.True(File.Exists(Path.Combine(dir, "m.msfr")));
+
+            Assert.ThrowsAny<IOException>(() => ConverterVelnezo6.ExportNew(Path.Combine(dir, "missing", "m.msfr"), measurement));
+        }
+
+        [Fact]
         public void MalformedIecFileGivesTheSerializersError()
         {
             string file = Path.Combine(NewDir(), "x.xml");

@@ -33,6 +33,20 @@ namespace VelneZo.Tests.Lib006
         public float[] Values => values;
     }
 
+    [StructLayout(LayoutKind.Sequential)]
+    public class Mixed
+    {
+        private Record record;
+        private string name = "ab";
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 2)] private bool[] on = new bool[2];
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 2)] private char[] code = new char[2];
+        private int last;
+        public Record Record { get => record; set => record = value; }
+        public bool[] On => on;
+        public char[] Code => code;
+        public int Last { get => last; set => last = value; }
+    }
+
     public class LibraryTests
     {
         [Fact]
@@ -58,6 +72,9 @@ namespace VelneZo.Tests.Lib006
             var fit = new ASqr(nodes, 5, 1, 1, 1, 3);
             Assert.Equal(new[] { 1d, 2, -3 }, fit.Tx.Select(x => Math.Round(x, 9)));
             Assert.Equal(-39, fit.Fi(4), 6);
+            // A zero on the diagonal with a negative entry below it: the pivot is the larger magnitude.
+            var g = new Gauss(new double[,] { { 0, 1 }, { -1, 1 } }, new double[] { 1, 0 }, 2);
+            Assert.Equal((1d, 1d), (g.GetX(0), g.GetX(1)));
         }
 
         [Fact]
@@ -90,6 +107,12 @@ namespace VelneZo.Tests.Lib006
             Assert.Equal(4 + 2 + 12, bytes.Length);
             var back = StructClassSerializer.Load<Record>(bytes);
             Assert.Equal((42, (short)-3, 1.5f), (back.Number, back.Inner.Code, back.Values[2]));
+            // A nested class created on load, bool and char arrays, and a string field that is not written.
+            var m = new Mixed { Record = r, Last = 7 };
+            m.On[1] = true;
+            m.Code[1] = 'Ж';
+            var mb = StructClassSerializer.Load<Mixed>(StructClassSerializer.Save(m));
+            Assert.Equal((42, true, 'Ж', 7), (mb.Record?.Number ?? 0, mb.On[1], mb.Code[1], mb.Last));
         }
 
         [Fact]

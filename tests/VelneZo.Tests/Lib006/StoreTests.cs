@@ -14,6 +14,7 @@ namespace VelneZo.Tests.Lib006
         public void QdbAppendsFinalizesAndReadsBack()
         {
             var path = Temp();
+            var temp = Temp();
             using (var db = new QDBCore(path, false))
             {
                 db.Append(5, new byte[] { 1, 2 });
@@ -27,8 +28,13 @@ namespace VelneZo.Tests.Lib006
                 Assert.Null(db.Read(4));
                 Assert.True(db.GetMinIndexKey(out var min) && min == 3);
                 Assert.Equal(new long[] { 3 }, db.Poll(0, 5).Select(p => p.Key));
+                Assert.True(db.Rebuild(temp, 10, 20));
             }
+            // A rebuild whose range matches nothing gives an empty store.
+            using (var db = new QDBCore(temp, true))
+                Assert.Empty(db.Index);
             File.Delete(path);
+            File.Delete(temp);
         }
 
         [Fact]
@@ -48,6 +54,13 @@ namespace VelneZo.Tests.Lib006
                 Assert.Equal(new byte[] { 2 }, db.Read(2));
                 Assert.Equal(new byte[] { 7, 7 }, db.ReadFooter());
             }
+            // Finalized again with a longer footer, then appended to and closed without one: no stale index entries.
+            using (var db = new QDBCore(path, false))
+                db.FinalizeFile(new byte[40]);
+            using (var db = new QDBCore(path, false))
+                db.Append(3, new byte[] { 3 });
+            using (var db = new QDBCore(path, true))
+                Assert.Equal(new long[] { 1, 2, 3 }, db.Index.Keys.OrderBy(k => k));
             File.Delete(path);
         }
 

@@ -19,10 +19,13 @@ namespace VelneZo.Tests.Reports
             CorrelationAnalysis.DefaultFreqSettings();
             var curve = Enumerable.Range(0, 60).Select(i => new DataPoint(2000 * Math.Pow(1.11, i), Math.Sin(i))).ToList();
             var results = CorrelationAnalysis.Run(new List<AnalyzedSignal> { new AnalyzedSignal { Name = "A", Data = curve }, new AnalyzedSignal { Name = "B", Data = curve } });
-            // The header logo path is Windows-relative; on Linux it is one file name in the working folder.
-            const string logo = "..\\..\\Images\\LogoHeader.jpg";
+            // The header logo path is Windows-relative to the program's folder; on Linux it is one file name there.
+            string logo = Path.Combine(AppContext.BaseDirectory, "..\\..\\Images\\LogoHeader.jpg");
             string file = Path.Combine(Directory.CreateTempSubdirectory().FullName, "report.docx");
             File.WriteAllBytes(logo, new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
+            // Started from another folder, the report still finds its logo.
+            string startFolder = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = Path.GetDirectoryName(file);
             try
             {
                 using (var creator = new DocXReportCreator(file, PrintLayout.A4_1))
@@ -42,6 +45,7 @@ namespace VelneZo.Tests.Reports
             }
             finally
             {
+                Environment.CurrentDirectory = startFolder;
                 File.Delete(logo);
             }
         }

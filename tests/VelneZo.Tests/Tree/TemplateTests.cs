@@ -38,6 +38,8 @@ namespace VelneZo.Tests.Tree
             shorted.Shorted.Add(TransPhaseID.b1);
             var grounded = new MeasureTestTemplate(VelnezoDevices.VelneZo6) { Input = TransPhaseID.A, Output = TransPhaseID.a1, TestType = TestTypeIndex.IIW };
             grounded.Grounded.Add(TransPhaseID.N);
+            // A clone has its own terminal lists: clearing them leaves the original's name as it was.
+            ((MeasureTestTemplate)grounded.Clone()).Grounded.Clear();
 
             var names = new[] { TestNameTypeIndex.IEC_CIGRE, TestNameTypeIndex.VDE_CIGRE, TestNameTypeIndex.IEEE }
                 .Select(labeling => (shorted.MeasureToString(labeling), grounded.MeasureToString(labeling)));

@@ -118,6 +118,8 @@ namespace VelneZo.Tests.Tree
                 string nested = Path.Combine(TreeEditor.TransPath(trans), test.Folder);
                 Directory.Move(TreeEditor.TestPath(test), nested);
                 File.Move(TreeEditor.TestPath(test) + @"\testinfo.xml", nested + @"\testinfo.xml");
+                // A measurement file that cannot be read is skipped; its test still loads.
+                File.WriteAllText(Path.Combine(nested, "20200101100000.ms"), "broken");
             }
 
             TreeEditor.SetShemaSortType(TestSortType.Shema);
@@ -127,6 +129,16 @@ namespace VelneZo.Tests.Tree
             TreeEditor.SetShemaSortType(TestSortType.DateDown);
             TreeEditor.LoadTree();
             Assert.Equal(new[] { "Test 12", "Test 11", "Test 10", "Test 9" }, TreeEditor.Transformers[0].Members.Select(t => t.Name));
+        }
+
+        [Fact]
+        public void TransformerThatCannotBeSavedIsReportedAndNotAdded()
+        {
+            File.WriteAllText(wd + "file", "");
+            Settings.Default.WorkingDirectory = wd + "file/";
+
+            Assert.Throws<IOException>(() => AddTrans("T1"));
+            Assert.Empty(TreeEditor.Transformers);
         }
     }
 }
