@@ -138,7 +138,10 @@ namespace WeltaRel
                         return;
                     }
 
-                    _usb.Write(buffer, offset, count, WriteTimeout);
+                    if (_usb.Write(buffer, offset, count, WriteTimeout) < count)
+                    {
+                        throw new TimeoutException();
+                    }
                 }
             }
             catch (ObjectDisposedException)
@@ -196,7 +199,7 @@ namespace WeltaRel
 
         public bool IsDisposed { get; set; }
 
-        public bool ResetEnabled { get => _usb.ResetEnabled; set => _usb.ResetEnabled = value; }
+        public bool ResetEnabled { get => _usb?.ResetEnabled ?? false; set { if (_usb != null) _usb.ResetEnabled = value; } }
 
         public void Dispose()
         {

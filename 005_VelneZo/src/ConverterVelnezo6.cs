@@ -98,8 +98,8 @@ namespace VelneZo
         }
 
         /// <summary>
-        /// Any failure is swallowed, including a measurement without data, so the caller cannot
-        /// tell whether the file was written.
+        /// Any failure, including a measurement without data, is passed on to the caller, so the
+        /// caller can tell whether the file was written.
         /// </summary>
         public static void Export(string fileName, Measurement measurement)
         {
@@ -109,6 +109,7 @@ namespace VelneZo
             }
             catch
             {
+                throw;
             }
         }
 
@@ -150,13 +151,12 @@ namespace VelneZo
                     xeMeasurParam.Add(new XElement("CountPoint", new XAttribute("value", XmlConvert.ToString(velnezo.header.CountPoint))));
                     xeMeasurParam.Add(new XElement("Tenv", new XAttribute("value", XmlConvert.ToString(velnezo.header.Tenv))));
                     xeMeasurParam.Add(new XElement("Hm", new XAttribute("value", XmlConvert.ToString(velnezo.header.Hm))));
-                    // Step and direction come from the application settings at export time, not
-                    // from the measurement header. Bit 0 gives Line and bit 1 gives HighToLow, so
-                    // a value of 3 writes Line and HighToLow.
+                    // Step and direction come from the measurement header's Options. Bit 0 gives
+                    // Line and bit 1 gives HighToLow, so a value of 3 writes Line and HighToLow.
                     xeMeasurParam.Add(new XElement("freqStep", new XAttribute("value",
-                        (Properties.Settings.Default.LF_DvcOptions & 0x1) > 0 ? "Line" : "Log")));
+                        (velnezo.header.Command.Options & 0x1) > 0 ? "Line" : "Log")));
                     xeMeasurParam.Add(new XElement("freqDirection", new XAttribute("value",
-                        (Properties.Settings.Default.LF_DvcOptions & 0x2) > 0 ? "HighToLow" : "LowToHigh")));
+                        (velnezo.header.Command.Options & 0x2) > 0 ? "HighToLow" : "LowToHigh")));
 
                     xeMeasurParam.Add(new XElement("ch1", new XAttribute("IsGrounded", measurement.IsChGrounded(1))));
                     xeMeasurParam.Add(new XElement("ch2", new XAttribute("IsGrounded", measurement.IsChGrounded(2))));
@@ -216,7 +216,7 @@ namespace VelneZo
 
         /// <summary>
         /// ImportNew rebuilds the measurement from the Data element alone. MeasureData is an extra
-        /// readable copy that is never read back. Errors are swallowed.
+        /// readable copy that is never read back. Errors are passed on to the caller.
         /// </summary>
         public static void ExportNew(string fileName, Measurement measurement)
         {
@@ -265,6 +265,7 @@ namespace VelneZo
             catch (Exception ex)
             {
                 string message = ex.Message;
+                throw;
             }
         }
         /// <summary>

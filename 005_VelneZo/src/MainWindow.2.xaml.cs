@@ -266,10 +266,18 @@ namespace VelneZo
 			// bound to the TreeView. The task only moves the call off the click handler.
 			this.Dispatcher.Invoke(() =>
 			  {
-				  TreeEditor.LoadTree();
-				  simpleIndicator.IsBusy = false;
-				  // Expansion state is restored after loading, matched by node name.
-				  RestoreFromDictionary();
+				  try
+				  {
+					  TreeEditor.LoadTree();
+					  simpleIndicator.IsBusy = false;
+					  // Expansion state is restored after loading, matched by node name.
+					  RestoreFromDictionary();
+				  }
+				  catch (Exception ex)
+				  {
+					  simpleIndicator.IsBusy = false;
+					  MessageBox.Show(ex.Message, this.Title, MessageBoxButton.OK, MessageBoxImage.Error);
+				  }
 			  });
 		}
 
@@ -749,6 +757,12 @@ namespace VelneZo
 		/// </summary>
 		private async void DownloadMeasureAsync(TransTest test)
 		{
+			if (lastMeasure != null)
+			{
+				MessageBox.Show(W_NeedStopMeasure);
+				return;
+			}
+
 			try
 			{
 				btnShow.IsEnabled = false;
@@ -859,6 +873,11 @@ namespace VelneZo
 						velnezoDevice.StopMeasurement();
 						ShowState(MeasureStopped, string.Empty);
 					}
+				}
+				else
+				{
+					MessageBox.Show(e.Message, this.Title, MessageBoxButton.OK, MessageBoxImage.Hand);
+					ShowState(string.Empty, string.Empty);
 				}
 			}
 			finally
@@ -1302,6 +1321,7 @@ namespace VelneZo
 			var win = new DeviceInfoWindow();
 			deviceInfoUpdtimer.Stop();
 			win.ShowDialog();
+			deviceInfoUpdtimer.Start();
 		}
 
 		#region Настройки
@@ -1743,9 +1763,9 @@ namespace VelneZo
 						}
 					}
 
-					// With exactly one checked sibling, the item that was right-clicked is
-					// deleted. Otherwise every checked sibling is deleted after one confirmation.
-					if (checkedCount == 1)
+					// With one or no checked sibling, the item that was right-clicked is deleted.
+					// Otherwise every checked sibling is deleted after one confirmation.
+					if (checkedCount <= 1)
 					{
 						if (MessageBox.Show(Q_DeleteTest + " " + test.Name, Title, MessageBoxButton.OKCancel, MessageBoxImage.Question) == MessageBoxResult.OK)
 						{
@@ -1779,7 +1799,7 @@ namespace VelneZo
 						}
 					}
 
-					if (checkedCount == 1)
+					if (checkedCount <= 1)
 					{
 						if (MessageBox.Show(Q_DeleteMeasure + " " + measure.Name, Title, MessageBoxButton.OKCancel, MessageBoxImage.Question) == MessageBoxResult.OK)
 						{
@@ -1834,7 +1854,14 @@ namespace VelneZo
 					Location = transEditor.Location,
 					TransType = transEditor.TransType
 				};
-				TreeEditor.AddTrans(newTrans);
+				try
+				{
+					TreeEditor.AddTrans(newTrans);
+				}
+				catch (Exception ex)
+				{
+					MessageBox.Show(ex.Message, this.Title, MessageBoxButton.OK, MessageBoxImage.Hand);
+				}
 			}
 		}
 
