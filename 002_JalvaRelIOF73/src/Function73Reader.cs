@@ -1,4 +1,4 @@
-// Written from its callers: reads a block of the device's memory with Modbus function 73 (request data: command, arg1, arg2 u16, offset u32, length u16, LE; answer: the block's bytes), in chunks that fit one USB frame.
+// Reads a block of the device's memory with Modbus function 73 (request data: command, arg1, arg2 u16, offset u32, length u16, LE; answer: the block's bytes), in chunks that fit one USB frame.
 using System;
 using Modbus.Device;
 

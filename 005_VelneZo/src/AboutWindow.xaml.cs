@@ -1,4 +1,4 @@
-// About box opened from Help > About (missing from the first commit).
+// About box opened from Help > About.
 using System.Windows;
 
 namespace VelneZo

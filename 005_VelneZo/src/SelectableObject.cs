@@ -1,4 +1,4 @@
-// A check-list item: an object and whether it is selected (missing from the first commit).
+// A check-list item: an object and whether it is selected.
 using System.ComponentModel;
 
 namespace VelneZo

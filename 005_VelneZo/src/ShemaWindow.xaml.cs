@@ -1,4 +1,4 @@
-// Shows the connection/type scheme picture enlarged (missing from the first commit).
+// Shows the connection/type scheme picture enlarged.
 using System.Windows;
 using System.Windows.Media;
 

@@ -1,4 +1,4 @@
-// Orders the tests of a transformer in the tree by the sort type chosen in MainWindow (missing from the first commit).
+// Orders the tests of a transformer in the tree by the sort type chosen in MainWindow.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Fills a gap of 006: a bit reader/writer over a byte array (msb=false: bit 0 of each byte first; values first bit lowest).
+// A bit reader/writer over a byte array (msb=false: bit 0 of each byte first; values first bit lowest).
 namespace netExtensionLib.BitStreams
 {
     public class BitStream

@@ -1,4 +1,4 @@
-// Fills a gap of 006: a multipurpose dataset, its channels by index.
+// A multipurpose dataset, its channels by index.
 using System.Collections.Generic;
 
 namespace netExtensionLib.Dataset

@@ -1,4 +1,4 @@
-// Fills a gap of 006: one channel of a multipurpose dataset, its parameters by name.
+// One channel of a multipurpose dataset, its parameters by name.
 using System.Collections.Generic;
 
 namespace netExtensionLib.Dataset

@@ -1,4 +1,4 @@
-// Fills a gap of 006 (and 005's Archiver): XML (de)serialization helpers over XmlSerializer.
+// XML (de)serialization helpers over XmlSerializer.
 using System.IO;
 using System.Xml.Serialization;
 

@@ -1,4 +1,4 @@
-// netExtensionLib.Xps (missing from 006): a paginator that puts a header and a footer model on every page of a flow document.
+// A paginator that puts a header and a footer model on every page of a flow document.
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;

@@ -1,4 +1,4 @@
-// netExtensionLib.net4.Wpf (missing from 006): finds the first visual child of a type, depth first.
+// Finds the first visual child of a type, depth first.
 using System.Windows;
 using System.Windows.Media;
 

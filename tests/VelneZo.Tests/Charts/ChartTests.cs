@@ -1,4 +1,4 @@
-// Charts J17, J18, J22 and the report's PNG through ChartFunctions on a PlotView, as ChartControl drives them.
+// Charts (the checked measurements plotted, the difference of two signals, the points copied) and the report's PNG through ChartFunctions on a PlotView, as ChartControl drives them.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

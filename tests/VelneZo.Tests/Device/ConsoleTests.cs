@@ -1,4 +1,4 @@
-// Device detection, status poll and F71 console (jobs J11, J12) against the stand-in on loopback.
+// Device detection, status poll and F71 console against the stand-in on loopback.
 using System;
 using System.Text;
 using VelneZo.Properties;

@@ -1,4 +1,4 @@
-// Measurement jobs J13-J16 (start, poll, read, stop, repeat, download) through VelneZo6Device against the stand-in.
+// Measurements (start, poll, read, stop, repeat, download) through VelneZo6Device against the stand-in.
 using System;
 using System.IO;
 using System.Linq;
