@@ -32,18 +32,18 @@ namespace JalvaRel.CommonControlos
 
         // Using a DependencyProperty as the backing store for Value.  This enables animation, styling, binding, etc...
         public static readonly DependencyProperty ValueProperty =
-            DependencyProperty.Register("Value", typeof(string), typeof(FilePreviewControl), new FrameworkPropertyMetadata(null, ItemsSourceChanged));
+            DependencyProperty.Register("Value", typeof(string), typeof(FilePreviewControl), new FrameworkPropertyMetadata(null, ValueChanged));
 
         /// <summary>
         /// Value change callback: forwards to the instance so the preview is rebuilt for the new
         /// path.
         /// </summary>
-        private static void ItemsSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        private static void ValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var ret = d as FilePreviewControl;
             if (ret != null)
             {
-                ret.ItemsSourceChanged();
+                ret.ValueChanged();
             }
         }
 
@@ -54,7 +54,7 @@ namespace JalvaRel.CommonControlos
         Point origin;
         Point start;
 
-        internal void ItemsSourceChanged()
+        internal void ValueChanged()
         {
             try
             {

@@ -108,34 +108,34 @@ namespace JalvaRel.CommonControlos
 				// Near-square grid: rows = floor(sqrt(n)), columns = n / rows + n % rows. For 29
 				// items that is 5 rows by 9 columns; a fully empty last row is dropped, giving 4
 				// by 9.
-				var height = Math.Max(1, (int)Math.Sqrt(items.Count));
-				var width = Math.Max(items.Count / height + items.Count % height, 1);
-				if (height * width - width >= items.Count)
+				var rows = Math.Max(1, (int)Math.Sqrt(items.Count));
+				var columns = Math.Max(items.Count / rows + items.Count % rows, 1);
+				if (rows * columns - columns >= items.Count)
 				{
-					height = Math.Max(height - 1, 1);
+					rows = Math.Max(rows - 1, 1);
 				}
 
 				// Definitions are added only when more than one is needed; a grid without them has
 				// one implicit row or column.
-				if (height > 1)
+				if (rows > 1)
 				{
-					for (int i = 0; i < height; i++)
+					for (int i = 0; i < rows; i++)
 					{
 						this.root.RowDefinitions.Add(new RowDefinition());
 					}
 				}
 
-				if (width > 1)
+				if (columns > 1)
 				{
-					for (int i = 0; i < width; i++)
+					for (int i = 0; i < columns; i++)
 					{
 						this.root.ColumnDefinitions.Add(new ColumnDefinition());
 					}
 				}
 
-				for (int i = 0; i < height; i++)
+				for (int i = 0; i < rows; i++)
 				{
-					for (int i2 = 0; i2 < width; i2++)
+					for (int i2 = 0; i2 < columns; i2++)
 					{
 						// Cells are filled row by row from the front of the list; cells after the
 						// last item stay empty.

@@ -185,21 +185,21 @@ namespace JalvaRel.CommonControlos
                 }
                 // Stays true only when the branch below is skipped, and the 10% headroom is then
                 // added.
-                bool wasDownShift = true;
+                bool noDownShift = true;
                 if(DownShift != null && Step != null && Minimum != null)
                 {
                     // Min plus DownShift is snapped down by Step but never falls below Minimum,
                     // and the maximum is snapped up by Step. Step is truncated to int, at least 1.
                     _minY = Math.Max(Less(_minY + DownShift.Value, Math.Max(1, (int)Step)), Minimum.Value);
                     _maxY = More(_maxY, Math.Max(1, (int)Step));
-                    wasDownShift = false;
+                    noDownShift = false;
                 }
                 else if (Minimum != null)
                 {
                     _minY = Minimum.Value;
                 }
                 // Грани возможностей для округлений максимума и минимума в зависимости от относительной амплитуды значений
-                if (wasDownShift && _smartRounding)
+                if (noDownShift && _smartRounding)
                 {
                     // Example: min 0 and max 80 give 88, which SmartRound then lifts to 90.
                     _maxY += Math.Abs(_maxY - _minY) * 0.1; // + 10%

@@ -169,20 +169,20 @@ namespace JalvaRel.CommonControlos
         {
             try
             {
-                int width = 1;
+                int decimals = 1;
                 // Label decimals are 2 for MaxValue in (0.1, 1] and 3 or 4 for the next decades
                 // down, otherwise 1.
                 if (MaxValue <= 1 && MaxValue > 0.1)
                 {
-                    width = 2;
+                    decimals = 2;
                 }
                 else if (MaxValue <= 0.1 && MaxValue > 0.01)
                 {
-                    width = 3;
+                    decimals = 3;
                 }
                 else if (MaxValue <= 0.01 && MaxValue > 0.001)
                 {
-                    width = 4;
+                    decimals = 4;
                 }
                 //Floor
                 for (int p = 0; p < 10; p++)
@@ -190,22 +190,22 @@ namespace JalvaRel.CommonControlos
                     // Blocks 0-9 run from the outer edge inwards, so their labels fall from
                     // MaxValue to a tenth of it. With MaxValue 10 they read 10, 9 and so on down
                     // to 1.
-                    _blocks[p].Text = $"{Math.Round(((10.0 - p).Scale(0, 10, 0, MaxValue)), width)} {_units}";
+                    _blocks[p].Text = $"{Math.Round(((10.0 - p).Scale(0, 10, 0, MaxValue)), decimals)} {_units}";
                 }
                 for (int p = 0; p < 10; p++)
                 {
                     // Blocks 10-19 lie past the centre, so their labels rise from a tenth of
                     // MaxValue to MaxValue.
-                    _blocks[10 + p].Text = $"{Math.Round(((p + 1.0).Scale(0, 10, 0, MaxValue)), width)} {_units}";
+                    _blocks[10 + p].Text = $"{Math.Round(((p + 1.0).Scale(0, 10, 0, MaxValue)), decimals)} {_units}";
                 }
                 //Right
                 for (int p = 0; p < 10; p++)
                 {
-                    _blocks[20 + p].Text = $"{Math.Round(((10.0 - p).Scale(0, 10, 0, MaxValue)), width)} {_units}";
+                    _blocks[20 + p].Text = $"{Math.Round(((10.0 - p).Scale(0, 10, 0, MaxValue)), decimals)} {_units}";
                 }
                 for (int p = 0; p < 10; p++)
                 {
-                    _blocks[30 + p].Text = $"{Math.Round(((p + 1.0).Scale(0, 10, 0, MaxValue)), width)} {_units}";
+                    _blocks[30 + p].Text = $"{Math.Round(((p + 1.0).Scale(0, 10, 0, MaxValue)), decimals)} {_units}";
                 }
                 // Threshold circles are found by their double Tag, so only they are removed and
                 // redrawn for the current MaxValue.
@@ -227,7 +227,7 @@ namespace JalvaRel.CommonControlos
             catch { }
         }
 
-        private void AddThresholdEllipse(double value, Brush fill)
+        private void AddThresholdEllipse(double value, Brush stroke)
         {
             // Half the canvas (500 units) stands for MaxValue, so the diameter is value / MaxValue
             // × 1000. Example: level 5 with MaxValue 10 gives 500, centred at an offset of 250.
@@ -237,7 +237,7 @@ namespace JalvaRel.CommonControlos
                 Width = width,
                 Height = width,
                 Tag = value,
-                Stroke = fill,
+                Stroke = stroke,
                 StrokeThickness = 2
             };
             var edge = (1000 - width) / 2;
