@@ -261,8 +261,8 @@ namespace JalvaRel.CommonControlos
                 // Both axes use the X factor of the pinch, so the image scales equally in both
                 // directions.
                 scale.ScaleY *= e.DeltaManipulation.Scale.X;
-                translateTransform.X += ((Point)e.DeltaManipulation.Translation).X;
-                translateTransform.Y += ((Point)e.DeltaManipulation.Translation).Y;
+                translateTransform.X += e.DeltaManipulation.Translation.X;
+                translateTransform.Y += e.DeltaManipulation.Translation.Y;
                 e.Handled = true;
             };
         }
