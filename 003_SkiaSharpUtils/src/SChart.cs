@@ -202,9 +202,9 @@ namespace SkiaSharpUtils
                     // Raises maxY one unit at a time, at most 100 times, until the span is a
                     // multiple of 50, or of 10 for smaller maxima. This gives a round top value. A
                     // span of 215 becomes 250.
-                    var battery = Math.Abs(maxY);
+                    var absMaxY = Math.Abs(maxY);
 
-                    if (battery >= 50)
+                    if (absMaxY >= 50)
                         for (var i = 0; i < 100; i++)
                         {
                             if (Math.Round(Math.Abs(maxY - minY)) % 50 == 0)
@@ -212,7 +212,7 @@ namespace SkiaSharpUtils
 
                             maxY++;
                         }
-                    else if (battery >= 10)
+                    else if (absMaxY >= 10)
                     {
                         for (var i = 0; i < 100; i++)
                         {
