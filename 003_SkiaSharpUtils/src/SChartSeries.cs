@@ -56,7 +56,7 @@ namespace SkiaSharpUtils
             {
                 if (_fill != null)
                 {
-                    return new SKColor(_fill.Value.Red, _fill.Value.Green, _fill.Value.Blue, (byte)128);
+                    return new SKColor(_fill.Value.Red, _fill.Value.Green, _fill.Value.Blue, 128);
                 }
                 else
                 {
