@@ -100,7 +100,7 @@ namespace WeltaRel
             {
                 IsLinux = true;
 
-                reader = MisaTiaDevice.OpenEndpointReader((ReadEndpointID)0x81, 64);
+                reader = MisaTiaDevice.OpenEndpointReader(ReadEndpointID.Ep01, 64);
                 // On Linux writes get a longer timeout and the device reset after a failed write
                 // is turned off.
                 WriteDelay = 1000;
@@ -108,14 +108,14 @@ namespace WeltaRel
             }
             else
             {
-                reader = MisaTiaDevice.OpenEndpointReader((ReadEndpointID)0x81, 64);
+                reader = MisaTiaDevice.OpenEndpointReader(ReadEndpointID.Ep01, 64);
             }
 
             // Incoming packets arrive on a library thread and are appended in Reader_DataReceived.
             reader.DataReceivedEnabled = true;
             reader.DataReceived += Reader_DataReceived;
 
-            writer = MisaTiaDevice.OpenEndpointWriter((WriteEndpointID)2);
+            writer = MisaTiaDevice.OpenEndpointWriter(WriteEndpointID.Ep02);
         }
 
         public bool IsLinux { get; private set; } = false;

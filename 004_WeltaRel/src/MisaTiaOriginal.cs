@@ -146,8 +146,8 @@ namespace WeltaRel
                     FrameLimit = 16383;
                 }
 
-                reader = MisaTiaDevice.OpenEndpointReader((ReadEndpointID)0x81, maxReadSize);
-                writer = MisaTiaDevice.OpenEndpointWriter((WriteEndpointID)2);
+                reader = MisaTiaDevice.OpenEndpointReader(ReadEndpointID.Ep01, maxReadSize);
+                writer = MisaTiaDevice.OpenEndpointWriter(WriteEndpointID.Ep02);
 
                 // Below-normal priority background thread, so it does not keep the process alive.
                 _readThread = new Thread(Loop) { IsBackground = true, Priority = ThreadPriority.BelowNormal };
