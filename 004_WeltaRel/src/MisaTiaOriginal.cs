@@ -166,7 +166,7 @@ namespace WeltaRel
                 lock (staticReadLock)
                 {
                     // Read transfer timeout in milliseconds.
-                    int pause = 1000;
+                    int readTimeout = 1000;
 
                     while (!_isDisposed)
                     {
@@ -249,7 +249,7 @@ namespace WeltaRel
 
                                     // Each transfer appends at totalReaded, so one reply may span
                                     // several packets in readBuffer.
-                                    ec = reader.Transfer(readBuffer, totalReaded, maxReadSize, pause, out int readed);
+                                    ec = reader.Transfer(readBuffer, totalReaded, maxReadSize, readTimeout, out int readed);
 
                                     // Guard against running past readBuffer; checked before the
                                     // new count is added.
