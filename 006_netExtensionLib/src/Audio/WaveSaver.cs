@@ -18,10 +18,10 @@ namespace netExtensionLib.Audio
         /// </summary>
         public static byte[] SaveToArray(int samplesLength, int SamplingRate = 44100)
         {
-            int a = samplesLength * 2;
+            int dataSize = samplesLength * 2;
             // Only the addition is checked; samplesLength * 2 itself can wrap.
-            int length = checked(44 + a);
-            var data = new byte[length - a];
+            int length = checked(44 + dataSize);
+            var data = new byte[length - dataSize];
             Buffer.BlockCopy(GetLEBytes(1179011410), 0, data, 0, 4);
             Buffer.BlockCopy(GetLEBytes(length - 8), 0, data, 4, 4);
             Buffer.BlockCopy(GetLEBytes(1163280727), 0, data, 8, 4);
@@ -70,8 +70,8 @@ namespace netExtensionLib.Audio
         /// </summary>
         public static void SaveToWave(short[] leftSamples, short[] rightSamples, string filename)
         {
-            short[] numArray = leftSamples.Length < rightSamples.Length ? leftSamples : rightSamples;
-            int length = checked(44 + unchecked(numArray.Length * 2 * 2));
+            short[] shorter = leftSamples.Length < rightSamples.Length ? leftSamples : rightSamples;
+            int length = checked(44 + unchecked(shorter.Length * 2 * 2));
             var data = new byte[length];
             Buffer.BlockCopy(GetLEBytes(1179011410), 0, data, 0, 4);
             Buffer.BlockCopy(GetLEBytes(length - 8), 0, data, 4, 4);
@@ -87,7 +87,7 @@ namespace netExtensionLib.Audio
             Buffer.BlockCopy(GetLEBytes((short)16), 0, data, 34, 2);
             Buffer.BlockCopy(GetLEBytes(1635017060), 0, data, 36, 4);
             Buffer.BlockCopy(GetLEBytes(length - 44), 0, data, 40, 4);
-            for (int n = 0; n < numArray.Length; ++n)
+            for (int n = 0; n < shorter.Length; ++n)
             {
                 // Frames interleave left then right, e.g. frame 3 puts left at 56 and right at 58.
                 Buffer.BlockCopy(GetLEBytes(leftSamples[n]), 0, data, 2 * n * 2 + 44, 2);

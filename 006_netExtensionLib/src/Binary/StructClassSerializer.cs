@@ -61,13 +61,13 @@ namespace netExtensionLib.Binary
                     else
                     {
                         var enumerable = field.GetValue(currentObject) as IEnumerable;
-                        var type1 = GetElementType(enumerable);
-                        if (type1 == null)
+                        var elementType = GetElementType(enumerable);
+                        if (elementType == null)
                             continue;
                         // Class elements are written one after another with no count. Load fills
                         // the elements already present, so the target collection must hold the
                         // same number.
-                        if (type1.IsClass)
+                        if (elementType.IsClass)
                             foreach (var obj in enumerable)
                                 Save(stream, obj);
                         else
@@ -136,13 +136,13 @@ namespace netExtensionLib.Binary
                     else
                     {
                         var enumerable = field.GetValue(currentObject) as IEnumerable;
-                        var type1 = GetElementType(enumerable);
-                        if (type1 == null)
+                        var elementType = GetElementType(enumerable);
+                        if (elementType == null)
                             continue;
                         // Existing elements are filled in order; none are added or removed.
-                        if (type1.IsClass)
+                        if (elementType.IsClass)
                             foreach (var obj in enumerable)
-                                Load(type1, bytes, obj, ref offset, out _);
+                                Load(elementType, bytes, obj, ref offset, out _);
                         else
                         {
                             // Collections that are not arrays were not written, so nothing is

@@ -286,18 +286,18 @@ namespace netExtensionLib.Plugin
                 try
                 {
 
-                    var domains = AppDomain.CurrentDomain.GetAssemblies();
+                    var loadedAssemblies = AppDomain.CurrentDomain.GetAssemblies();
 
                     rsp = new List<Type>();
 
-                    var f = Directory.EnumerateFiles(baseDir, "*.dll", option);
-                    var e = Directory.EnumerateFiles(baseDir, "*.exe", option);
+                    var dllFiles = Directory.EnumerateFiles(baseDir, "*.dll", option);
+                    var exeFiles = Directory.EnumerateFiles(baseDir, "*.exe", option);
 
-                    rsp.AddRange(GetAssignableAssemblies(type, domains));
+                    rsp.AddRange(GetAssignableAssemblies(type, loadedAssemblies));
 
-                    var loadedfiles = domains.Where(a => !a.IsDynamic && !string.IsNullOrEmpty(a.Location) &&  File.Exists(a.Location)).Select(a => Path.GetFileName(a.Location).ToLowerInvariant()).Distinct().ToArray();
+                    var loadedfiles = loadedAssemblies.Where(a => !a.IsDynamic && !string.IsNullOrEmpty(a.Location) &&  File.Exists(a.Location)).Select(a => Path.GetFileName(a.Location).ToLowerInvariant()).Distinct().ToArray();
                     // Sorting by path makes the load order repeatable between runs.
-                    var files = f.Concat(e).Distinct().OrderBy(i => i);
+                    var files = dllFiles.Concat(exeFiles).Distinct().OrderBy(i => i);
 
                     foreach (var i in files)
                     {
