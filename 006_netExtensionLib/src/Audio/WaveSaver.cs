@@ -104,14 +104,14 @@ namespace netExtensionLib.Audio
         {
             if (BitConverter.IsLittleEndian)
                 return BitConverter.GetBytes(value);
-            return BitConverter.GetBytes((short)((int)(value & byte.MaxValue) << 8 | (int)(value & 65280) >> 8));
+            return BitConverter.GetBytes((short)((value & byte.MaxValue) << 8 | (value & 65280) >> 8));
         }
 
         static byte[] GetLEBytes(int value)
         {
             if (BitConverter.IsLittleEndian)
                 return BitConverter.GetBytes(value);
-            return BitConverter.GetBytes((int)(value & byte.MaxValue) << 24 | (int)(value & 65280) << 8 | (int)(value & 16711680) >> 8 | (int)((value & 4278190080L) >> 24));
+            return BitConverter.GetBytes((value & byte.MaxValue) << 24 | (value & 65280) << 8 | (value & 16711680) >> 8 | (int)((value & 4278190080L) >> 24));
         }
     }
 }

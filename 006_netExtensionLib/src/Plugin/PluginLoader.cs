@@ -199,8 +199,7 @@ namespace netExtensionLib.Plugin
         {
             try
             {
-                var fileName = Path.GetFileName(asm.CodeBase);
-                return fileName;
+                return Path.GetFileName(asm.CodeBase);
             }
             catch
             {
