@@ -7,8 +7,7 @@ using System.Timers;
 namespace netExtensionLib.QDB
 {
     /// <summary>
-    /// Keeps one open TextDb per path. Created is refreshed on every Get, so it records the last
-    /// access.
+    /// Keeps one open TextDb per path. Each item's LastAccess is refreshed on every Get.
     /// </summary>
     public class TextDbPool : IDisposable
     {
@@ -39,7 +38,7 @@ namespace netExtensionLib.QDB
                     DateTime now = DateTime.Now;
                     // Matching keys are collected with ToArray first, so removal does not run
                     // while the dictionary is being enumerated.
-                    foreach (var k in Items.Where(v => now - v.Value.Created > PoolItemLifespan).Select(i => i.Key).ToArray())
+                    foreach (var k in Items.Where(v => now - v.Value.LastAccess > PoolItemLifespan).Select(i => i.Key).ToArray())
                     {
                         if (Items.TryRemove(k, out var el))
                         {
@@ -89,13 +88,13 @@ namespace netExtensionLib.QDB
                     };
                     Items.TryAdd(path, poolItem);
                 }
-                poolItem.Created = DateTime.Now;
+                poolItem.LastAccess = DateTime.Now;
 
                 // The pool holds at most MaxPoolsSize items. With 10, opening an 11th path closes
                 // the least recently fetched one, which cannot be the one just fetched.
                 if (Items.Count > MaxPoolsSize)
                 {
-                    string k = Items.Where(i => i.Key != path).OrderBy(i => i.Value.Created).Select(v => v.Key).FirstOrDefault();
+                    string k = Items.Where(i => i.Key != path).OrderBy(i => i.Value.LastAccess).Select(v => v.Key).FirstOrDefault();
                     if (k != null)
                     {
                         if (Items.TryRemove(k, out var el))
@@ -133,6 +132,6 @@ namespace netExtensionLib.QDB
     internal class TextDbPoolItem
     {
         public TextDb Database { get; set; }
-        public DateTime Created { get; set; } = DateTime.Now;
+        public DateTime LastAccess { get; set; } = DateTime.Now;
     }
 }
