@@ -20,9 +20,9 @@ namespace VelneZo
         private static void OnIsCheckedPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             // Навигация по дочерним элементам
-            if (d is IParent<object> child && e.NewValue is bool state)
+            if (d is IParent<object> hierarchicalParent && e.NewValue is bool state)
             {
-                foreach (var x in child.GetChildren())
+                foreach (var x in hierarchicalParent.GetChildren())
                 {
                     SetIsChecked((DependencyObject)x, state);
                 }
@@ -37,14 +37,14 @@ namespace VelneZo
                 var parentItem = ((backChild.GetValue(ParentProperty) as IParent<object>));
                 var parentItemComponent = backChild.GetValue(ParentProperty) as DependencyObject;
 
-                int countFalse = parentItem?.GetChildren()?.Where(x => GetIsChecked(x as DependencyObject) == true).Count() ?? 0;
-                int countTrue = parentItem?.GetChildren()?.Where(x => GetIsChecked(x as DependencyObject) == false).Count() ?? 0;
+                int countIsCheckedChildren = parentItem?.GetChildren()?.Where(x => GetIsChecked(x as DependencyObject) == true).Count() ?? 0;
+                int countNotIsCheckedChildren = parentItem?.GetChildren()?.Where(x => GetIsChecked(x as DependencyObject) == false).Count() ?? 0;
 
-                if (countTrue > 0 && countFalse > 0)
+                if (countNotIsCheckedChildren > 0 && countIsCheckedChildren > 0)
                 {
                     SetIsChecked(parentItemComponent, null);
                 }
-                else if (countFalse > 0)
+                else if (countIsCheckedChildren > 0)
                 {
                     SetIsChecked(parentItemComponent, true);
                 }
