@@ -416,7 +416,7 @@ namespace VelneZo
         {
             try
             {
-                bool LogY = false;
+                bool forTG = false;
                 chart.ResetAllAxes();
                 // axis
                 Axis axisX = chart.GetAxisX();
@@ -441,7 +441,7 @@ namespace VelneZo
                     if (sg.IsVisible && sg.Points.Count != 0)
                     {
                         // The last visible series decides the Y padding mode.
-                        LogY = sg.InterpolationAlgorithm != null;
+                        forTG = sg.InterpolationAlgorithm != null;
                         // First and last points are taken as the X extremes, which assumes
                         // ascending X.
                         if (XMax < sg.Points[sg.Points.Count - 1].X)
@@ -488,10 +488,10 @@ namespace VelneZo
                     axisX.Maximum = XMax * 1.05;
                 }
 
-                // 10% of the span for LogY series, otherwise a fixed 0.5. Example: -3..7 gives
-                // -4..8 with LogY and -3.5..7.5 without.
+                // 10% of the span for forTG series, otherwise a fixed 0.5. Example: -3..7 gives
+                // -4..8 with forTG and -3.5..7.5 without.
                 double deltY = ((YMax == YMin) ? 0.1 : (YMax - YMin) * 0.1);
-                if (LogY)
+                if (forTG)
                 {
                     YMin -= deltY;
                     YMax += deltY;
