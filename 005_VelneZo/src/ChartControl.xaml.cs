@@ -403,7 +403,7 @@ namespace VelneZo
             // plus " [A]". Without brackets the label keeps a trailing space.
             Match match = Regex.Match(measurement.Owner.Name, @"\[(.*?)\]");
             string name = measurement.Name + " " + (match.Success ? match.Value : "");
-            bool Tg50HzMsgShown = false;
+            bool hasNegativeTg50Hz = false;
             // Only channels 1 and 2 exist. Grounded channels are skipped, so one measurement adds
             // zero, one or two humidity rows.
             for(int i = 1; i < 3; i++) {
@@ -411,7 +411,7 @@ namespace VelneZo
                     HumidityInfoCs info = new HumidityInfoCs(i, name);
                     HmCalculation.GetHumidity(info, i, measurement);
                     if(info.Tg50Hz < 0)
-                        Tg50HzMsgShown = true;
+                        hasNegativeTg50Hz = true;
                     humidities.Add(info);
 
                 }
@@ -420,7 +420,7 @@ namespace VelneZo
             // The negative-tangent warning is shown at most once while
             // DeviceInfo.IsNegTg50MsgShown stays set, however many measurements have a negative
             // Tg50Hz.
-            if(Tg50HzMsgShown && !DeviceInfo.IsNegTg50MsgShown) {
+            if(hasNegativeTg50Hz && !DeviceInfo.IsNegTg50MsgShown) {
                 DeviceInfo.IsNegTg50MsgShown = true;
                 VelnezoMsgBox msg = new VelnezoMsgBox(Properties.Resources.Attention, Properties.Resources.W_NegTg50HzMsg, VelnezoMsgBox.IconType.Warning);
                 DeviceInfo.NegativeTgMsg = msg;
