@@ -983,22 +983,21 @@ namespace VelneZo
         private MemoryStream prepareGraphToDocx(PlotView plot) {
             MemoryStream memStream = new MemoryStream();
             if(plot != null) {
-                PlotView p = (PlotView)plot;
                 PngExporter pngExport = new PngExporter();
 
                 // Title is cleared for the export and restored afterwards. The report receives the
                 // title separately as GraphName. The legend is switched on only for the PNG.
                 string title = plot.ActualModel.Title;
 
-                ((PlotView)plot).ActualModel.Title = string.Empty;
+                plot.ActualModel.Title = string.Empty;
 
                 Legend legend = new Legend();
                 legend.ShowInvisibleSeries = false;
 
-                p.ActualModel.Legends.Add(legend);
-                p.ActualModel.IsLegendVisible = true;
+                plot.ActualModel.Legends.Add(legend);
+                plot.ActualModel.IsLegendVisible = true;
                 pngExport.Export(plot.ActualModel, memStream);
-                p.ActualModel.IsLegendVisible = false;
+                plot.ActualModel.IsLegendVisible = false;
 
                 plot.ActualModel.Title = title;
             } else {
