@@ -875,9 +875,9 @@ namespace VelneZo
 
 			#region Создание png из графиков
 
-			Pngs.Add(new GraphInfo() { PngList = prepareGraphToDocx(chartAF), GraphName = label = chartAF.ActualModel.Title });
+			Pngs.Add(new GraphInfo() { PngStream = prepareGraphToDocx(chartAF), GraphName = label = chartAF.ActualModel.Title });
 			if (chartDif.IsVisible)
-				Pngs.Add(new GraphInfo() { PngList = prepareGraphToDocx(chartDif), GraphName = label = chartDif.ActualModel.Title });
+				Pngs.Add(new GraphInfo() { PngStream = prepareGraphToDocx(chartDif), GraphName = label = chartDif.ActualModel.Title });
 
 			#endregion
 
@@ -888,9 +888,9 @@ namespace VelneZo
 				if (measurements[0].Type == DataType.VelneZo7)
 				{
 					if (chartPF.IsVisible)
-						Pngs.Add(new GraphInfo() { PngList = prepareGraphToDocx(chartPF), GraphName = label = chartPF.ActualModel.Title });
+						Pngs.Add(new GraphInfo() { PngStream = prepareGraphToDocx(chartPF), GraphName = label = chartPF.ActualModel.Title });
 					if (chartImp.IsVisible)
-						Pngs.Add(new GraphInfo() { PngList = prepareGraphToDocx(chartImp), GraphName = label = chartImp.ActualModel.Title });
+						Pngs.Add(new GraphInfo() { PngStream = prepareGraphToDocx(chartImp), GraphName = label = chartImp.ActualModel.Title });
 
 					if (Report.FastReport.CreateReportLF(measurements, fullReportPath, Pngs))
 					{
@@ -902,7 +902,7 @@ namespace VelneZo
 					// The analysis chart goes into the SFRA report only after an analysis has
 					// added series to it.
 					if (chartAnAF.ActualModel.Series.Count > 0)
-						Pngs.Add(new GraphInfo() { PngList = prepareGraphToDocx(chartAnAF), GraphName = "DL/T 911 - 2016 " + Properties.Resources.Analysis });
+						Pngs.Add(new GraphInfo() { PngStream = prepareGraphToDocx(chartAnAF), GraphName = "DL/T 911 - 2016 " + Properties.Resources.Analysis });
 
 					if (Report.FastReport.CreateReportSFRA(measurements, fullReportPath, Pngs, m_AnalysisRes))
 					{

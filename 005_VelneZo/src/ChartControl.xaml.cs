@@ -1058,10 +1058,10 @@ namespace VelneZo
             string graphTitle = chartAF.ActualModel.Title;
             // The upper chart is always included. The difference chart is added only while it is
             // shown.
-            graphs.Add(new GraphInfo() { PngList = prepareGraphToDocx(chartAF), GraphName = graphTitle });
+            graphs.Add(new GraphInfo() { PngStream = prepareGraphToDocx(chartAF), GraphName = graphTitle });
             if(chartDif.IsVisible) {
                 graphTitle = chartDif.ActualModel.Title;
-                graphs.Add(new GraphInfo() { PngList = prepareGraphToDocx(chartDif), GraphName = graphTitle });
+                graphs.Add(new GraphInfo() { PngStream = prepareGraphToDocx(chartDif), GraphName = graphTitle });
             }
 
             try {
@@ -1069,12 +1069,12 @@ namespace VelneZo
 
                     if(chartPF.IsVisible) {
                         graphTitle = chartPF.ActualModel.Title;
-                        graphs.Add(new GraphInfo() { PngList = prepareGraphToDocx(chartPF), GraphName = graphTitle });
+                        graphs.Add(new GraphInfo() { PngStream = prepareGraphToDocx(chartPF), GraphName = graphTitle });
                     }
 
                     if(chartImp.IsVisible) {
                         graphTitle= chartImp.ActualModel.Title;
-                        graphs.Add(new GraphInfo() { PngList = prepareGraphToDocx(chartImp), GraphName = graphTitle });
+                        graphs.Add(new GraphInfo() { PngStream = prepareGraphToDocx(chartImp), GraphName = graphTitle });
                     }
 
                    
@@ -1090,7 +1090,7 @@ namespace VelneZo
                     // m_AnalysisRes is passed as is and stays null if no analysis ran.
                     if(chartAnAF.ActualModel.Series.Count > 0) {
                         graphTitle = chartAnAF.ActualModel.Title;
-                        graphs.Add(new GraphInfo() { PngList = prepareGraphToDocx(chartAnAF), GraphName = "DL/T 911 - 2016 " + Properties.Resources.Analysis });
+                        graphs.Add(new GraphInfo() { PngStream = prepareGraphToDocx(chartAnAF), GraphName = "DL/T 911 - 2016 " + Properties.Resources.Analysis });
                     }
                       
                     if(FastReport.CreateReportSFRA(measurements, path, graphs, m_AnalysisRes)) {

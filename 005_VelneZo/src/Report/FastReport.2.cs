@@ -172,7 +172,7 @@ namespace VelneZo.Report
                         {
                             graphTable.AddRow(
                                 new FieldContent("##GraphName", graphList[i].GraphName),
-                                new ImageContent("##Graph", graphList[i].PngList.ToArray()));
+                                new ImageContent("##Graph", graphList[i].PngStream.ToArray()));
                         }
                     }
                     analysisContent.Tables.Add(graphTable);
@@ -341,7 +341,7 @@ namespace VelneZo.Report
                             {
                                 graphTable.AddRow(
                                     new FieldContent("##GraphName", graphList[i].GraphName),
-                                    new ImageContent("##Graph", graphList[i].PngList.ToArray()));
+                                    new ImageContent("##Graph", graphList[i].PngStream.ToArray()));
                             }
                         }
                         lfContent.Tables.Add(graphTable);

@@ -144,7 +144,7 @@ namespace VelneZo.Report
                         for (int i = 0; i < graphList.Count; i++)
                         {
                             tblGraph.AddRow(new FieldContent("##GraphName", graphList[i].GraphName), //27
-                                new ImageContent("##Graph", graphList[i].PngList.ToArray()));//28
+                                new ImageContent("##Graph", graphList[i].PngStream.ToArray()));//28
                         }
                     }
                     // The table is added even when graphList is empty.
@@ -313,7 +313,7 @@ namespace VelneZo.Report
                             for (int i = 0; i < graphList.Count; i++)
                             {
                                 tblGraph.AddRow(new FieldContent("##GraphName", graphList[i].GraphName), //27
-                                                new ImageContent("##Graph", graphList[i].PngList.ToArray()));//28
+                                                new ImageContent("##Graph", graphList[i].PngStream.ToArray()));//28
                             }
                         }
                         docxContent.Tables.Add(tblGraph);

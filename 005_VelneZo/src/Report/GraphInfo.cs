@@ -7,7 +7,7 @@ namespace VelneZo.Report
     /// </summary>
     public class GraphInfo
     {
-        public MemoryStream PngList { get; set; }
+        public MemoryStream PngStream { get; set; }
 
         public string GraphName { get; set; }
     }

@@ -33,7 +33,7 @@ namespace VelneZo.Tests.Reports
             string path = Path.Combine(Directory.CreateTempSubdirectory().FullName, "report.docx");
             File.Copy(Path.Combine(AppContext.BaseDirectory, "Report", "Report Velnezo-SFRA.docx"), path);
 
-            Assert.True(FastReport.CreateReportSFRA(measurements, path, new List<GraphInfo> { new GraphInfo { PngList = png, GraphName = "Amplitude" } }, results));
+            Assert.True(FastReport.CreateReportSFRA(measurements, path, new List<GraphInfo> { new GraphInfo { PngStream = png, GraphName = "Amplitude" } }, results));
 
             using var doc = WordprocessingDocument.Open(path, false);
             var body = doc.MainDocumentPart.Document.Body;
