@@ -85,28 +85,28 @@ namespace VelneZo
             int sec = 0;
 
             // This stays at the row count when no column header is found, so no points are read.
-            int dataStr = rowString.Count;
+            int dataStartRow = rowString.Count;
             
             for (int i = 0; i < rowString.Count; i++)
             {
                 // считываем данные о трансформаторе и измерении
-                int pos1 = ((string)rowString[i]).IndexOf("identifier");
-                if (pos1 >= 0)
+                int identifierPos = ((string)rowString[i]).IndexOf("identifier");
+                if (identifierPos >= 0)
                 {
-                    string findStr1 = "identifier:";
-                    mtResults.Identifier = (((string)rowString[i]).Remove(pos1, findStr1.Length + pos1)).Trim();
+                    string identifierKey = "identifier:";
+                    mtResults.Identifier = (((string)rowString[i]).Remove(identifierPos, identifierKey.Length + identifierPos)).Trim();
                 }
-                int pos21 = ((string)rowString[i]).IndexOf("transformer manufacturer");
-                if (pos21 >= 0)
+                int manufacturerPos = ((string)rowString[i]).IndexOf("transformer manufacturer");
+                if (manufacturerPos >= 0)
                 {
-                    string findStr11 = "transformer manufacturer:";
-                    mtResults.TransManufacturer = (((string)rowString[i]).Remove(pos21, findStr11.Length + pos21)).Trim();
+                    string manufacturerKey = "transformer manufacturer:";
+                    mtResults.TransManufacturer = (((string)rowString[i]).Remove(manufacturerPos, manufacturerKey.Length + manufacturerPos)).Trim();
                 }
-                int pos211 = ((string)rowString[i]).IndexOf("transformer serial number");
-                if (pos211 >= 0)
+                int serialPos = ((string)rowString[i]).IndexOf("transformer serial number");
+                if (serialPos >= 0)
                 {
-                    string findStr11 = "transformer serial number:";
-                    mtResults.TransSerialNo = (((string)rowString[i]).Remove(pos211, findStr11.Length + pos211)).Trim();
+                    string serialKey = "transformer serial number:";
+                    mtResults.TransSerialNo = (((string)rowString[i]).Remove(serialPos, serialKey.Length + serialPos)).Trim();
                 }
                 if (((string)rowString[i]).IndexOf("date") >= 0)
                 {
@@ -163,11 +163,11 @@ namespace VelneZo
                         }
                     }
                 }
-                int pos2 = ((string)rowString[i]).IndexOf("comments");
-                if (pos2 >= 0)
+                int commentsPos = ((string)rowString[i]).IndexOf("comments");
+                if (commentsPos >= 0)
                 {
-                    string findStr = "comments:";
-                    mtResults.TestComment = (((string)rowString[i]).Remove(pos2, findStr.Length + pos2)).Trim();
+                    string commentsKey = "comments:";
+                    mtResults.TestComment = (((string)rowString[i]).Remove(commentsPos, commentsKey.Length + commentsPos)).Trim();
                 }
 
                 if((((string)rowString[i]).IndexOf("frequency") >= 0)&&
@@ -176,7 +176,7 @@ namespace VelneZo
                 {
                     // Data start on the row after the first one naming frequency, amplitude and
                     // phase. Header fields after that row are not read.
-                    dataStr = i + 1;
+                    dataStartRow = i + 1;
                     break;
                 }
                 else if(!string.IsNullOrEmpty(mtResults.TestComment))
@@ -195,7 +195,7 @@ namespace VelneZo
             // считываем измеренные данные
 
             List<MeasurePoint> mpnts = new List<MeasurePoint>();
-            for (int i = dataStr; i < rowString.Count; i++)
+            for (int i = dataStartRow; i < rowString.Count; i++)
             {
                 string[] val = ((string)rowString[i]).Replace(',', '.').Split(new char[] { '\t', ' ' }, StringSplitOptions.RemoveEmptyEntries);
                 double a = 0;
