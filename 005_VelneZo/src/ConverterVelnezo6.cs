@@ -83,11 +83,11 @@ namespace VelneZo
             if(dataType == DataType.VelneZo7)
             {
                 var freData = new Velnezo7Measure();
-                VelneZo7Device velnezoConsole = new VelneZo7Device(VelnezoDevices.VelneZo7);
-                velnezoConsole.ConvertHeaderFromBytes(freData, bytes);
+                VelneZo7Device device = new VelneZo7Device(VelnezoDevices.VelneZo7);
+                device.ConvertHeaderFromBytes(freData, bytes);
                 if (freData.header.CountPoint > 0)
                 {
-                    velnezoConsole.ConvertDataFromBytes(freData, bytes, freData.header.Lenght()); ;
+                    device.ConvertDataFromBytes(freData, bytes, freData.header.Lenght()); ;
                 }
                 return new Measurement(creationTime, DataType.VelneZo7, freData);
             }
