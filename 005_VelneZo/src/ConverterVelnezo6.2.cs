@@ -237,9 +237,8 @@ namespace VelneZo
                 xdDocument.Add(appNode);
                 xdDocument.Save(fileName);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string msg = ex.Message;
                 throw;
             }
         }

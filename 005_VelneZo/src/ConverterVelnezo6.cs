@@ -262,9 +262,8 @@ namespace VelneZo
                 xdoc.Add(xeRoot);
                 xdoc.Save(fileName);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string message = ex.Message;
                 throw;
             }
         }
