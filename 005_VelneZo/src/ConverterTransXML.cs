@@ -37,13 +37,13 @@ namespace VelneZo
         /// Joins the phase names with ", ", so [A, B] becomes "A, B". An empty collection gives an
         /// empty string, which ConvertStrToShortGnd reads back as an empty collection.
         /// </summary>
-        private static string ConvertShortGndToStr(ObservableCollection<TransPhaseID> str)
+        private static string ConvertShortGndToStr(ObservableCollection<TransPhaseID> phases)
         {
             string result = string.Empty;
-            for (int i = 0; i < str.Count; i++)
+            for (int i = 0; i < phases.Count; i++)
             {
-                result += Enum.GetName(typeof(TransPhaseID), str[i]);
-                if (i != (str.Count - 1)) result += ", ";
+                result += Enum.GetName(typeof(TransPhaseID), phases[i]);
+                if (i != (phases.Count - 1)) result += ", ";
             }
             return result;
         }
