@@ -417,12 +417,12 @@ namespace VelneZo
                 }
                 renderTarget.Render(drawingVisual);
 
-                var jpegEncoder = new PngBitmapEncoder();
-                jpegEncoder.Frames.Add(BitmapFrame.Create(renderTarget));
+                var pngEncoder = new PngBitmapEncoder();
+                pngEncoder.Frames.Add(BitmapFrame.Create(renderTarget));
                 byte[] bitmapArray;
                 using (var imgStream = new MemoryStream())
                 {
-                    jpegEncoder.Save(imgStream);
+                    pngEncoder.Save(imgStream);
                     bitmapArray = imgStream.ToArray();
                 }
                 return bitmapArray;
