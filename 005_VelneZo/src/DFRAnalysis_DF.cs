@@ -168,9 +168,9 @@ namespace VelneZo
         private static double Eoil(double freq)
         {
             var p = Math.Pow(10, -13);
-            var c0 = 8.854 * Math.Pow(10, -12);
+            var eps0 = 8.854 * Math.Pow(10, -12);
             var w = 2 * Math.PI * freq;
-            return 2.2 - p / (w * c0);
+            return 2.2 - p / (w * eps0);
         }
 
         private static double w(double t, double freq)
