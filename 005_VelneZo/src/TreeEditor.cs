@@ -342,10 +342,8 @@ namespace VelneZo
             var measures = new ObservableCollection<Measurement>();
             // Each file's extension picks its importer. Extensions not listed are skipped, and the
             // match is case-sensitive.
-            string[] filesList = Directory.GetFiles(path);
-            foreach (string s in filesList)
+            foreach (string file in Directory.GetFiles(path))
             {
-                string file = s;
                 Measurement measurement = null;
 
                 try
@@ -660,8 +658,7 @@ namespace VelneZo
 
                 if (test.TestTemplate != null)
                 {
-                    XElement tempNode = TemplateEditor.GetXmlTest(test.TestTemplate);
-                    testNode.Add(tempNode);
+                    testNode.Add(TemplateEditor.GetXmlTest(test.TestTemplate));
                 }
 
                 velnezoNode.Add(testNode);
