@@ -295,9 +295,9 @@ namespace VelneZo
         {
             var result = new ObservableCollection<Measurement>();
 
-            var csvParser = new DirectoryInfo(path);
+            var dirInfo = new DirectoryInfo(path);
 
-            foreach (FileInfo fileInfo in csvParser.GetFiles())
+            foreach (FileInfo fileInfo in dirInfo.GetFiles())
             {
                 var directory = fileInfo.FullName;
                 Measurement m = null;
@@ -445,9 +445,9 @@ namespace VelneZo
         {
             var result = new ObservableCollection<TransTest>();
 
-            var csvParser = new DirectoryInfo(path);
+            var dirInfo = new DirectoryInfo(path);
 
-            foreach (DirectoryInfo directoryInfo in csvParser.GetDirectories())
+            foreach (DirectoryInfo directoryInfo in dirInfo.GetDirectories())
             {
                 var test = ParseTest(directoryInfo.FullName);
                 if (test != null)
@@ -527,9 +527,9 @@ namespace VelneZo
             Transformers.Clear();
             if (!string.IsNullOrEmpty(Properties.Settings.Default.WorkingDirectory))
             {
-                var csvParser = new DirectoryInfo(Properties.Settings.Default.WorkingDirectory);
+                var dirInfo = new DirectoryInfo(Properties.Settings.Default.WorkingDirectory);
 
-                foreach (DirectoryInfo directoryInfo in csvParser.GetDirectories())
+                foreach (DirectoryInfo directoryInfo in dirInfo.GetDirectories())
                 {
                     var trans = LoadTrans(directoryInfo.FullName);
                     if (trans != null)
