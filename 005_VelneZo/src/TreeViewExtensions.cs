@@ -52,9 +52,9 @@ namespace VelneZo
         /// </summary>
         private static TreeViewItem GetTreeViewItem(ItemsControl parent, object item, bool isExpanded)
         {
-            if (item is TreeViewItem item1)
+            if (item is TreeViewItem treeViewItem)
             {
-                return item1;
+                return treeViewItem;
             }
 
             var container = ContainerFromItem(parent, item);
