@@ -154,8 +154,7 @@ namespace VelneZo
         {
             // Tests sort by CreationTime only, so two tests created at the same moment compare as
             // equal.
-            TransTest test = (TransTest)obj;
-            return this.CreationTime.CompareTo(test.CreationTime);
+            return this.CreationTime.CompareTo(obj.CreationTime);
         }
     }
     /// <summary>
