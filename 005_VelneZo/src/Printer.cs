@@ -15,7 +15,7 @@ namespace VelneZo
         public static void PrintVisual(System.Windows.Media.Visual visual, string title)
         {
             PrintDialog dialog = new PrintDialog();
-            if ((bool)dialog.ShowDialog().GetValueOrDefault())
+            if (dialog.ShowDialog().GetValueOrDefault())
             {
                 dialog.PrintVisual(visual, title);
             }
@@ -27,7 +27,7 @@ namespace VelneZo
         public static void PrintDocument(FlowDocument doc)
         {
             PrintDialog dialog = new PrintDialog();
-            if ((bool)dialog.ShowDialog().GetValueOrDefault())
+            if (dialog.ShowDialog().GetValueOrDefault())
             {
                 IDocumentPaginatorSource paginator = doc;
                 dialog.PrintDocument(paginator.DocumentPaginator, "Hello WPF Printing.");
@@ -40,7 +40,7 @@ namespace VelneZo
         public static void PrintDataGrid(DataGrid dataGrid, string title)
         {
             PrintDialog dialog = new PrintDialog();
-            if ((bool)dialog.ShowDialog().GetValueOrDefault())
+            if (dialog.ShowDialog().GetValueOrDefault())
             {
                 FlowDocument doc = new FlowDocument();
                 Paragraph par = new Paragraph(new Run(title))
