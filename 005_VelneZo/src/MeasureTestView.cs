@@ -41,7 +41,7 @@ namespace VelneZo
                 // Values are compared by reference, so a different instance with the same Id still
                 // counts as a change. While Owner is set, a null value throws because its Id is
                 // read.
-                if ((object)value != (object)m_Input)
+                if (value != m_Input)
                 {
                     m_Input = value;
                     if (Owner != null)
@@ -63,7 +63,7 @@ namespace VelneZo
 
             set
             {
-                if ((object)value != (object)m_Output)
+                if (value != m_Output)
                 {
                     m_Output = value;
                     if (Owner != null)
@@ -85,7 +85,7 @@ namespace VelneZo
 
             set
             {
-                if ((object)value != (object)m_TestType)
+                if (value != m_TestType)
                 {
                     m_TestType = value;
                     if (Owner != null)
