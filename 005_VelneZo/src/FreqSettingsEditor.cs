@@ -41,7 +41,7 @@ namespace VelneZo
             {
                 foreach (var item in e.NewItems)
                 {
-                    ((item as System.ComponentModel.INotifyPropertyChanged) as FrequencySettings).TrackChanges();
+                    (item as FrequencySettings).TrackChanges();
                 }
             }
         }
