@@ -526,8 +526,8 @@ namespace VelneZo
                                         if (GetLSM(lPointCap, out CapK, out CapB))
                                             CapB = CapK * 50 + CapB;
                                         else
-                                            CapB = (double)-1;
-                                        if (CapB != (double)-1)
+                                            CapB = -1;
+                                        if (CapB != -1)
                                             humidityInfo.Cap50Hz = CapB * Math.Pow(10, 12);
                                         else
                                             humidityInfo.Cap50Hz = CapB;
