@@ -177,7 +177,7 @@ namespace VelneZo
             using (StreamWriter sw = fi.CreateText())
             {
                 sw.WriteLine("<?xml version=\"1.0\" encoding=\"utf-8\" ?>");
-                sw.WriteLine("<IECFraFile version = \"1.0\">");
+                sw.WriteLine("<IECFraFile version = \"" + Version + "\">");
                 sw.WriteLine("<Transformer identifier=\"" + T?.Name + "\">");
                 sw.WriteLine("<Date>" + measurement.CreationTime.ToString("yyyy-MM-dd") + "</Date>");
                 // Hours, 'h', minutes, as in 14h05. This is the first time form Import accepts.
