@@ -39,7 +39,7 @@ namespace VelneZo
                     // Register 48 holds charge-state bits and register 49 the level. A failed or
                     // short read, or any exception, returns default, which differs from the
                     // IsInvalid result given when both registers are zero.
-                    ushort[] tmp = master.ReadHoldingRegisters(1, 48, 2);
+                    ushort[] tmp = master.ReadHoldingRegisters(1, Velnezo6ModbusRegister.ChargeStatus, 2);
 
                     if (tmp == null || tmp.Length < 2)
                     {
@@ -85,7 +85,7 @@ namespace VelneZo
             {
                 using (var master = _modbusConnector.Connect())
                 {
-                    ushort[] tmp = master.ReadHoldingRegisters(1, 50, 1);
+                    ushort[] tmp = master.ReadHoldingRegisters(1, Velnezo6ModbusRegister.DeviceConfig, 1);
 
                     // Every failure path, including an exception, returns 0, so a zero result
                     // cannot be told apart from a failed read.
@@ -115,7 +115,7 @@ namespace VelneZo
                 {
                     // Register 1603 holds the error bits that GetListErrors decodes. A failed read
                     // returns 0, which reads as no errors.
-                    ushort[] tmp = master.ReadHoldingRegisters(1, 1603, 1);
+                    ushort[] tmp = master.ReadHoldingRegisters(1, Velnezo6ModbusRegister.MeasurementError, 1);
 
                     if (tmp != null && tmp.Length < 1)
                     {
@@ -140,7 +140,7 @@ namespace VelneZo
             {
                 using (var master = _modbusConnector.Connect())
                 {
-                    ushort[] tmp = master.ReadHoldingRegisters(1, 1604, 1);
+                    ushort[] tmp = master.ReadHoldingRegisters(1, Velnezo6ModbusRegister.CurrentMeasurementStage, 1);
 
                     if (tmp == null || tmp.Length < 1)
                     {
@@ -165,7 +165,7 @@ namespace VelneZo
             using (var master = _modbusConnector.Connect())
             {
                 // There is no try block here, so connection and write failures reach the caller.
-                master.WriteSingleRegister(1, 1602, 1);
+                master.WriteSingleRegister(1, Velnezo6ModbusRegister.ControlCommandStop, 1);
             }
         }
 
@@ -179,7 +179,7 @@ namespace VelneZo
                 // Reads registers 1602 to 1604. tmp[0] is 1602, and tmp[2] is the stage register
                 // 1604 that GetMeasurementStage reads. Finished means 1602 equals 1 and the stage
                 // is neither error nor busy measuring.
-                ushort[] tmp = master.ReadHoldingRegisters(1, 1602, 3);
+                ushort[] tmp = master.ReadHoldingRegisters(1, Velnezo6ModbusRegister.ControlCommandStop, 3);
 
                 if (tmp == null || tmp.Length < 3)
                 {
@@ -203,7 +203,7 @@ namespace VelneZo
         {
             using (var master = _modbusConnector.Connect())
             {
-                master.WriteSingleRegister(1, 1607, 1);
+                master.WriteSingleRegister(1, Velnezo6ModbusRegister.ControlCommandClear, 1);
             }
         }
 
@@ -243,7 +243,7 @@ namespace VelneZo
                 // register StartQuick writes.
                 settings[9] = 1;
 
-                master.WriteMultipleRegisters(1, 1610, settings);
+                master.WriteMultipleRegisters(1, Velnezo6ModbusRegister.ControlCommandF0Low, settings);
             }
         }
 
@@ -254,7 +254,7 @@ namespace VelneZo
         {
             using (var master = _modbusConnector.Connect())
             {
-                master.WriteSingleRegister(1, 1619, 1);
+                master.WriteSingleRegister(1, Velnezo6ModbusRegister.ControlCommandStart, 1);
             }
         }
         #endregion
@@ -432,7 +432,7 @@ namespace VelneZo
                         0,
                         0,
                         (uint) measureData.header.Lenght(),
-                        0x8060,
+                        Velnezo6ModbusRegister.Func73_cmndReadOnlineRecord,
                         null);
                     measureData.ConvertHeaderFromBytes(headerBuffer);
 
@@ -446,7 +446,7 @@ namespace VelneZo
                             0,
                             0,
                             dataLenght,
-                            0x8070,
+                            Velnezo6ModbusRegister.Func73_cmndReadOnlineTable,
                             null);
                         measureData.ConvertDataFromBytes(dataBuffer, 0);
                     }                        

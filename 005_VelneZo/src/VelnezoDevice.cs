@@ -122,7 +122,7 @@ namespace VelneZo {
 
                     // Always goes over Modbus, whatever ConnectionType says. It reads slave 1,
                     // register 50, one word.
-                    ushort[] registers = master.ReadHoldingRegisters(1, 50, 1);
+                    ushort[] registers = master.ReadHoldingRegisters(1, VelnezoModbusRegister.DeviceConfig, 1);
                     if (registers != null && registers.Length < 1) return 0;
                     return registers[0];
                 }
@@ -151,7 +151,7 @@ namespace VelneZo {
                 using (var master = _modbusConnector.Connect()) {
                     // Always Modbus: slave 1, register 1604. The raw word is cast to the enum
                     // without a range check, so unknown codes pass through as unnamed values.
-                    var registers = master.ReadHoldingRegisters(1, 1604, 1);
+                    var registers = master.ReadHoldingRegisters(1, VelnezoModbusRegister.CurrentMeasurementStage, 1);
                     if (registers == null || registers.Length < 1) return VelnezoHardState.NONE;
                     var state = registers[0];
                     return (VelnezoHardState) state;
@@ -196,7 +196,7 @@ namespace VelneZo {
             switch (Properties.Settings.Default.ConnectionType) {
                 case "USB": {
                         using (var master = _modbusConnector.Connect()) {
-                            master.WriteSingleRegister(1, 1619, 1); // Запуск измерения
+                            master.WriteSingleRegister(1, VelnezoModbusRegister.ControlCommandStart, 1); // Запуск измерения
                         }
                         break;
                     }

@@ -75,7 +75,7 @@ namespace VelneZo.Abstraction
         public void MeasureStop() 
         {
             using (ModbusMaster modbus = _modbusConnector.Connect())
-                modbus.WriteSingleRegister(0x01, 1602, 1);
+                modbus.WriteSingleRegister(0x01, VelnezoModbusRegister.ControlCommandStop, 1);
         }
 
         public object ReadMeasure()
