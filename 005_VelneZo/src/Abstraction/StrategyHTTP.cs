@@ -71,7 +71,7 @@ namespace VelneZo.Abstraction
             ushort state = _velnezoAPI.GetMeasureState();
             // Only states 2 and 4 count as still running. Any other value, including one not known
             // here, reports the sweep as finished.
-            return state != 2 && state != 4;
+            return state != (int)VelnezoHardState.INIT && state != (int)VelnezoHardState.STARTED;
         }
 
         /// <summary>
