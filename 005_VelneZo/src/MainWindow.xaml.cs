@@ -609,7 +609,7 @@ namespace VelneZo
 
 				vctrlData.ClearData();
 
-				double startFr = 20; double stopFr = 20000000; UInt16 pd = 100; double volt = 10; UInt16 options = 0;
+				double startFr = Velnezo6GlConst.DEF_MIN_FREQ_RANGE; double stopFr = Velnezo6GlConst.MAX_FREQ_RANGE; UInt16 pd = Velnezo6GlConst.DEF_COUNTPOINTD; double volt = Velnezo6GlConst.MAX_VOLTAGE; UInt16 options = 0;
 				string comment = string.Empty;
 				DeviceInfo.CloseAllMsg();
 				ShowState(Properties.Resources.Connecting, null);

@@ -289,7 +289,7 @@ public partial class MeasureSettingsWindow : Window
                 // 20 Hz–2 MHz, 0.05–10 V, 5–500 points.
                 return CheckData(0.0001, 1000d, 100d, 0.05, 1, 50, DataType.VelneZo7);
             default:
-                return CheckData(20d, 2e+06, 10d, 0.05, 5, 500, DataType.VelneZo6);
+                return CheckData(Velnezo6GlConst.DEF_MIN_FREQ_RANGE, Velnezo6GlConst.DEF_MAX_FREQ_RANGE, Velnezo6GlConst.MAX_VOLTAGE, Velnezo6GlConst.MIN_VOLTAGE, Velnezo6GlConst.MIN_COUNTPOINTD, Velnezo6GlConst.MAX_COUNTPOINTD, DataType.VelneZo6);
         }
     }
 
