@@ -149,12 +149,12 @@ public partial class MeasureSettingsWindow : Window
 
     //	Проверка входных данных
     private bool CheckData(
-        double DEF_MIN_FREQ_RANGE,
-        double DEF_MAX_FREQ_RANGE,
+        double minFreq,
+        double maxFreq,
         double maxVolt,
         double minVolt,
-        int MIN_COUNTPOINTD,
-        int MAX_COUNTPOINTD,
+        int minPointsPerDecade,
+        int maxPointsPerDecade,
         DataType dataType)
     {
         double startFreq;
@@ -234,24 +234,24 @@ public partial class MeasureSettingsWindow : Window
 
         // Each end is checked against the model's range on its own. The two ends are not compared
         // with each other, so either sweep order passes.
-        if ((startFreq < DEF_MIN_FREQ_RANGE) ||
-            (startFreq > DEF_MAX_FREQ_RANGE) ||
-            (stopFreq < DEF_MIN_FREQ_RANGE) ||
-            (stopFreq > DEF_MAX_FREQ_RANGE))
+        if ((startFreq < minFreq) ||
+            (startFreq > maxFreq) ||
+            (stopFreq < minFreq) ||
+            (stopFreq > maxFreq))
         {
             MessageBox.Show(Properties.Resources.W_FrRange + " " + Properties.Resources.From + " " +
-                Convert.ToString(DEF_MIN_FREQ_RANGE) + " " + Properties.Resources.Hz + " " +
-                Properties.Resources.To + " " + Convert.ToString(DEF_MAX_FREQ_RANGE) + " " + Properties.Resources.Hz + "!", Properties.Resources.Attention,
+                Convert.ToString(minFreq) + " " + Properties.Resources.Hz + " " +
+                Properties.Resources.To + " " + Convert.ToString(maxFreq) + " " + Properties.Resources.Hz + "!", Properties.Resources.Attention,
             MessageBoxButton.OK, MessageBoxImage.Warning);
             return false;
         }
 
-        if ((PD < MIN_COUNTPOINTD) ||
-            (PD > MAX_COUNTPOINTD))
+        if ((PD < minPointsPerDecade) ||
+            (PD > maxPointsPerDecade))
         {
             MessageBox.Show(Properties.Resources.W_PDRange + " " + Properties.Resources.From + " " +
-                Convert.ToString(MIN_COUNTPOINTD) + " " + Properties.Resources.To + " " +
-                Convert.ToString(MAX_COUNTPOINTD) + "!", Properties.Resources.Attention,
+                Convert.ToString(minPointsPerDecade) + " " + Properties.Resources.To + " " +
+                Convert.ToString(maxPointsPerDecade) + "!", Properties.Resources.Attention,
             MessageBoxButton.OK, MessageBoxImage.Warning);
             return false;
         }
