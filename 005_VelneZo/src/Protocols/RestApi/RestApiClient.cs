@@ -49,8 +49,8 @@ namespace VelneZo.Protocols.RestApi
             request.AddHeader(name: "Content-Type", value: "application/json");
             // Basic authorization is sent only with PUT requests; GET requests carry no
             // Authorization header.
-            var bearer = Convert.ToBase64String(Encoding.UTF8.GetBytes("<USERNAME>" + ":" + "<PASSWORD>"));
-            request.AddHeader(name: "Authorization", value: "Basic " + bearer);
+            var basicCredentials = Convert.ToBase64String(Encoding.UTF8.GetBytes("<USERNAME>" + ":" + "<PASSWORD>"));
+            request.AddHeader(name: "Authorization", value: "Basic " + basicCredentials);
             if (data != null)
             {
                 string jsonBody = JsonConvert.SerializeObject(data, Formatting.Indented);

@@ -65,11 +65,11 @@ namespace VelneZo.Protocols.RestApi
         public string ReadDeviceType()
         {
             string responseFromServer = this.restApiClient.GetData(DeviceType);
-            JObject joAddressbook = JObject.Parse(responseFromServer);
+            JObject json = JObject.Parse(responseFromServer);
             // Missing keys give empty parts, e.g. type "X" and no version yields "DEVICETYPE X "
             // with a trailing space.
-            string type = (string)joAddressbook["DEVICE"]?["DEVICETYPE"] ?? string.Empty;
-            string ver = (string)joAddressbook["DEVICE"]?["VER"] ?? string.Empty;
+            string type = (string)json["DEVICE"]?["DEVICETYPE"] ?? string.Empty;
+            string ver = (string)json["DEVICE"]?["VER"] ?? string.Empty;
 
             return "DEVICETYPE" + " " + type + " " + ver;
         }
@@ -78,12 +78,12 @@ namespace VelneZo.Protocols.RestApi
         {
             ushort[] res = new ushort[2];
             string responseFromServer = this.restApiClient.GetData(DeviceStatus);
-            JObject joAddressbook = JObject.Parse(responseFromServer);
+            JObject json = JObject.Parse(responseFromServer);
             // Missing keys read as 0; the explicit cast throws if a value does not fit in ushort.
             // res[0] is charge status, res[1] charge level.
-            ushort type = (ushort)(joAddressbook["STATUS"]?["CHARGESTATUS"] ?? 0);
-            ushort level = (ushort)(joAddressbook["STATUS"]?["CHARGELEVEL"] ?? 0);
-            res[0] = type;
+            ushort chargeStatus = (ushort)(json["STATUS"]?["CHARGESTATUS"] ?? 0);
+            ushort level = (ushort)(json["STATUS"]?["CHARGELEVEL"] ?? 0);
+            res[0] = chargeStatus;
             res[1] = level;
 
             return res;
@@ -93,8 +93,8 @@ namespace VelneZo.Protocols.RestApi
         {
             ushort[] res = new ushort[1];
             string responseFromServer = this.restApiClient.GetData(DeviceStatus);
-            JObject joAddressbook = JObject.Parse(responseFromServer);
-            res[0] = (ushort)(joAddressbook["STATUS"]?["ERROR"] ?? 0);
+            JObject json = JObject.Parse(responseFromServer);
+            res[0] = (ushort)(json["STATUS"]?["ERROR"] ?? 0);
 
             return res;
         }
@@ -102,19 +102,19 @@ namespace VelneZo.Protocols.RestApi
         public ushort GetMeasureState()
         {
             string responseFromServer = this.restApiClient.GetData(DeviceStatus);
-            JObject joAddressbook = JObject.Parse(responseFromServer);
+            JObject json = JObject.Parse(responseFromServer);
 
-            return (ushort)(joAddressbook["STATUS"]?["STATE"] ?? 0);
+            return (ushort)(json["STATUS"]?["STATE"] ?? 0);
         }
 
         public string GetMeasureInfo()
         {
             string responseFromServer = this.restApiClient.GetData(DeviceStatus);
-            JObject joAddressbook = JObject.Parse(responseFromServer);
+            JObject json = JObject.Parse(responseFromServer);
             string res = string.Empty;
             // A missing STATE falls back to ushort.MaxValue, which matches no case. The state part
             // is then empty and the result starts with a comma, e.g. ",1000,5,10".
-            ushort state = (ushort)(joAddressbook["STATUS"]?["STATE"] ?? ushort.MaxValue);
+            ushort state = (ushort)(json["STATUS"]?["STATE"] ?? ushort.MaxValue);
             switch (state)
             {
                 case 0:
@@ -133,9 +133,9 @@ namespace VelneZo.Protocols.RestApi
                     break;
             }
             // JObject keys are case-sensitive: these are mixed case, unlike STATUS and STATE.
-            string freq = (string)(joAddressbook["STATUS"]?["Freq"] ?? string.Empty);
-            string complete = (string)(joAddressbook["STATUS"]?["Completed"] ?? string.Empty);
-            string remaining = (string)(joAddressbook["STATUS"]?["Remaining"] ?? string.Empty);
+            string freq = (string)(json["STATUS"]?["Freq"] ?? string.Empty);
+            string complete = (string)(json["STATUS"]?["Completed"] ?? string.Empty);
+            string remaining = (string)(json["STATUS"]?["Remaining"] ?? string.Empty);
             if (freq != string.Empty)
             {
                 res = res + "," + freq;
@@ -161,13 +161,13 @@ namespace VelneZo.Protocols.RestApi
         //Measurement Commands
         public void MeasureStart(double startFr, double stopFr, ushort pd, double volt, ushort options) 
         {
-            var status = new { Measure = new { StartFr = startFr, StopFr = stopFr, Volt = volt, PD = pd, Options = options } };
+            var body = new { Measure = new { StartFr = startFr, StopFr = stopFr, Volt = volt, PD = pd, Options = options } };
             // Up to three attempts, where only a null response counts as a failure. Statuses that
             // make the client throw leave on the first attempt without retry. Body shape:
             // {"Measure":{"StartFr":…,"StopFr":…,"Volt":…,"PD":…,"Options":…}}.
             for (int i = 0; i < 3; i++)
             {
-                if (this.restApiClient.PutData(MeasStart, status) != null)
+                if (this.restApiClient.PutData(MeasStart, body) != null)
                 {
                     return;
                 }
