@@ -95,7 +95,7 @@ namespace VelneZo {
                     };
                 }
 
-                var meseure = new VelnezoBatteryInfo() {
+                var batteryInfo = new VelnezoBatteryInfo() {
                     Value = result[1],
                 };
 
@@ -104,11 +104,11 @@ namespace VelneZo {
                 // sets none of the three flags.
                 var bits = new BitArray(BitConverter.GetBytes(result[0]));
 
-                meseure.IsCharging = (bits[0] && !bits[1] && !bits[2]) || (!bits[0] && bits[1] && !bits[2]);
-                meseure.IsError = (!bits[0] && !bits[1] && bits[2]);
-                meseure.IsCharged = (!bits[0] && !bits[1] && !bits[2]);
+                batteryInfo.IsCharging = (bits[0] && !bits[1] && !bits[2]) || (!bits[0] && bits[1] && !bits[2]);
+                batteryInfo.IsError = (!bits[0] && !bits[1] && bits[2]);
+                batteryInfo.IsCharged = (!bits[0] && !bits[1] && !bits[2]);
 
-                return meseure;
+                return batteryInfo;
             } catch {
                 // Any exception, including a failed connection, gives a default info object.
                 return new VelnezoBatteryInfo();
@@ -153,8 +153,7 @@ namespace VelneZo {
                     // without a range check, so unknown codes pass through as unnamed values.
                     var registers = master.ReadHoldingRegisters(1, VelnezoModbusRegister.CurrentMeasurementStage, 1);
                     if (registers == null || registers.Length < 1) return VelnezoHardState.NONE;
-                    var state = registers[0];
-                    return (VelnezoHardState) state;
+                    return (VelnezoHardState)registers[0];
                 }
             } catch {
                 // Any failure maps to NONE.
@@ -219,20 +218,20 @@ namespace VelneZo {
         private interfaces.IVelnezoHeader GetVelnezoHeader(object Measure) {
  
             switch (deviceType) {
-                case VelnezoDevices.VelneZo7: return (interfaces.IVelnezoHeader)(Measure as Velnezo7Measure).header;
+                case VelnezoDevices.VelneZo7: return (Measure as Velnezo7Measure).header;
                 default: break;
             }
-            return (interfaces.IVelnezoHeader)(Measure as Velnezo6Measure).header;
+            return (Measure as Velnezo6Measure).header;
         }
 
         private interfaces.IVelnezoValue GetVelnezoValue(object Measure) {
 
             switch (deviceType) {
                 // Returns only the first data point.
-                case VelnezoDevices.VelneZo7: return (interfaces.IVelnezoValue)(Measure as Velnezo7Measure).data[0];
+                case VelnezoDevices.VelneZo7: return (Measure as Velnezo7Measure).data[0];
                 default: break;
             }
-            return (interfaces.IVelnezoValue)(Measure as Velnezo6Measure).data[0];
+            return (Measure as Velnezo6Measure).data[0];
         }
 
         /// <summary>
