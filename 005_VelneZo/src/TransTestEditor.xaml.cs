@@ -32,22 +32,22 @@ namespace VelneZo
             {
                 // Counts the transformer type's templates by device type. When Tests is null, both
                 // radio buttons keep their default enabled state.
-                int hrTemplates = 0, lrTemplates = 1;
+                int lfTemplates = 0, hfTemplates = 1;
 
                 for(int i = 0; i < transformer.TransType.Tests.Count; i++)
                 {
                     if (transformer.TransType.Tests[i].DeviceType == VelnezoDevices.VelneZo7)
                     {
-                        hrTemplates++;
+                        lfTemplates++;
                     }
                     else
                     {
-                        lrTemplates++;
+                        hfTemplates++;
                     }
                 }
 
-                rbVelnezoHF.IsEnabled = lrTemplates > 0;
-                rbVelnezoLF.IsEnabled = hrTemplates > 0;
+                rbVelnezoHF.IsEnabled = hfTemplates > 0;
+                rbVelnezoLF.IsEnabled = lfTemplates > 0;
             }
 
             // Select device type 
