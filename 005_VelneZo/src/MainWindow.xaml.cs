@@ -189,11 +189,8 @@ namespace VelneZo
 			}
 			try
 			{
-				String jsonStr = String.Empty;
-
 				//serialize 
-				jsonStr = JsonConvert.SerializeObject(dataTreeStateDict);
-				Properties.Settings.Default.TreeViewSettings = jsonStr;
+				Properties.Settings.Default.TreeViewSettings = JsonConvert.SerializeObject(dataTreeStateDict);
 				Properties.Settings.Default.Save();
 			}
 			catch(Exception ex)
@@ -453,10 +450,9 @@ namespace VelneZo
 							Thread.Sleep(velnezoDevice.ReadTimeout);
 						}
 					}
-					catch(Exception ex)
+					catch(Exception)
 					{
 						readData = null;
-						var errstr = ex.Message;
 						errCounter++;
 					}
 					if(readData != null)
@@ -1027,9 +1023,8 @@ namespace VelneZo
 					}
 					DeviceInfo.IsInfoValid = true;
 				}
-				catch(Exception ex)
+				catch(Exception)
 				{
-					var errStr = ex.Message;
 					DeviceInfo.IsInfoValid = false;
 					tryCounter++;
 					Thread.Sleep(velnezoDevice.StartTimeout);
@@ -1845,8 +1840,7 @@ namespace VelneZo
 		{
 			try
 			{
-				string folder = null;
-				folder = VelneZo.Properties.Settings.Default.WorkingDirectory;
+				string folder = VelneZo.Properties.Settings.Default.WorkingDirectory;
 				if(!string.IsNullOrEmpty(folder))
 				{
 					var filepath = folder;
@@ -1982,8 +1976,8 @@ namespace VelneZo
 
 		private void ImShema_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
 		{
-			ShemaWindow img = new ShemaWindow(imShema.Source);
-			img.ShowDialog();
+			ShemaWindow shemaWnd = new ShemaWindow(imShema.Source);
+			shemaWnd.ShowDialog();
 		}
 
 		private void BtnCloseShow_Click(object sender, RoutedEventArgs e)
