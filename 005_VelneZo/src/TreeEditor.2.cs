@@ -262,11 +262,11 @@ namespace VelneZo
 
         #endregion
 
-        public static void ImportMeasureFile(string sourceDir, Measurement measurement)
+        public static void ImportMeasureFile(string sourceFile, Measurement measurement)
         {
             try
             {
-                var extension = Path.GetExtension(sourceDir);
+                var extension = Path.GetExtension(sourceFile);
                 GenerateFileName(measurement, extension);
                 var directory = MeasureFileName(measurement);
 
@@ -282,7 +282,7 @@ namespace VelneZo
 
                 // Any failure, including a missing source or the target test folder not existing,
                 // is silently ignored, and the measurement keeps the generated FileName.
-                File.Copy(sourceDir, directory);
+                File.Copy(sourceFile, directory);
             }
             catch { }
         }

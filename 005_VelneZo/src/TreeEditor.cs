@@ -306,26 +306,26 @@ namespace VelneZo
         /// <summary>
         /// Copy measurement file from source directory to current measurement path
         /// </summary>
-        /// <param name="sourceDir">Source file path</param>
+        /// <param name="sourceFile">Source file path</param>
         /// <param name="measurement">Current measurement</param>
-        public static void ImportMeasureFile(string sourceDir, Measurement measurement)
+        public static void ImportMeasureFile(string sourceFile, Measurement measurement)
         {
             try
             {
-                string extension = Path.GetExtension(sourceDir);
+                string extension = Path.GetExtension(sourceFile);
                 GenerateFileName(measurement, extension);
-                string destDir = MeasureFileName(measurement);
+                string destFile = MeasureFileName(measurement);
                 string add = "_";
                 // Adds one more "_" per collision until the name is free: "", "_", "__", and so
                 // on. FileName keeps the last name tried even if the copy below fails.
-                while (File.Exists(destDir))
+                while (File.Exists(destFile))
                 {
                     GenerateFileName(measurement, extension, add);
-                    destDir = MeasureFileName(measurement);
+                    destFile = MeasureFileName(measurement);
                     add += "_";
                 }
 
-                File.Copy(sourceDir, destDir);
+                File.Copy(sourceFile, destFile);
             }
             catch
             {
