@@ -117,9 +117,9 @@ namespace VelneZo
             // label and page number.
             Document.Footers.Odd.RemoveParagraphAt(0);
 
-            var paragraph2 = Document.Footers.Odd.InsertParagraph(Properties.Resources.Page + " ");
-            paragraph2.AppendPageNumber(PageNumberFormat.normal);
-            paragraph2.Alignment = Alignment.right;
+            var footerParagraph = Document.Footers.Odd.InsertParagraph(Properties.Resources.Page + " ");
+            footerParagraph.AppendPageNumber(PageNumberFormat.normal);
+            footerParagraph.Alignment = Alignment.right;
 
         }
 
@@ -248,9 +248,9 @@ namespace VelneZo
                         continue;
                     }
 
-                    var ytb = table.Rows[0].Cells[column].Paragraphs[0].Append(co.ColumnName);
-                    SetParagraphParameters(ytb, FontWeights.Bold, TextAlignment.Center, Brushes.Black);
-                    ytb.Font(new Novacode.Font(fontName)).FontSize(fontSize);
+                    var headerParagraph = table.Rows[0].Cells[column].Paragraphs[0].Append(co.ColumnName);
+                    SetParagraphParameters(headerParagraph, FontWeights.Bold, TextAlignment.Center, Brushes.Black);
+                    headerParagraph.Font(new Novacode.Font(fontName)).FontSize(fontSize);
                 }
             }
 
@@ -325,14 +325,14 @@ namespace VelneZo
                             {
                                 if (sourceTable.Rows[row].ItemArray[column] is UIElement uiel)
                                 {
-                                    if (sourceTable.Rows[row].ItemArray[column] is ColorCellExt ccl_)
+                                    if (sourceTable.Rows[row].ItemArray[column] is ColorCellExt colorCell)
                                     {
-                                        para.Append(ccl_.Text);
+                                        para.Append(colorCell.Text);
                                         SetParagraphParameters(para, FontWeights.Normal, co.Alignment, Brushes.Black);
                                         para.Font(new Novacode.Font(fontName)).FontSize(fontSize);
                                         // Coloured cells show their text over a cell fill; alpha
                                         // is dropped.
-                                        cell.FillColor = System.Drawing.Color.FromArgb(ccl_.Color.R, ccl_.Color.G, ccl_.Color.B);
+                                        cell.FillColor = System.Drawing.Color.FromArgb(colorCell.Color.R, colorCell.Color.G, colorCell.Color.B);
                                     }
                                     else
                                     {

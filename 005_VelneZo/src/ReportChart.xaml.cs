@@ -210,7 +210,7 @@ namespace VelneZo
                 if (!string.IsNullOrEmpty(_text))
                 {
 
-                    var	ytb = new TextBlock
+                    var	noteBlock = new TextBlock
                     {
                         Width =  PrintLayout.A4_1.ColumnWidth - 2 * PrintLayout.A4_1.ColumnWidth / 3 - 50,
                         Margin = new Thickness(PointsToPixels(5), 20, 0, 0),
@@ -222,7 +222,7 @@ namespace VelneZo
                         TextWrapping = TextWrapping.Wrap
                     };
 
-                    this.legendArea.Children.Add(ytb);
+                    this.legendArea.Children.Add(noteBlock);
                 }
             }
             catch { }
