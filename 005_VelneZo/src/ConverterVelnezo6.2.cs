@@ -99,14 +99,7 @@ namespace VelneZo
 
         public static void Export(string fileName, Measurement measurement)
         {
-            try
-            {
-                File.WriteAllBytes(fileName, ConvertToBytes(measurement));
-            }
-            catch
-            {
-                throw;
-            }
+            File.WriteAllBytes(fileName, ConvertToBytes(measurement));
         }
 
         /// <summary>
@@ -211,36 +204,29 @@ namespace VelneZo
         /// </summary>
         public static void ExportNew(string fileName, Measurement measurement)
         {
-            try
+            string deviceType = "VelneZo6";
+            XDocument xdDocument = new XDocument();
+            XElement appNode = new XElement("VelnezoAppData");
+            XElement xeMeasureInfo = new XElement("MeasureInfo");
+            xeMeasureInfo.Add(new XAttribute("version", "1"));
+            if (measurement.Data is Velnezo7Measure)
             {
-                string deviceType = "VelneZo6";
-                XDocument xdDocument = new XDocument();
-                XElement appNode = new XElement("VelnezoAppData");
-                XElement xeMeasureInfo = new XElement("MeasureInfo");
-                xeMeasureInfo.Add(new XAttribute("version", "1"));
-                if (measurement.Data is Velnezo7Measure)
-                {
-                    deviceType = "VelneZo7";
-                }
-                xeMeasureInfo.Add(new XAttribute("deviceType", deviceType));
-                // This 14-digit timestamp is the text that ImportNew passes to
-                // TreeEditor.ConvertStrToDT.
-                xeMeasureInfo.Add(new XElement("Date", measurement.CreationTime.ToString("yyyyMMddHHmmss")));
-                xeMeasureInfo.Add(new XElement("Data", Utilities.ByteArrayToHexString(ConvertToBytes(measurement))));
-                XElement xeMeasureData = new XElement("MeasureData");
-                if (IsAddedUserData(out xeMeasureData, measurement))
-                {
-                    xeMeasureInfo.Add(xeMeasureData);
-                }
+                deviceType = "VelneZo7";
+            }
+            xeMeasureInfo.Add(new XAttribute("deviceType", deviceType));
+            // This 14-digit timestamp is the text that ImportNew passes to
+            // TreeEditor.ConvertStrToDT.
+            xeMeasureInfo.Add(new XElement("Date", measurement.CreationTime.ToString("yyyyMMddHHmmss")));
+            xeMeasureInfo.Add(new XElement("Data", Utilities.ByteArrayToHexString(ConvertToBytes(measurement))));
+            XElement xeMeasureData = new XElement("MeasureData");
+            if (IsAddedUserData(out xeMeasureData, measurement))
+            {
+                xeMeasureInfo.Add(xeMeasureData);
+            }
 
-                appNode.Add(xeMeasureInfo);
-                xdDocument.Add(appNode);
-                xdDocument.Save(fileName);
-            }
-            catch (Exception)
-            {
-                throw;
-            }
+            appNode.Add(xeMeasureInfo);
+            xdDocument.Add(appNode);
+            xdDocument.Save(fileName);
         }
 
 

@@ -103,14 +103,7 @@ namespace VelneZo
         /// </summary>
         public static void Export(string fileName, Measurement measurement)
         {
-            try
-            {
-                File.WriteAllBytes(fileName, ConvertToBytes(measurement));
-            }
-            catch
-            {
-                throw;
-            }
+            File.WriteAllBytes(fileName, ConvertToBytes(measurement));
         }
 
         /// <summary>
@@ -220,52 +213,45 @@ namespace VelneZo
         /// </summary>
         public static void ExportNew(string fileName, Measurement measurement)
         {
-            try
+            string strDeviceType = "VelneZo6";
+            XDocument xdoc = new XDocument();
+            XElement xeRoot = new XElement("VelnezoAppData");
+
+            XElement xeData = new XElement("MeasureInfo");
+
+            xeData.Add(new XAttribute("version", "1"));
+
+            if (measurement.Data is Velnezo7Measure)
             {
-                string strDeviceType = "VelneZo6";
-                XDocument xdoc = new XDocument();
-                XElement xeRoot = new XElement("VelnezoAppData");
-
-                XElement xeData = new XElement("MeasureInfo");
-
-                xeData.Add(new XAttribute("version", "1"));
-
-                if (measurement.Data is Velnezo7Measure)
-                {
-                    strDeviceType = "VelneZo7";
-                }
-                
-                xeData.Add(new XAttribute("deviceType", strDeviceType));
-
-                // Fourteen digits, year down to second, with no separators.
-                xeData.Add(new XElement("Date", measurement.CreationTime.ToString("yyyyMMddHHmmss")));
-
-
-                xeData.Add(new XElement("Data", Utilities.ByteArrayToHexString(ConvertToBytes(measurement))));
-
-                // When the description is omitted, ImportNew gives the measurement an empty
-                // description.
-                if (measurement.Description != string.Empty)
-                {
-                    xeData.Add(new XElement("Description", measurement.Description));
-                }
-
-                // Replaced by the out value of IsAddedUserData below.
-                XElement xeMeasureData = new XElement("MeasureData");
-
-                if(IsAddedUserData(out xeMeasureData, measurement))
-                {
-                    xeData.Add(xeMeasureData);
-                }
-
-                xeRoot.Add(xeData);
-                xdoc.Add(xeRoot);
-                xdoc.Save(fileName);
+                strDeviceType = "VelneZo7";
             }
-            catch (Exception)
+            
+            xeData.Add(new XAttribute("deviceType", strDeviceType));
+
+            // Fourteen digits, year down to second, with no separators.
+            xeData.Add(new XElement("Date", measurement.CreationTime.ToString("yyyyMMddHHmmss")));
+
+
+            xeData.Add(new XElement("Data", Utilities.ByteArrayToHexString(ConvertToBytes(measurement))));
+
+            // When the description is omitted, ImportNew gives the measurement an empty
+            // description.
+            if (measurement.Description != string.Empty)
             {
-                throw;
+                xeData.Add(new XElement("Description", measurement.Description));
             }
+
+            // Replaced by the out value of IsAddedUserData below.
+            XElement xeMeasureData = new XElement("MeasureData");
+
+            if(IsAddedUserData(out xeMeasureData, measurement))
+            {
+                xeData.Add(xeMeasureData);
+            }
+
+            xeRoot.Add(xeData);
+            xdoc.Add(xeRoot);
+            xdoc.Save(fileName);
         }
         /// <summary>
         /// Returns null on any failure. The file needs /VelnezoAppData/MeasureInfo with version

@@ -121,7 +121,6 @@ namespace VelneZo.Report
                     // Even on this early return the finally block adds the list to the content.
                     return result;
                 }
-                catch (Exception) { throw; }
                 finally
                 {
                     if (listTransContent != null)

@@ -95,11 +95,6 @@ namespace VelneZo.Report
                         }
                     }
                 }
-                catch (Exception)
-                {
-                    // Any failure is passed on to the caller.
-                    throw;
-                }
                 finally
                 {
                     if (transList != null)
