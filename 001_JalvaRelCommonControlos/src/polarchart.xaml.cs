@@ -284,6 +284,7 @@ namespace JalvaRel.CommonControlos
                 return;
             }
 
+            image.Source = this.buffer;
             this.DrawPolar();
         }
 

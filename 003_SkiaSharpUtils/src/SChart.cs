@@ -252,8 +252,12 @@ namespace SkiaSharpUtils
                     maxHeight = maxXHeight;
                 }
 
-                // X values are read as DateTime ticks. If no series qualified, minX is still
-                // double.MaxValue and this conversion throws.
+                // With no series of two or more points there is no range, so the chart stays
+                // blank.
+                if (axisCount == 0)
+                    return bitmap;
+
+                // X values are read as DateTime ticks.
                 var minDate = new DateTime((long)minX);
                 var maxDate = new DateTime((long)maxX);
 

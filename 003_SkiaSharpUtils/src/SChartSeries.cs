@@ -113,9 +113,8 @@ namespace SkiaSharpUtils
 
         /// <summary>
         /// Maps data to pixels, with y flipped so larger values sit higher. Points are sorted by X.
-        /// A point is dropped unless it moves at least 1 pixel right or 1 pixel up from the last
-        /// point kept. Drops downward are not tested, so a falling point on the same x pixel is
-        /// dropped.
+        /// A point is dropped unless it moves at least 1 pixel right, up or down from the last
+        /// point kept.
         /// </summary>
         public List<SKPoint> Scale(double minX, double maxX, double minY, double maxY, int width, int height, int xo,
             int yo)
@@ -130,7 +129,7 @@ namespace SkiaSharpUtils
                 var x = point.X.Scale(minX, maxX, 0, width);
                 var y = point.Y.Scale(minY, maxY, 0, height);
 
-                if (x - lx >= 1 || y - ly >= 1)
+                if (x - lx >= 1 || System.Math.Abs(y - ly) >= 1)
                 {
                     points.Add(new SKPoint((float)(x + xo), (float)(height - y) - 1));
                     lx = x;

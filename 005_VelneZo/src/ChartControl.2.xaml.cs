@@ -145,11 +145,14 @@ namespace VelneZo
 			ChartFunctions.RemoveData(chartAnAF);
 			ChartFunctions.RemoveFrAreas(chartAnAF);
 			dgAnalyzer.Items.Clear();
+			m_AnalysisRes = null;
 			Analyzer_ShowDetailedAnalysis(-1);
 		}
 		public void ClearData()
 		{
 			ChartSignals.Clear();
+			measurements = new List<Measurement>();
+			lastMeasure = null;
 			ClearCharts();
 			ClearAnalysis();
 		}
@@ -792,8 +795,7 @@ namespace VelneZo
 
 		/// <summary>
 		/// Exports the plot to PNG with the title removed, since the report supplies its own
-		/// caption, and with the legend shown; both are restored after export. Each call adds
-		/// another Legend to the model.
+		/// caption, and with the legend shown; both are restored after export.
 		/// </summary>
 		private MemoryStream prepareGraphToDocx(PlotView plot)
 		{
@@ -805,10 +807,12 @@ namespace VelneZo
 
 				var title = plot.ActualModel.Title;
 				plot.ActualModel.Title = string.Empty;
-				localPlot.ActualModel.Legends.Add(new OxyPlot.Legends.Legend());
+				var legend = new OxyPlot.Legends.Legend();
+				localPlot.ActualModel.Legends.Add(legend);
 				localPlot.ActualModel.IsLegendVisible = true;
 				png.Export(plot.ActualModel, retStream);
 				localPlot.ActualModel.IsLegendVisible = false;
+				localPlot.ActualModel.Legends.Remove(legend);
 				plot.ActualModel.Title = title;
 			}
 			else throw new ArgumentNullException(nameof(plot));

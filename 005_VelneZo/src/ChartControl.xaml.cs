@@ -25,7 +25,7 @@ namespace VelneZo
         #region Variables & Properties
 
         /// <summary>
-        /// Null until the first analysis run.
+        /// Null until an analysis runs on the data shown.
         /// </summary>
         private List<AnalysisTotalResult> m_AnalysisRes;
 
@@ -300,12 +300,15 @@ namespace VelneZo
             ChartFunctions.RemoveFrAreas(chartAnAF);
             dgAnalyzer.Items.Clear();
             humidities.Clear();
+            m_AnalysisRes = null;
             // -1 resets the detail panel to an empty conclusion.
             Analyzer_ShowDetailedAnalysis(-1);
         }
 
         public void ClearData() {
             ChartSignals.Clear();
+            measurements.Clear();
+            lastMeasure = null;
 
             ClearCharts();
             ClearAnalysis();
@@ -998,6 +1001,7 @@ namespace VelneZo
                 plot.ActualModel.IsLegendVisible = true;
                 pngExport.Export(plot.ActualModel, memStream);
                 plot.ActualModel.IsLegendVisible = false;
+                plot.ActualModel.Legends.Remove(legend);
 
                 plot.ActualModel.Title = title;
             } else {

@@ -90,23 +90,23 @@ namespace VelneZo
             for (int i = 0; i < rowString.Count; i++)
             {
                 // считываем данные о трансформаторе и измерении
-                int identifierPos = ((string)rowString[i]).IndexOf("identifier");
+                int identifierPos = ((string)rowString[i]).IndexOf("identifier:");
                 if (identifierPos >= 0)
                 {
                     string identifierKey = "identifier:";
-                    mtResults.Identifier = (((string)rowString[i]).Remove(identifierPos, identifierKey.Length + identifierPos)).Trim();
+                    mtResults.Identifier = (((string)rowString[i]).Remove(identifierPos, identifierKey.Length)).Trim();
                 }
-                int manufacturerPos = ((string)rowString[i]).IndexOf("transformer manufacturer");
+                int manufacturerPos = ((string)rowString[i]).IndexOf("transformer manufacturer:");
                 if (manufacturerPos >= 0)
                 {
                     string manufacturerKey = "transformer manufacturer:";
-                    mtResults.TransManufacturer = (((string)rowString[i]).Remove(manufacturerPos, manufacturerKey.Length + manufacturerPos)).Trim();
+                    mtResults.TransManufacturer = (((string)rowString[i]).Remove(manufacturerPos, manufacturerKey.Length)).Trim();
                 }
-                int serialPos = ((string)rowString[i]).IndexOf("transformer serial number");
+                int serialPos = ((string)rowString[i]).IndexOf("transformer serial number:");
                 if (serialPos >= 0)
                 {
                     string serialKey = "transformer serial number:";
-                    mtResults.TransSerialNo = (((string)rowString[i]).Remove(serialPos, serialKey.Length + serialPos)).Trim();
+                    mtResults.TransSerialNo = (((string)rowString[i]).Remove(serialPos, serialKey.Length)).Trim();
                 }
                 if (((string)rowString[i]).IndexOf("date") >= 0)
                 {
@@ -163,11 +163,11 @@ namespace VelneZo
                         }
                     }
                 }
-                int commentsPos = ((string)rowString[i]).IndexOf("comments");
+                int commentsPos = ((string)rowString[i]).IndexOf("comments:");
                 if (commentsPos >= 0)
                 {
                     string commentsKey = "comments:";
-                    mtResults.TestComment = (((string)rowString[i]).Remove(commentsPos, commentsKey.Length + commentsPos)).Trim();
+                    mtResults.TestComment = (((string)rowString[i]).Remove(commentsPos, commentsKey.Length)).Trim();
                 }
 
                 if((((string)rowString[i]).IndexOf("frequency") >= 0)&&
@@ -179,9 +179,9 @@ namespace VelneZo
                     dataStartRow = i + 1;
                     break;
                 }
-                else if(!string.IsNullOrEmpty(mtResults.TestComment))
+                else if(commentsPos < 0 && !string.IsNullOrEmpty(mtResults.TestComment))
                 {
-                    // Once a comment has been found, every row checked before the column header is
+                    // Once a comment has been found, every later row before the column header is
                     // appended as another comment line.
                     mtResults.TestComment = mtResults.TestComment + "\n" + ((string)rowString[i]).Trim();
                 }

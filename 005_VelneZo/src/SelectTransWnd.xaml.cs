@@ -227,7 +227,14 @@ namespace VelneZo
                     }
 
                     TreeEditor.AddMeasure(tt, measure.Measurement);
-                    TreeEditor.ImportMeasureFile(measure.FileName, measure.Measurement);
+                    try
+                    {
+                        TreeEditor.ImportMeasureFile(measure.FileName, measure.Measurement);
+                    }
+                    catch (System.Exception ex)
+                    {
+                        MessageBox.Show(ex.Message, Title, MessageBoxButton.OK, MessageBoxImage.Hand);
+                    }
                 }
             }
         }

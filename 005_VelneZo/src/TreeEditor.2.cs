@@ -280,11 +280,15 @@ namespace VelneZo
                     addendum += "_";
                 }
 
-                // Any failure, including a missing source or the target test folder not existing,
-                // is silently ignored, and the measurement keeps the generated FileName.
+                // On any failure, including a missing source or the target test folder not
+                // existing, the measurement leaves the tree and the error passes on.
                 File.Copy(sourceFile, directory);
             }
-            catch { }
+            catch
+            {
+                measurement.Owner?.Members.Remove(measurement);
+                throw;
+            }
         }
 
         /// <summary>

@@ -317,7 +317,8 @@ namespace VelneZo
                 string destFile = MeasureFileName(measurement);
                 string add = "_";
                 // Adds one more "_" per collision until the name is free: "", "_", "__", and so
-                // on. FileName keeps the last name tried even if the copy below fails.
+                // on. If the copy below fails, the measurement leaves the tree and the error
+                // passes on.
                 while (File.Exists(destFile))
                 {
                     GenerateFileName(measurement, extension, add);
@@ -329,6 +330,8 @@ namespace VelneZo
             }
             catch
             {
+                measurement.Owner?.Members.Remove(measurement);
+                throw;
             }
         }
 

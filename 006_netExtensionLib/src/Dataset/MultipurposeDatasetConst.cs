@@ -26,7 +26,7 @@ namespace netExtensionLib.Dataset
             public const string CYRIDOR_Dataset_P_Modbus_Parity = "Mp";
             public const string CYRIDOR_Dataset_P_Modbus_DataBits = "Md";
             public const string CYRIDOR_Dataset_P_Modbus_StopBits = "Ms";
-            public const string CYRIDOR_Dataset_P_Modbus_Protocol = "Mp";
+            public const string CYRIDOR_Dataset_P_Modbus_Protocol = "Mt";
             /// <summary>
             /// Velocity and temperature limits.
             /// </summary>

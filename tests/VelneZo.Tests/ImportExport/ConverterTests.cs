@@ -19,13 +19,14 @@ namespace VelneZo.Tests.ImportExport
         {
             CultureInfo.CurrentCulture = new CultureInfo("ru-RU");
             string file = Path.Combine(NewDir(), "m.xfra");
-            File.WriteAllText(file, "identifier: A-B\ndate: 2020-01-15\ntime: 10h30\ntransformer manufacturer: Example\n" +
-                "comments: \n \nfrequency (Hz)\tamplitude (dB)\tphase(degree)\n20.5\t-20.25\t-5\n2000\t-45.125\t80.5\n");
+            File.WriteAllText(file, "identifier: A-B\ndate: 2020-01-15\ntime: 10h30\n  transformer manufacturer: Example\n" +
+                "comments: Oil sampled\nno comments\n \nfrequency (Hz)\tamplitude (dB)\tphase(degree)\n20.5\t-20.25\t-5\n2000\t-45.125\t80.5\n");
 
             ResultXFRA result = ConverterXFRA.Import(file);
 
             Assert.Equal(new DateTime(2020, 1, 15, 10, 30, 0), result.TestTime);
             Assert.Equal("Example", result.TransManufacturer);
+            Assert.Equal("Oil sampled\nno comments", result.TestComment);
             Assert.Equal(DataType.Import, result.Measurement.Type);
             AssertSamePoints(new[] { new MeasurePoint(-20.25, 20.5, -5, 0), new MeasurePoint(-45.125, 2000, 80.5, 0) },
                 (List<MeasurePoint>)result.Measurement.Data);

@@ -21,16 +21,22 @@ namespace VelneZo.Tests.Lib003
             Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, png[..4]);
             Assert.Equal(330, (png[16] << 24) | (png[17] << 16) | (png[18] << 8) | png[19]);
             Assert.Equal((0d, 250d), (series.MinY, series.MaxY));
+
+            var dip = new SChartSeries();
+            dip.Points.Add(new SDoublePoint(0, 10));
+            dip.Points.Add(new SDoublePoint(0.01, 0));
+            Assert.Equal(2, dip.Scale(0, 10, 0, 10, 100, 100, 0, 0).Count);
         }
 
         [Fact]
-        public void SeriesWithOnePointIsSkippedAndNoDataThrows()
+        public void SeriesWithOnePointIsSkippedAndTheChartStaysBlank()
         {
             var chart = new SChart();
             var series = new SChartSeries();
             series.Points.Add(new SDoublePoint(1, 1));
             chart.Series.Add(series);
-            Assert.ThrowsAny<ArgumentException>(() => chart.Draw(100, 100));
+            using var bitmap = chart.Draw(100, 100);
+            Assert.Equal(SKColors.White, bitmap.GetPixel(50, 50));
         }
 
         [Fact]

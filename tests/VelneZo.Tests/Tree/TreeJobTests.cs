@@ -65,6 +65,17 @@ namespace VelneZo.Tests.Tree
         }
 
         [Fact]
+        public void ImportedFileThatCannotBeCopiedIsReportedAndLeavesTheTest()
+        {
+            var test = AddTest(AddTrans("T1"), 6, 10);
+            var measure = new Measurement(new DateTime(2020, 1, 1, 10, 5, 0), DataType.Import, new System.Collections.Generic.List<MeasurePoint>());
+            TreeEditor.AddMeasure(test, measure);
+
+            Assert.ThrowsAny<IOException>(() => TreeEditor.ImportMeasureFile(wd + "missing.xfra", measure));
+            Assert.Empty(test.Members);
+        }
+
+        [Fact]
         public void TestNamedWithAShortDateGetsOneFolder()
         {
             var trans = AddTrans("T1");

@@ -98,7 +98,7 @@ namespace netExtensionLib.Charting
 
         /// <summary>
         /// Maps points to pixels, sorted by X. A point is kept only when it moves at least one
-        /// pixel up in X or Y from the last kept point, so dense data is thinned. Y is flipped
+        /// pixel in X or Y from the last kept point, so dense data is thinned. Y is flipped
         /// because screen Y grows downward. X gets the xo offset; yo is not applied.
         /// </summary>
         public List<System.Drawing.PointF> Scale(double minX, double maxX, double minY, double maxY, int width, int height, int xo, int yo)
@@ -110,8 +110,7 @@ namespace netExtensionLib.Charting
                 var x = item.X.Scale(minX, maxX, 0, width);
                 var y = item.Y.Scale(minY, maxY, 0, height);
 
-                // A fall in Y alone never counts, only a rise.
-                if (x - lx >= 1 || y - ly >= 1)
+                if (x - lx >= 1 || System.Math.Abs(y - ly) >= 1)
                 {
                     pps.Add(new System.Drawing.PointF((float)(x + xo), (float)(height - y) - 1));
                     lx = x;
