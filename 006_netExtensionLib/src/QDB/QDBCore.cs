@@ -25,6 +25,9 @@ namespace netExtensionLib.QDB
 
         private readonly QDBHeader _header;
 
+        private readonly byte[] _footer;
+
+
         private readonly Dictionary<long, long> _index = new Dictionary<long, long>();
 
         private bool _isFinalized;
@@ -75,6 +78,9 @@ namespace netExtensionLib.QDB
 
                     _index.Add(key, value);
                 }
+
+                // Appends may overwrite the footer, so it is kept for Dispose to write back.
+                _footer = ReadFooter();
             }
         }
 
@@ -406,11 +412,11 @@ namespace netExtensionLib.QDB
 
         /// <summary>
         /// Dispose finalizes a writable file unless it is already finalized, so every writable file
-        /// closed this way ends with an index.
+        /// closed this way ends with an index and the footer it was opened with.
         /// </summary>
         public void Dispose()
         {
-            FinalizeFile(null);
+            FinalizeFile(_footer);
             lock (_iolock)
             {
                 _stream.Dispose();

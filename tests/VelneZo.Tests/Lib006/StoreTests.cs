@@ -48,6 +48,7 @@ namespace VelneZo.Tests.Lib006
                 db.Append(2, new byte[] { 2 });
                 db.FinalizeFile(new byte[] { 7, 7 });
             }
+            using (new QDBCore(path, false)) { }
             using (var db = new QDBCore(path, true))
             {
                 Assert.Equal(new byte[] { 1 }, db.Read(1));
