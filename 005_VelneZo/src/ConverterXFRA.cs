@@ -90,22 +90,22 @@ namespace VelneZo
             for (int i = 0; i < rowString.Count; i++)
             {
                 // считываем данные о трансформаторе и измерении
-                int identifierPos = ((string)rowString[i]).IndexOf("identifier:");
+                string identifierKey = "identifier:";
+                int identifierPos = ((string)rowString[i]).IndexOf(identifierKey);
                 if (identifierPos >= 0)
                 {
-                    string identifierKey = "identifier:";
                     mtResults.Identifier = (((string)rowString[i]).Remove(identifierPos, identifierKey.Length)).Trim();
                 }
-                int manufacturerPos = ((string)rowString[i]).IndexOf("transformer manufacturer:");
+                string manufacturerKey = "transformer manufacturer:";
+                int manufacturerPos = ((string)rowString[i]).IndexOf(manufacturerKey);
                 if (manufacturerPos >= 0)
                 {
-                    string manufacturerKey = "transformer manufacturer:";
                     mtResults.TransManufacturer = (((string)rowString[i]).Remove(manufacturerPos, manufacturerKey.Length)).Trim();
                 }
-                int serialPos = ((string)rowString[i]).IndexOf("transformer serial number:");
+                string serialKey = "transformer serial number:";
+                int serialPos = ((string)rowString[i]).IndexOf(serialKey);
                 if (serialPos >= 0)
                 {
-                    string serialKey = "transformer serial number:";
                     mtResults.TransSerialNo = (((string)rowString[i]).Remove(serialPos, serialKey.Length)).Trim();
                 }
                 if (((string)rowString[i]).IndexOf("date") >= 0)
@@ -163,10 +163,10 @@ namespace VelneZo
                         }
                     }
                 }
-                int commentsPos = ((string)rowString[i]).IndexOf("comments:");
+                string commentsKey = "comments:";
+                int commentsPos = ((string)rowString[i]).IndexOf(commentsKey);
                 if (commentsPos >= 0)
                 {
-                    string commentsKey = "comments:";
                     mtResults.TestComment = (((string)rowString[i]).Remove(commentsPos, commentsKey.Length)).Trim();
                 }
 
