@@ -27,7 +27,6 @@ namespace netExtensionLib.QDB
 
         private readonly byte[] _footer;
 
-
         private readonly Dictionary<long, long> _index = new Dictionary<long, long>();
 
         private bool _isFinalized;
